@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class androidAdsManager : MonoBehaviour
+{
+
+    void Awake()
+    {
+        Destroy(gameObject);
+    }
+
+
+}

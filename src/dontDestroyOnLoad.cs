@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class dontDestroyOnLoad : MonoBehaviour {
+	
+	void Awake () {
+		DontDestroyOnLoad(gameObject);
+	}
+}

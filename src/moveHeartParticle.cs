@@ -1,0 +1,76 @@
+using UnityEngine;
+using System.Collections;
+
+public class moveHeartParticle : MonoBehaviour {
+
+	public float time;
+
+	public void StartMove()
+    {
+		StartCoroutine(CoMove());
+    }
+
+	IEnumerator CoMove()
+    {
+		int neg = 1;
+		if (Random.Range(1, 101) < 50)
+        {
+			neg = -1;
+        }
+
+        StartCoroutine(CoScale());
+        int with = Random.Range(50, 100);
+
+        iTween.MoveTo(this.gameObject, iTween.Hash(
+            "x", this.gameObject.transform.localPosition.x + (with * neg),
+            "islocal", true,
+            "easeType", iTween.EaseType.easeInOutQuad,
+            "time", time / 4));
+
+        yield return new WaitForSeconds(time / 4);
+
+        iTween.MoveTo(this.gameObject, iTween.Hash(
+            "x", this.gameObject.transform.localPosition.x - (with * neg),
+            "islocal", true,
+            "easeType", iTween.EaseType.easeInOutQuad,
+            "time", time / 4));
+
+        yield return new WaitForSeconds(time / 4);
+
+        iTween.MoveTo(this.gameObject, iTween.Hash(
+            "x", this.gameObject.transform.localPosition.x - (with * neg),
+            "islocal", true,
+            "easeType", iTween.EaseType.easeInOutQuad,
+            "time", time / 4));
+
+        yield return new WaitForSeconds(time / 4);
+
+        iTween.MoveTo(this.gameObject, iTween.Hash(
+            "x", this.gameObject.transform.localPosition.x + (with * neg),
+            "islocal", true,
+            "easeType", iTween.EaseType.easeInOutQuad,
+            "time", time / 4));
+    }
+
+    IEnumerator CoScale()
+    {
+        iTween.ScaleTo(this.gameObject, iTween.Hash(
+            "x", 1.2f,
+            "y", 1.2f,
+            "z", 1.2f,
+            "islocal", true,
+            "easeType", iTween.EaseType.easeInOutQuad,
+            "time", time / 2));
+
+        yield return new WaitForSeconds(time / 2);
+
+        iTween.ScaleTo(this.gameObject, iTween.Hash(
+            "x", 1.0f,
+            "y", 1.0f,
+            "z", 1.0f,
+            "islocal", true,
+            "easeType", iTween.EaseType.easeInOutQuad,
+            "time", time / 2));
+
+    }
+}

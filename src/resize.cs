@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class resize : MonoBehaviour
+{
+	void Awake () {
+		
+	}
+}

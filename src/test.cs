@@ -1,0 +1,4 @@
+public class test
+{
+	public static string testString="test";
+}
