@@ -36,10 +36,10 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        /// <summary>The screen maps onto a world 2 units high around the camera, as an orthographic camera of size 1.</summary>
+        /// <summary>The screen maps onto a world 2272 units high around the camera: the game's layout height in pixels.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            float unit = 2f / Screen.height;
+            float unit = 2272f / Screen.height;
             return new Vector3(transform.position.x + (position.x - Screen.width / 2f) * unit,
                 transform.position.y + (position.y - Screen.height / 2f) * unit, position.z);
         }

@@ -135,9 +135,11 @@ namespace UnityEngine
             foreach (Component component in components)
                 if (component is T found) return found;
             if (placeholder && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
-                return (T)(object)AddComponent(typeof(T));
+                return (T)(object)AddComponent(typeof(T) == typeof(Renderer) ? typeof(MeshRenderer) : typeof(T));
             return default(T);
         }
+
+        public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 

@@ -1,0 +1,8 @@
+// Stands in for the SoundManager component on the "SoundManager" object (a sound plug-in the repo does not hold),
+// written for this project from SoundManagerController, which only sets its masterVolume to 0 or 1.
+using UnityEngine;
+
+public class SoundManager : MonoBehaviour
+{
+    public float masterVolume = 1;
+}
