@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 
-public class moveCoinParticle : MonoBehaviour {
+public class coinParticleController : MonoBehaviour {
 
     public float time;
     public bool horizontal;
@@ -9,6 +9,10 @@ public class moveCoinParticle : MonoBehaviour {
 
     public void StartMove()
     {
+        // one particle is one coin of the amount CreateMovingCoinFloater was given: it goes to the player's gold
+        gameController GC = GameObject.Find("GameController").GetComponent<gameController>();
+        GC.gold++;
+        GC.UpdateMainDisplay();
         StartCoroutine(CoMove());
     }
 

@@ -34,6 +34,72 @@ public partial class gameController : MonoBehaviour
 
     public List<string> deck;
 
+    public GameObject playerButton;
+    public GameObject playerLeftHandButton;
+    public GameObject playerRightHandButton;
+    public GameObject playerEquipHandButton;
+    public GameObject pauseBtnObj;
+    public GameObject scalerObj;
+    public GameObject discard;
+    public GameObject slot0;
+    public GameObject slot1;
+    public GameObject slot2;
+    public GameObject slot3;
+    public GameObject deckBg;
+    public GameObject knifeIcon;
+    public GameObject maskAnim;
+    public GameObject shopboxObj;
+    public GameObject textDeck;
+    public GameObject textMainDisplay;
+    public GameObject textPlayerGold;
+    public GameObject textPlayerHp;
+    public GameObject pool;
+    public keeperController keeper;
+    public shopBoxAnimationController shopbox;
+    public int redrawRaise;
+
+    GameObject activeSwordHand;
+    GameObject cardHighlight;
+    GameObject tooltip;
+    GameObject tutorialBubble;
+    GameObject cardHoldOn;
+    GameObject currentHighlightSlot;
+    GameObject cardAllowedToDrag;
+    GameObject cardTapedOn;
+
+    List<GameObject> playedCardsToRemove;
+    List<GameObject> statusIcons;
+    List<GameObject> cardsAllowedToDrag;
+    List<string> cardsSold;
+    List<string> cardsRemoved;
+    List<string> killedMonsters;
+    List<string> specialCardsSelected;
+    List<string> dailySpecialCardsUsed;
+    public List<int> specialCardsList;
+
+    public int gold;
+    public int headhuntAmount;
+    int tutorialStep;
+    int frenzyActive;
+    int reviveActive;
+    int reflectActive;
+    int bashActive;
+    int redrawCost;
+    int room;
+    int damageTakenThisTurn;
+
+    public bool canTap;
+    bool canAdvancedTutorial;
+    bool banderoleOpen;
+    bool canGoToNextRoom;
+    bool canPlacesCard;
+    bool canShake;
+    bool firstDeal;
+    bool firstShuffle;
+    bool highlightCreated;
+    bool resetDamageTaken;
+    bool abilityCardUsed;
+
     IEnumerator CoDuplicate()
     {
         DisablePauseButton();

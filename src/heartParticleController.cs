@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 
-public class moveHeartParticle : MonoBehaviour {
+public class heartParticleController : MonoBehaviour {
 
 	public float time;
 

@@ -1,0 +1,66 @@
+// The display and the touch screen's hit test: finds objects by the paths it shows, and prints each
+// active object's path with its text, sprite, card and button.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+
+namespace CardCrawl.Player
+{
+    public static class Display
+    {
+        public static string PathOf(GameObject go)
+        {
+            return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+        }
+
+        /// <summary>An active object by its path as shown, or else by its name.</summary>
+        public static GameObject Find(string name)
+        {
+            List<GameObject> active = EngineLoop.Objects.Where(go => go.activeInHierarchy).ToList();
+            GameObject found = active.FirstOrDefault(go => PathOf(go) == name) ?? active.FirstOrDefault(go => go.name == name);
+            if (found == null) throw new ArgumentException("nothing called '" + name + "' on the screen");
+            return found;
+        }
+
+        public static string Show()
+        {
+            var screen = new StringBuilder();
+            foreach (GameObject go in EngineLoop.Objects.Where(go => go.activeInHierarchy).OrderBy(PathOf, StringComparer.Ordinal))
+            {
+                string line = Describe(go);
+                if (line.Length > 0) screen.AppendLine(PathOf(go) + line);
+            }
+            return screen.ToString().TrimEnd();
+        }
+
+        static string Describe(GameObject go)
+        {
+            var parts = new StringBuilder();
+            foreach (Component component in go.GetComponents<Component>())
+            {
+                switch (component)
+                {
+                    case TMP_Text text when !string.IsNullOrEmpty(text.text):
+                        parts.Append("  \"" + text.text + "\"");
+                        break;
+                    case tk2dTextMesh mesh when !string.IsNullOrEmpty(mesh.text):
+                        parts.Append("  \"" + mesh.text + "\"");
+                        break;
+                    case tk2dBaseSprite sprite when !string.IsNullOrEmpty(sprite.spriteName):
+                        parts.Append("  [" + sprite.spriteName + "]");
+                        break;
+                    case cardData card when !string.IsNullOrEmpty(card.cardType):
+                        parts.Append("  {card " + card.cardType + (card.specialCard ? "" : " " + card.amount) + "}");
+                        break;
+                    case tk2dUIItem item when !string.IsNullOrEmpty(item.SendMessageOnClickMethodName):
+                        parts.Append("  <tap: " + item.SendMessageOnClickMethodName + ">");
+                        break;
+                }
+            }
+            return parts.ToString();
+        }
+    }
+}

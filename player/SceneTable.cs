@@ -1,0 +1,184 @@
+// The scene table and the prefab table: what Unity's scenes and prefabs hold that the code looks up.
+// Each entry is "path[#tag][:component,component]"; every object is a placeholder (blank content).
+// An inspector field left empty gets the object of its name, or a blank child of that name.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using CodeStage.AntiCheat.ObscuredTypes;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace CardCrawl.Player
+{
+    public static class SceneTable
+    {
+        /// <summary>Objects of the first scene that keep themselves through scene loads: built when missing.</summary>
+        static readonly string[] persistent =
+        {
+            "Intro:AudioSource,sharedAudio", "TaverneAtmo:AudioSource,sharedAudio", "MusicGame:AudioSource,sharedAudio",
+            "MusicTrader:AudioSource,sharedAudio", "SoundManager:SoundManager,SoundManagerController",
+            "AndroidStoreManager:androidStoreManager",
+        };
+
+        static readonly string[] camera = { "tk2dCamera:Camera", "tk2dCamera/Anchor (UpperCenter)", "Scaler", "Scaler/UI" };
+
+        static readonly Dictionary<string, string[]> scenes = new Dictionary<string, string[]>
+        {
+            ["StartScene"] = new[]
+            {
+                "Tavern", "Scaler/UI/btnSettings#button:batController",
+                "StartController:startController,dailyDungeonController,DailyResults",
+                "StartController/btnPlay#button", "StartController/btnDelve#button", "StartController/btnConstructed#button",
+                "StartController/btnDaily#button", "StartController/btnBuilder#button", "StartController/btnQuests#button",
+                "StartController/btnShop#button", "StartController/btnTrophies#button",
+            },
+            ["GameScene"] = new[]
+            {
+                "GameController:gameController,DragRecognizer", "Scaler/Layout", "Scaler/table=tableObj",
+                "Scaler/table/slot0#slot", "Scaler/table/slot1#slot", "Scaler/table/slot2#slot", "Scaler/table/slot3#slot",
+                "Scaler/table/playerButton#slot", "Scaler/table/playerLeftHandButton#slot", "Scaler/table/playerRightHandButton#slot",
+                "Scaler/table/playerEquipHandButton#slot", "Scaler/table/discard#slot", "Scaler/table/deckButton", "Scaler/table/dealAnchorObj",
+                "Scaler/table/playerCard:playerCardController", "Scaler/UI/btnPause:batController=pauseBtnObj",
+                "Scaler/table/deckBg", "Scaler/table/deckAnim:tk2dSpriteAnimator", "Scaler/table/maskAnim",
+                "Keeper:keeperController,MovieClipBehaviour=keeper", "floatingCards:floatingCardController",
+                "alchiFlameLeft", "alchiFlameRight", "alchiFlameParticles",
+            },
+            ["ShopScene"] = new[] { "ShopController:shopController,ScreenRaycaster", "TOP", "BOTTOM", "closeButton#button", "listMover", "unlockArea" },
+            ["QuestScene"] = new[] { "QuestController:questController,ScreenRaycaster", "TOP", "BOTTOM", "Dealer" },
+            ["TrophyScene"] = new[] { "GameCenterController:gameCenterController,ScreenRaycaster", "TOP", "BOTTOM", "Scaler/Layout", "Scaler/Layout/Content" },
+            ["BuilderSelectionScene"] = new[]
+            {
+                "DungeonSelectionController:DungeonSelectionController", "DraftController:draftController",
+                "Lurchi:moveLurchi", "TavernBg:moveTavern",
+            },
+            ["BuilderBuilderScene"] = new[] { "BuilderController:builderController,ScreenRaycaster", "shieldCardsUI" },
+            ["ConstructedScene"] = new[]
+            {
+                "ConstructedController:constructedController,ScreenRaycaster", "Scaler/Layout", "Scaler/Layout/ScrollableArea_Horizontal:tk2dUIScrollableArea",
+                "Scaler/Layout/ScrollableArea_Horizontal/Content", "Scaler/Layout/slot#slot",
+            },
+        };
+
+        /// <summary>Prefabs by their Resources or pool name: "[#tag][:component,...]".</summary>
+        static readonly Dictionary<string, string> prefabs = new Dictionary<string, string>
+        {
+            ["settingsMenu"] = ":{settings}",
+            ["androidUnlockMenu"] = ":androidUnlockMenuController",
+            ["androidUnlockInfoMenu"] = ":androidUnlockInfoMenuController",
+            ["dailyHighscoreMenu"] = ":dailyHighscoreController",
+            ["dailyResultsMenu"] = ":DailyResultsController",
+            ["pauseMenu"] = ":pauseController",
+            ["resultMenu"] = ":resultController",
+            ["customResultMenu"] = ":customResultController",
+            ["dailyResultMenu"] = ":dailyResultController",
+            ["playtestMenu"] = ":playtestMenuController",
+            ["questBox"] = ":questBoxController",
+            ["playerCard"] = ":playerCardController",
+            ["card"] = "#card:cardData",
+            ["constructedCard"] = "#card:cardData",
+            ["floater"] = "#floater:removeFloater",
+            ["cardHighlight"] = "#highlight", ["slotHighlight"] = "#highlight", ["shopHighlight"] = "#highlight", ["banderoleHighlight"] = "#highlight",
+            ["coinParticleMove"] = ":coinParticleController",
+            ["heartParticleMove"] = ":heartParticleController",
+            ["collectionItem"] = ":collectionItemController",
+            ["selectionItem"] = ":selectionItemController",
+            ["draftItem"] = ":draftItemController",
+            ["builderCardItem"] = ":builderCardItemController",
+            ["builderTutorialBubble"] = ":tutorialBubbleController",
+            ["TrophyListItem"] = "#listItem:trophyListItemControllerAndroid",
+            ["TrophyListItemFriends"] = "#listItem:trophyListItemControllerAndroid",
+            ["TrophyListItemStreak"] = "#listItem:{streakItem}",
+            ["trophyGlass"] = "#glass",
+        };
+
+        static Dictionary<string, string> variants;
+        /// <summary>Scene objects that an inspector field of another name points at ("path=field").</summary>
+        static readonly Dictionary<string, GameObject> aliases = new Dictionary<string, GameObject>();
+
+        /// <summary>Fills the engine's scene and prefab tables; the platform picks the variants of a screen.</summary>
+        public static void Register(string platform)
+        {
+            variants = new Dictionary<string, string>
+            {
+                ["{settings}"] = platform == "ios" ? "settingsController" : platform == "amazon" ? "settingsControllerAmazon" : "settingsControllerAndroid",
+                ["{streakItem}"] = platform == "ios" ? "trophyListItemStreakController" : "trophyListItemStreakControllerAndroid",
+            };
+            SceneManager.sceneBuilders.Clear();
+            Resources.prefabBuilders.Clear();
+            foreach (var scene in scenes)
+                SceneManager.sceneBuilders[scene.Key] = () => Build(persistent.Where(e => GameObject.Find(Split(e).Item1) == null).Concat(camera).Concat(scene.Value));
+            foreach (var prefab in prefabs)
+                Resources.prefabBuilders[prefab.Key] = go => Wire(Fill(go, prefab.Value), go.transform);
+            if (platform == "amazon")
+            {
+                ObscuredPrefs.SetBool("isAmazon", true);
+                ObscuredPrefs.Save();
+            }
+        }
+
+        static void Build(IEnumerable<string> entries)
+        {
+            var roots = new Dictionary<string, GameObject>();
+            var components = new List<Component>();
+            foreach (string entry in entries)
+            {
+                var spec = Split(entry);
+                string[] path = spec.Item1.Split('/');
+                if (!roots.TryGetValue(path[0], out GameObject root)) roots[path[0]] = root = GameObject.Placeholder(path[0]);
+                GameObject go = path.Length == 1 ? root : root.transform.Find(string.Join("/", path.Skip(1))).gameObject;
+                components.AddRange(Fill(go, spec.Item2));
+            }
+            foreach (Component component in components) Wire(new[] { component }, null);
+        }
+
+        static Tuple<string, string> Split(string entry)
+        {
+            int at = entry.IndexOfAny(new[] { '#', ':', '=' });
+            return at < 0 ? Tuple.Create(entry, "") : Tuple.Create(entry.Substring(0, at), entry.Substring(at));
+        }
+
+        /// <summary>Sets the tag and adds the components of a "#tag:component,..." spec.</summary>
+        static List<Component> Fill(GameObject go, string spec)
+        {
+            string[] fields = spec.Split('=');
+            foreach (string field in fields.Skip(1).SelectMany(f => f.Split(','))) aliases[field] = go;
+            string[] parts = fields[0].Split(':');
+            if (parts[0].StartsWith("#")) go.tag = parts[0].Substring(1);
+            return parts.Length < 2 ? new List<Component>() : parts[1].Split(',')
+                .Select(name => go.AddComponent(TypeOf(variants.TryGetValue(name, out string variant) ? variant : name))).ToList();
+        }
+
+        static Type TypeOf(string name)
+        {
+            return new[] { typeof(startController).Assembly, typeof(GameObject).Assembly }.SelectMany(a => a.GetTypes()).First(t => t.Name == name);
+        }
+
+        /// <summary>Points each empty public field of the game's components at the object of its name.</summary>
+        static void Wire(IEnumerable<Component> components, Transform prefab)
+        {
+            foreach (Component component in components.Where(c => c.GetType().Assembly == typeof(startController).Assembly))
+                foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    object value = field.GetValue(component);
+                    if (value is UnityEngine.Object o ? o : value != null && !(value is Array array && array.Length == 0)) continue;
+                    if (field.FieldType == typeof(GameObject[]))
+                        field.SetValue(component, Enumerable.Range(0, 5).Select(i => Named(component, field.Name + i, prefab)).ToArray());
+                    else if (field.FieldType == typeof(GameObject))
+                        field.SetValue(component, Named(component, field.Name, prefab));
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType))
+                    {
+                        GameObject go = Named(component, field.Name, prefab);
+                        field.SetValue(component, go.GetComponents<Component>().FirstOrDefault(field.FieldType.IsInstanceOfType) ?? go.AddComponent(field.FieldType));
+                    }
+                }
+        }
+
+        static GameObject Named(Component component, string name, Transform prefab)
+        {
+            GameObject found = prefab != null ? null : aliases.TryGetValue(name, out GameObject alias) && alias ? alias
+                : EngineLoop.Objects.FirstOrDefault(go => go.name == name);
+            return found ?? component.transform.Find(name).gameObject;
+        }
+    }
+}

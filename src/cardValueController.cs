@@ -1,0 +1,64 @@
+using UnityEngine;
+using TMPro;
+
+// a card of the dungeon builder whose value is picked with plus and minus: the player's health (playerCard)
+// and the value of the next monster, sword, shield, potion or coin card added
+public class cardValueController : MonoBehaviour
+{
+	public int cardValue = 1;
+	public int minValue = 1;
+	public int maxValue = 10;
+
+	builderController builder;
+
+	void Awake()
+	{
+		builder = GameObject.Find("BuilderController").GetComponent<builderController>();
+
+		transform.Find("plusButton").GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
+		transform.Find("plusButton").GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "Raise";
+		transform.Find("minusButton").GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
+		transform.Find("minusButton").GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "Lower";
+
+		DisplayValue();
+	}
+
+	void Raise()
+	{
+		if (cardValue < maxValue)
+		{
+			cardValue++;
+			UpdateValue();
+		}
+	}
+
+	void Lower()
+	{
+		if (cardValue > minValue)
+		{
+			cardValue--;
+			UpdateValue();
+		}
+	}
+
+	void UpdateValue()
+	{
+		DisplayValue();
+		if (gameObject == builder.playerCard)
+		{
+			builder.UpdatePlayer();
+		}
+	}
+
+	// the value was set from outside (a loaded draft, or the start value): show it and give it to the builder
+	public void UpdateValueLoad()
+	{
+		DisplayValue();
+		builder.UpdatePlayerLoad();
+	}
+
+	void DisplayValue()
+	{
+		transform.Find("valueText").GetComponent<TMP_Text>().text = cardValue.ToString();
+	}
+}
