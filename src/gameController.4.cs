@@ -1,7 +1,20 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
+using PathologicalGames;
 
 public partial class gameController : MonoBehaviour {
+
+        Vector3 offSet;
+        float playCardOrgPosX;
+        float playCardOrgPosY;
+
+        // the special cards played on the player (their coroutines go to playerButton); the others are played on a card
+        static readonly List<string> playerSpecialCards = new List<string> { "vanish", "swipe", "bash", "reflect", "revive", "frenzy", "deadlyShot", "shield", "suicide", "headhunt", "resurrect", "doom", "stab", "heist", "chaos", "faith", "champion", "steal", "bleed" };
+        // the card specials whose coroutines also take a card in a hand or the backpack
+        static readonly List<string> handSpecialCards = new List<string> { "buff", "midas", "morph", "poisen", "potionMorph", "trade" };
 
         #region Tap Event
 
@@ -36,6 +49,136 @@ public partial class gameController : MonoBehaviour {
 				}
 		}
 
+		private void OnDrag(DragGesture gesture)
+		{
+			if (canTap)
+			{
+				if (gesture.Phase == ContinuousGesturePhase.Started)
+				{
+					GameObject card = gesture.Selection;
+					bool allowed = ObscuredPrefs.GetString("gameMode") != "tutorial" || card == cardAllowedToDrag || cardsAllowedToDrag.Contains(card);
+
+					if (card && card.tag == "card" && allowed && card.GetComponent<BoxCollider>().enabled && (System.Array.IndexOf(playCards, card) >= 0 || card == leftHand || card == rightHand || card == equip))
+					{
+						cardTapedOn = card;
+						cardTapedOn.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
+						cardTapedOn.GetComponent<cardData>().EnableShadow();
+						AudioController.Play("cardPickup1");
+
+						offSet = cardTapedOn.transform.position - GameObject.Find("tk2dCamera").GetComponent<Camera>().ScreenToWorldPoint(gesture.Position);
+						playCardOrgPosX = cardTapedOn.transform.localPosition.x;
+						playCardOrgPosY = cardTapedOn.transform.localPosition.y;
+
+						if ((card == leftHand || card == rightHand) && (card.GetComponent<cardData>().specialCard || card.GetComponent<cardData>().cardType == "poisened"))
+						{
+							activeMagicHand = card;
+						}
+					}
+				}
+				else if (gesture.Phase == ContinuousGesturePhase.Updated && cardTapedOn)
+				{
+					Vector3 mousePos = GameObject.Find("tk2dCamera").GetComponent<Camera>().ScreenToWorldPoint(gesture.Position) + offSet;
+					cardTapedOn.transform.position = Vector3.Lerp(cardTapedOn.transform.position, new Vector3(mousePos.x, mousePos.y, cardTapedOn.transform.position.z), 17 * Time.deltaTime);
+
+					GameObject slot = gesture.Selection;
+					if (slot != cardTapedOn && slot != currentHighlightSlot)
+					{
+						if (currentHighlightSlot)
+						{
+							DisableHighlight();
+						}
+						if (slot && (slot.tag == "slot" || slot.tag == "card"))
+						{
+							DisplayCardHighlightAt(slot);
+						}
+					}
+				}
+				else if (gesture.Phase == ContinuousGesturePhase.Ended && cardTapedOn)
+				{
+					if (currentHighlightSlot)
+					{
+						DisableHighlight();
+					}
+					AudioController.Play("cardDrop");
+					cardTapedOn.GetComponent<cardData>().DisableShadow();
+
+					GameObject card = cardTapedOn;
+					cardData data = card.GetComponent<cardData>();
+					cardTapedOn = null;
+					canTap = false;
+
+					GameObject dropTarget = gesture.Selection;
+					if (dropTarget && dropTarget.GetComponent<BoxCollider>() && !dropTarget.GetComponent<BoxCollider>().enabled)
+					{
+						dropTarget = null;
+					}
+					bool onPlayer = dropTarget && (dropTarget == playerButton || dropTarget == playerCard);
+					bool onTable = dropTarget && dropTarget != card && dropTarget.tag == "card" && System.Array.IndexOf(playCards, dropTarget) >= 0;
+					bool onHand = dropTarget && dropTarget != card && (dropTarget == leftHand || dropTarget == rightHand || dropTarget == equip);
+
+					if (activeMagicHand)
+					{
+						if (playerSpecialCards.Contains(data.cardType) ? onPlayer : onTable || (onHand && handSpecialCards.Contains(data.cardType)))
+						{
+							selectedPlayCard = onPlayer ? null : dropTarget;
+							abilityCardUsed = true;
+							StartCoroutine((IEnumerator)GetType().GetMethod("Co" + data.cardType, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase).Invoke(this, null));
+						}
+						else
+						{
+							DeselectMagicCard();
+							canTap = true;
+						}
+					}
+					else if (card == leftHand || card == rightHand)
+					{
+						if (onTable && dropTarget.GetComponent<cardData>().cardType == "M" && (data.cardType == "S" || data.cardType == "tamed" || (data.cardType == "C" && data.isBashed)))
+						{
+							StartCoroutine(MoveSwordOnMonster(dropTarget, card, dropTarget.transform.localPosition.x, dropTarget.transform.localPosition.y));
+						}
+						else
+						{
+							canTap = true;
+						}
+					}
+					else
+					{
+						selectedPlayCard = card;
+						if (dropTarget && (dropTarget == playerLeftHandButton || dropTarget == leftHand))
+						{
+							StartCoroutine(CoCheckPlayerHand(dropTarget, "left"));
+						}
+						else if (dropTarget && (dropTarget == playerRightHandButton || dropTarget == rightHand))
+						{
+							StartCoroutine(CoCheckPlayerHand(dropTarget, "right"));
+						}
+						else if (dropTarget && (dropTarget == playerEquipHandButton || dropTarget == equip))
+						{
+							StartCoroutine(CoCheckEquip());
+						}
+						else if (dropTarget && (dropTarget == discard || dropTarget == shopboxObj) && data.cardType != "M")
+						{
+							StartCoroutine(CoCheckDiscard());
+						}
+						else if (onPlayer && data.cardType == "M")
+						{
+							StartCoroutine(CoCheckPlayer());
+						}
+						else
+						{
+							canTap = true;
+						}
+					}
+
+					// the drop was refused when nothing took the card: it goes back to its place
+					if (canTap)
+					{
+						StartCoroutine(MoveCardToOrgPosition(card, playCardOrgPosX, playCardOrgPosY));
+					}
+				}
+			}
+		}
+
 		private void OnFingerDown(FingerDownEvent e)
 		{
 			if (e.Selection && e.Selection.gameObject.tag == "card" && e.Selection.gameObject.GetComponent<cardData>().specialCard)
@@ -43,4 +186,66 @@ public partial class gameController : MonoBehaviour {
 		}
 
         #endregion
+
+		// a monster dropped on the player: the player takes its value, as the damage a shield lets through in CoCheckPlayerHand
+		IEnumerator CoCheckPlayer()
+		{
+			canSkip = false;
+			UpdateDeckDisplay();
+			int damage = selectedPlayCard.GetComponent<cardData>().amount;
+			selectedPlayCard.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
+			iTween.MoveTo(selectedPlayCard, iTween.Hash("x", playerButton.transform.localPosition.x, "y", playerButton.transform.localPosition.y - 100, "islocal", true, "easeType", "easeOutQuad", "time", 0.2f));
+			yield return new WaitForSeconds(0.2f);
+			selectedPlayCard.GetComponent<cardData>().FadeOut(false);
+			AddCardToRemovedCards(selectedPlayCard);
+			yield return new WaitForSeconds(0.3f);
+
+			playerCard.GetComponent<playerCardController>().CheckPlayerHp(health, health - damage);
+			health -= damage;
+			if (health < 0)
+			{
+				health = 0;
+			}
+			if (resetDamageTaken)
+			{
+				damageTakenThisTurn = damage;
+				resetDamageTaken = false;
+			}
+			else
+			{
+				damageTakenThisTurn += damage;
+			}
+			StartCoroutine(Shake(8f, 0.3f));
+			CreateFloaterAtCard(playerCard, "-" + damage);
+			StartCoroutine(CreateAttackParticleAt(playerButton));
+			AudioController.Play(playerCard.GetComponent<playerCardController>().isAndroid ? "androidHit" : "playerHit");
+			iTween.PunchScale(playerCard, iTween.Hash("x", -0.4f, "y", -0.4f, "z", -0.4f, "time", 1));
+			UpdateMainDisplay();
+
+			PlayCardsRemove(selectedPlayCard);
+			PoolManager.Pools["Pool"].Despawn(selectedPlayCard.transform);
+			selectedPlayCard = null;
+
+			if (health <= 0 && reviveActive > 0)
+			{
+				CreateFloaterAtCard(playerCard, "Revived");
+				health = 1;
+				playerCard.GetComponent<playerCardController>().CheckPlayerHp(1, 1);
+				reviveActive--;
+				if (reviveActive == 0)
+				{
+					RemoveStatusIcon("revive");
+				}
+				UpdateMainDisplay();
+				yield return new WaitForSeconds(0.3f);
+			}
+			if (health <= 0)
+			{
+				StartCoroutine(CoPlayerDeath());
+			}
+			else
+			{
+				StartCoroutine(CoCheckIfRoomIsComplete());
+			}
+		}
 }

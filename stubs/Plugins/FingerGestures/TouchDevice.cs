@@ -74,7 +74,7 @@ public static class TouchDevice
         Move(area, start, new Vector2(start.x + screenMove.x, start.y + screenMove.y), area);
     }
 
-    // Finger down, drag Started and Updated with the dragged object, then finger up and drag Ended with the drop target.
+    // Finger down, drag Started and Updated with the dragged object (the last update over the drop target), then finger up and drag Ended with the drop target.
     static void Move(GameObject dragged, Vector2 start, Vector2 end, GameObject dropTarget)
     {
         FingerDown(dragged);
@@ -90,6 +90,7 @@ public static class TouchDevice
             gesture.DeltaMove = new Vector2(position.x - gesture.Position.x, position.y - gesture.Position.y);
             gesture.TotalMove = new Vector2(position.x - start.x, position.y - start.y);
             gesture.Position = position;
+            if (i == dragUpdates && dropTarget) gesture.Selection = dropTarget;
             Send("OnDrag", gesture);
             EngineLoop.Step();
         }
