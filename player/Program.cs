@@ -11,7 +11,7 @@ namespace CardCrawl.Player
 {
     public static class Program
     {
-        const string usage = "commands: tap NAME | drag NAME TARGET | hold NAME | wait SECONDS | show | quit";
+        const string usage = "commands: tap NAME | drag NAME TARGET | hold NAME | type NAME TEXT | wait SECONDS | show | quit";
 
         public static int Main(string[] args)
         {
@@ -58,6 +58,10 @@ namespace CardCrawl.Player
                     break;
                 case "hold" when words.Count == 2:
                     TouchDevice.LongPress(Display.Find(words[1]));
+                    break;
+                case "type" when words.Count == 3:
+                    Display.Find(words[1]).GetComponent<tk2dUITextInput>().Text = words[2];
+                    EngineLoop.Step();
                     break;
                 case "wait" when words.Count == 2 && float.TryParse(words[1], out float seconds):
                     EngineLoop.Run(seconds);

@@ -1,6 +1,7 @@
 // The scene table and the prefab table: what Unity's scenes and prefabs hold that the code looks up.
-// Each entry is "path[#tag][:component,component]"; every object is a placeholder (blank content).
-// An inspector field left empty gets the object of its name, or a blank child of that name.
+// Each entry is "path[#tag][:component,component][=field][@Root.Method]"; every object is a placeholder (blank content).
+// "@Root.Method" is a tk2dUIItem's click message set in the inspector: the tap calls Method on the scene root Root.
+// An inspector field left empty gets the object of its name, or a blank child of that name. A path ending in "!" starts inactive.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,11 +36,11 @@ namespace CardCrawl.Player
             },
             ["GameScene"] = new[]
             {
-                "GameController:gameController,DragRecognizer", "Scaler/Layout", "Scaler/table=tableObj",
+                "GameController:gameController,DragRecognizer", "Scaler=scalerObj", "Scaler/Layout", "Scaler/table=tableObj",
                 "Scaler/table/slot0#slot", "Scaler/table/slot1#slot", "Scaler/table/slot2#slot", "Scaler/table/slot3#slot",
                 "Scaler/table/playerButton#slot", "Scaler/table/playerLeftHandButton#slot", "Scaler/table/playerRightHandButton#slot",
                 "Scaler/table/playerEquipHandButton#slot", "Scaler/table/discard#slot", "Scaler/table/deckButton", "Scaler/table/dealAnchorObj",
-                "Scaler/table/playerCard:playerCardController", "Scaler/UI/btnPause:batController=pauseBtnObj",
+                "Scaler/table/playerCard:playerCardController", "Scaler/UI/btnPause:batController=pauseBtnObj@GameController.Pause",
                 "Scaler/table/deckBg", "Scaler/table/deckAnim:tk2dSpriteAnimator", "Scaler/table/maskAnim",
                 "Keeper:keeperController,MovieClipBehaviour=keeper", "floatingCards:floatingCardController",
                 "alchiFlameLeft", "alchiFlameRight", "alchiFlameParticles",
@@ -50,9 +51,15 @@ namespace CardCrawl.Player
             ["BuilderSelectionScene"] = new[]
             {
                 "DungeonSelectionController:DungeonSelectionController", "DraftController:draftController",
-                "Lurchi:moveLurchi", "TavernBg:moveTavern",
+                "Lurchi:moveLurchi", "TavernBg:moveTavern", "Scaler/UI/DraftUI!", "Scaler/UI/DraftUI/draftUI", "Scaler/UI/closeBtnDraft!",
             },
-            ["BuilderBuilderScene"] = new[] { "BuilderController:builderController,ScreenRaycaster", "shieldCardsUI" },
+            ["BuilderBuilderScene"] = new[]
+            {
+                "BuilderController:builderController,ScreenRaycaster", "shieldCardsUI", "BuilderController/playerCard:cardValueController",
+                "BuilderController/monsterCard:cardValueController", "BuilderController/swordCard:cardValueController",
+                "BuilderController/shieldCard:cardValueController", "BuilderController/potionCard:cardValueController",
+                "BuilderController/coinCard:cardValueController",
+            },
             ["ConstructedScene"] = new[]
             {
                 "ConstructedController:constructedController,ScreenRaycaster", "Scaler/Layout", "Scaler/Layout/ScrollableArea_Horizontal:tk2dUIScrollableArea",
@@ -60,18 +67,18 @@ namespace CardCrawl.Player
             },
         };
 
-        /// <summary>Prefabs by their Resources or pool name: "[#tag][:component,...]".</summary>
+        /// <summary>Prefabs by their Resources or pool name: "[#tag][:component,...][/child...]", children being the ones the code finds by name.</summary>
         static readonly Dictionary<string, string> prefabs = new Dictionary<string, string>
         {
             ["settingsMenu"] = ":{settings}",
             ["androidUnlockMenu"] = ":androidUnlockMenuController",
             ["androidUnlockInfoMenu"] = ":androidUnlockInfoMenuController",
-            ["dailyHighscoreMenu"] = ":dailyHighscoreController",
+            ["dailyHighscoreMenu"] = ":dailyHighscoreController/daily_ScrollableArea_Vertical",
             ["dailyResultsMenu"] = ":DailyResultsController",
             ["pauseMenu"] = ":pauseController",
             ["resultMenu"] = ":resultController",
             ["customResultMenu"] = ":customResultController",
-            ["dailyResultMenu"] = ":dailyResultController",
+            ["dailyResultMenu"] = ":dailyResultController/ScrollableArea_Vertical",
             ["playtestMenu"] = ":playtestMenuController",
             ["questBox"] = ":questBoxController",
             ["playerCard"] = ":playerCardController",
@@ -109,7 +116,12 @@ namespace CardCrawl.Player
             foreach (var scene in scenes)
                 SceneManager.sceneBuilders[scene.Key] = () => Build(persistent.Where(e => GameObject.Find(Split(e).Item1) == null).Concat(camera).Concat(scene.Value));
             foreach (var prefab in prefabs)
-                Resources.prefabBuilders[prefab.Key] = go => Wire(Fill(go, prefab.Value), go.transform);
+                Resources.prefabBuilders[prefab.Key] = go =>
+                {
+                    string[] parts = prefab.Value.Split('/');
+                    foreach (string child in parts.Skip(1)) go.transform.Find(child);
+                    Wire(Fill(go, parts[0]), go.transform);
+                };
             if (platform == "amazon")
             {
                 ObscuredPrefs.SetBool("isAmazon", true);
@@ -121,20 +133,29 @@ namespace CardCrawl.Player
         {
             var roots = new Dictionary<string, GameObject>();
             var components = new List<Component>();
+            var clicks = new List<Tuple<GameObject, string[]>>();
             foreach (string entry in entries)
             {
                 var spec = Split(entry);
-                string[] path = spec.Item1.Split('/');
+                string[] path = spec.Item1.TrimEnd('!').Split('/');
                 if (!roots.TryGetValue(path[0], out GameObject root)) roots[path[0]] = root = GameObject.Placeholder(path[0]);
                 GameObject go = path.Length == 1 ? root : root.transform.Find(string.Join("/", path.Skip(1))).gameObject;
-                components.AddRange(Fill(go, spec.Item2));
+                if (spec.Item1.EndsWith("!")) go.SetActive(false);
+                string[] click = spec.Item2.Split('@');
+                if (click.Length > 1) clicks.Add(Tuple.Create(go, click[1].Split('.')));
+                components.AddRange(Fill(go, click[0]));
             }
             foreach (Component component in components) Wire(new[] { component }, null);
+            foreach (var click in clicks)
+            {
+                click.Item1.GetComponent<tk2dUIItem>().sendMessageTarget = roots[click.Item2[0]];
+                click.Item1.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = click.Item2[1];
+            }
         }
 
         static Tuple<string, string> Split(string entry)
         {
-            int at = entry.IndexOfAny(new[] { '#', ':', '=' });
+            int at = entry.IndexOfAny(new[] { '#', ':', '=', '@' });
             return at < 0 ? Tuple.Create(entry, "") : Tuple.Create(entry.Substring(0, at), entry.Substring(at));
         }
 

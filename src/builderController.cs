@@ -885,6 +885,8 @@ public class builderController : MonoBehaviour
 		GameObject.Find("MusicTrader").GetComponent<sharedAudio>().FadeOut();
 
 		ObscuredPrefs.SetString("gameMode", "playtest");
+		ObscuredPrefs.SetString("dungeonCards", GetCardsFromList(monsterCardList) + "-" + GetCardsFromList(swordCardList) + "-" + GetCardsFromList(shieldCardList) + "-" + GetCardsFromList(potionCardList) + "-" + GetCardsFromList(coinCardList));
+		ObscuredPrefs.SetString("dungeonPlayer", health.ToString());
 		ObscuredPrefs.Save();
 		StartCoroutine(CoLoadLevel("ConstructedScene"));
 	}

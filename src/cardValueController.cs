@@ -6,8 +6,8 @@ using TMPro;
 public class cardValueController : MonoBehaviour
 {
 	public int cardValue = 1;
-	public int minValue = 1;
-	public int maxValue = 10;
+	int minValue = 1;
+	int maxValue = 10;
 
 	builderController builder;
 

@@ -57,6 +57,11 @@ public partial class gameController : MonoBehaviour
         else if (gameMode == "tutorial")
         {
             deck = new List<string>(tutorialDeck);
+            // the deck, its skip price and the banderole come in at tutorial step 23, which shows them again
+            textDeck.SetActive(false);
+            knifeIcon.SetActive(false);
+            deckBg.SetActive(false);
+            maskAnim.SetActive(false);
             UpdateMainDisplay();
             StartCoroutine(CoStartTutorial());
         }
@@ -66,6 +71,8 @@ public partial class gameController : MonoBehaviour
         }
         else if (gameMode == "custom" || gameMode == "playtest")
         {
+            // the five picked in the ConstructedScene, as ShuffleDeck keeps them for constructed: the result and the saved game read them
+            specialCardsList = ObscuredPrefs.GetString("specialCardsSelected").Split(',').Select(int.Parse).OrderBy(id => id).ToList();
             CreateCustomDeck();
         }
         else if (gameMode == "daily")

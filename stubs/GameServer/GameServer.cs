@@ -107,8 +107,8 @@ public static class GameServer
 			}
 		case "/CardCrawl/dungeons/search.php": {
 				string id = arg("dungeonID").Trim();
-				var found = dungeons.Where(d => d.ID == id).ToList();
-				Send(ctx, found.Count == 0 ? "error" : DungeonsJson(found));
+				// No such ID is an empty list (the game says "search.error"); "error" would read as a failed connection ("search.fail").
+				Send(ctx, DungeonsJson(dungeons.Where(d => d.ID == id).ToList()));
 				break;
 			}
 		case "/time":

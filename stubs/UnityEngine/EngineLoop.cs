@@ -33,6 +33,7 @@ namespace UnityEngine
             errors.Clear();
             Time.time = 0;
             SceneManager.Reset();
+            Resources.Reset();
         }
 
         /// <summary>Runs frames until the given simulated seconds have passed.</summary>

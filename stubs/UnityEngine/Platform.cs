@@ -120,6 +120,8 @@ namespace UnityEngine
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+
+        internal static void Reset() { loaded.Clear(); }
     }
 
     /// <summary>A GET that completes in its constructor, so a coroutine that yields it resumes on the next frame.</summary>

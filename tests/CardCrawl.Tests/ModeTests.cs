@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using System.Linq;
+using CardCrawl.Player;
+using CodeStage.AntiCheat.ObscuredTypes;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace CardCrawl.Tests
+{
+    /// <summary>The device on the start screen, played with the player's commands.</summary>
+    public abstract class Tavern : Device
+    {
+        protected Tavern()
+        {
+            SceneTable.Register("android");
+            SceneManager.LoadScene("StartScene");
+            EngineLoop.Run(1);
+        }
+
+        protected static void Do(params string[] lines)
+        {
+            foreach (string line in lines) Program.Execute(line.Split(' '));
+        }
+
+        protected static string Text(string name) { return Display.Find(name).GetComponent<TMP_Text>().text; }
+
+        protected static gameController Game { get { return GameObject.Find("GameController").GetComponent<gameController>(); } }
+
+        /// <summary>The cards on the table as deck codes.</summary>
+        protected static List<string> Table()
+        {
+            return GameObject.FindGameObjectsWithTag("card").Where(go => go.transform.parent.name == "table")
+                .Select(go => go.GetComponent<cardData>()).Select(c => c.specialCard ? c.cardType : c.cardType + "/" + c.amount).ToList();
+        }
+
+        /// <summary>The full version, bought through the unlock menu that the screen opened.</summary>
+        protected static void Buy()
+        {
+            AndroidInAppPurchaseManager.TestSetPurchased(androidStoreManager.UNLOCK);
+            Do("wait 1", "tap unlockButton", "wait 1");
+        }
+    }
+
+    public class ModeTests : Tavern
+    {
+        [Fact]
+        public void NormalRunIsDealtFromTheFullDeck()
+        {
+            Do("tap btnPlay", "wait 10");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal("50", Text("textMainDisplay"));
+            Assert.Equal("13/13", Text("textPlayerHp"));
+        }
+
+        [Fact]
+        public void DelveRunShowsItsDepthAndAddsMonsters()
+        {
+            ObscuredPrefs.SetInt("delveScore", 4);
+            Do("tap btnDelve", "wait 10");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal("4", Text("textDelve"));
+            Assert.Equal("52", Text("textMainDisplay"));
+        }
+
+        [Fact]
+        public void ConstructedRunHoldsThePickedCards()
+        {
+            Do("tap btnConstructed");
+            Buy();
+            Do("tap playButton", "wait 10");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Game.specialCardsList);
+        }
+
+        [Fact]
+        public void TutorialDealsItsCardsAfterTheBubbles()
+        {
+            Do("tap btnSettings", "wait 1", "tap btnTutorial", "wait 3");
+            for (int i = 0; i < 10 && Table().Count < 4; i++) Do("tap deckButton", "wait 3");
+            Assert.Equal(new[] { "S/5", "C/5", "M/2", "H/3" }, Table());
+            Assert.Throws<System.ArgumentException>(() => Display.Find("textDeck"));
+        }
+
+        [Fact]
+        public void CustomRunDealsTheDungeonWithItsHealth()
+        {
+            ObscuredPrefs.SetString("gameMode", "custom");
+            ObscuredPrefs.SetString("dungeonCards", "M/9,M/9,M/9,M/9,M/9,M/9-S/2,S/2,S/2-empty-H/4,H/4-D/7,D/7");
+            ObscuredPrefs.SetString("dungeonPlayer", "21");
+            SceneManager.LoadScene("ConstructedScene");
+            Buy();
+            Do("tap playButton", "wait 10");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal("21/21", Text("textPlayerHp"));
+            Assert.Equal(14, Game.deck.Count);
+        }
+
+        [Fact]
+        public void PlaytestRunDealsTheBuildersDungeon()
+        {
+            ObscuredPrefs.SetBool("hasDoneBuilderTutorial", true);
+            Do("tap btnBuilder", "wait 3");
+            Buy();
+            Do("tap builderButton", "wait 1", "tap draftButton", "wait 3", "tap BuilderController/playerCard/plusButton");
+            for (int i = 0; i < 25; i++) Do(i < 15 ? "tap addMonsterButton" : "tap addCoinButton");
+            Do("tap builderButton", "wait 2", "tap playButton", "wait 10");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal("2/2", Text("textPlayerHp"));
+            Assert.Equal(26, Game.deck.Count);
+        }
+
+        [Fact]
+        public void DailyRunDealsTheServersDeckInOrder()
+        {
+            ObscuredPrefs.SetString("gameMode", "daily");
+            ObscuredPrefs.SetString("dailyDeck", "M/7,C/5,sap,D/4,S/6,H/3,M/2");
+            SceneManager.LoadScene("GameScene");
+            EngineLoop.Run(10);
+            Assert.Equal(new[] { "M/7", "C/5", "sap", "D/4" }, Table());
+            Assert.Equal(new[] { 0 }, Game.specialCardsList);
+        }
+
+        [Fact]
+        public void SavedRunIsResumedWithItsRoom()
+        {
+            Do("tap btnPlay", "wait 10");
+            List<string> room = Table();
+            SceneManager.LoadScene("StartScene");
+            Do("wait 1", "tap btnPlay", "wait 5");
+            Assert.Equal(room, Table());
+            Assert.Equal("50", Text("textMainDisplay"));
+        }
+
+        [Fact]
+        public void SkippingARoomCostsLifeAndPutsItsCardsUnderTheDeck()
+        {
+            Do("tap btnPlay", "wait 10");
+            List<string> room = Table();
+            Do("tap deckButton", "wait 6");
+            Assert.Equal("8/13", Text("textPlayerHp"));
+            Assert.Equal(4, Table().Count);
+            Assert.Equal(room, Game.deck.Skip(Game.deck.Count - 4));
+        }
+
+        [Fact]
+        public void RestartFromPauseDealsANewRun()
+        {
+            Do("tap btnPlay", "wait 10", "tap deckButton", "wait 6", "tap btnPause", "wait 1", "tap btnRestart", "wait 15");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal("13/13", Text("textPlayerHp"));
+            Assert.Equal("50", Text("textMainDisplay"));
+        }
+    }
+}
