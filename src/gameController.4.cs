@@ -175,6 +175,19 @@ public partial class gameController : MonoBehaviour {
 					{
 						StartCoroutine(MoveCardToOrgPosition(card, playCardOrgPosX, playCardOrgPosY));
 					}
+					// the tutorial goes on once the cards it asked for are played
+					else if (ObscuredPrefs.GetString("gameMode") == "tutorial")
+					{
+						cardAllowedToDrag = null;
+						cardsAllowedToDrag.Remove(card);
+						if (cardsAllowedToDrag.Count == 0)
+						{
+							RemoveTutorialBubble();
+							RemoveAllCardHighlights(true);
+							tutorialStep++;
+							StartCoroutine(NextTutorialStep());
+						}
+					}
 				}
 			}
 		}
