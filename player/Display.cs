@@ -25,6 +25,15 @@ namespace CardCrawl.Player
             return found;
         }
 
+        /// <summary>An object the finger can touch: a disabled collider does not take touches.</summary>
+        public static GameObject Touch(string name)
+        {
+            GameObject found = Find(name);
+            BoxCollider[] colliders = found.GetComponents<BoxCollider>();
+            if (colliders.Length > 0 && colliders.All(c => !c.enabled)) throw new ArgumentException("'" + name + "' does not respond to touch now");
+            return found;
+        }
+
         public static string Show()
         {
             var screen = new StringBuilder();

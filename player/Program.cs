@@ -46,18 +46,18 @@ namespace CardCrawl.Player
             switch (words[0])
             {
                 case "tap" when words.Count == 2:
-                    GameObject tapped = Display.Find(words[1]);
+                    GameObject tapped = Display.Touch(words[1]);
                     var item = tapped.GetComponent<tk2dUIItem>();
                     if (item != null && !string.IsNullOrEmpty(item.SendMessageOnClickMethodName)) item.SimulateClick();
                     else TouchDevice.Tap(tapped);
                     EngineLoop.Step();
                     break;
                 case "drag" when words.Count == 3:
-                    TouchDevice.Drag(Display.Find(words[1]), Display.Find(words[2]));
+                    TouchDevice.Drag(Display.Touch(words[1]), Display.Find(words[2]));
                     EngineLoop.Step();
                     break;
                 case "hold" when words.Count == 2:
-                    TouchDevice.LongPress(Display.Find(words[1]));
+                    TouchDevice.LongPress(Display.Touch(words[1]));
                     break;
                 case "type" when words.Count == 3:
                     Display.Find(words[1]).GetComponent<tk2dUITextInput>().Text = words[2];

@@ -147,7 +147,7 @@ namespace CardCrawl.Tests
         [Fact]
         public void RestartFromPauseDealsANewRun()
         {
-            Do("tap btnPlay", "wait 10", "tap deckButton", "wait 6", "tap btnPause", "wait 1", "tap btnRestart", "wait 15");
+            Do("tap btnPlay", "wait 10", "tap deckButton", "wait 10", "tap btnPause", "wait 1", "tap btnRestart", "wait 15");
             Assert.Equal(4, Table().Count);
             Assert.Equal("13/13", Text("textPlayerHp"));
             Assert.Equal("50", Text("textMainDisplay"));

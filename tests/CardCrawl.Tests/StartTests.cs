@@ -56,7 +56,7 @@ namespace CardCrawl.Tests
         [InlineData("btnTrophies", "tap GameCenterController/closeButton")]
         [InlineData("btnConstructed", "tap ConstructedController/closeButton")]
         [InlineData("btnBuilder", "tap closeBtnSelection")]
-        [InlineData("btnPlay", "tap btnPause;wait 2;tap btnQuit")]
+        [InlineData("btnPlay", "wait 5;tap btnPause;wait 2;tap btnQuit")]
         public void ScreenClosesBackToStartScene(string button, string close)
         {
             Open();
