@@ -9,7 +9,9 @@ public class resultController : MonoBehaviour {
 
 	public string result;
 
-	private gameController GC;
+	protected gameController GC;
+	protected float shownY = -190;
+	protected float hiddenY = 1030;
 
 	private string leaderboardIDNormal = "LEADERBOARD_ID_NORMAL";
 	private string leaderboardIDConstructed = "LEADERBOARD_ID_CONSTRUCTED";
@@ -22,31 +24,7 @@ public class resultController : MonoBehaviour {
 		string gameMode = ObscuredPrefs.GetString("gameMode");
 		int finalScore = GC.gold;
 
-		//add top text
-		transform.Find("topText").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("result.topText");
-		transform.Find("resultText").GetComponent<TMP_Text>().text = finalScore + " " + I2.Loc.ScriptLocalization.Get("game.gold");
-
-		//add used card icons
-		for(int i = 0; i < 5; i++){
-			transform.Find("cardIcon" + i).GetComponent<tk2dSprite>().SetSprite(specialCardTypes.cardTypes[GC.specialCardsList[i]]);
-		}
-
-		//add end text
-		if(result != "win"){
-			transform.Find("stateText").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("result.dailyLose") + GC.deck.Count;
-		}
-
-		//add buttons
-		GameObject button = transform.Find("button").gameObject;
-		button.transform.Find("text").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("pause.quit");
-		button.GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
-		button.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "QuitGame";
-		GameObject buttonRetry = transform.Find("buttonRetry").gameObject;
-		buttonRetry.transform.Find("text").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("pause.restart");
-		buttonRetry.GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
-		buttonRetry.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "Retry";
-
-		StartCoroutine(CoDisplay());
+		ShowResult(finalScore, GC.specialCardsList.ToArray());
 
 		//update stats
 		if(result == "win"){
@@ -97,6 +75,36 @@ public class resultController : MonoBehaviour {
 		}
 	}
 
+	//the gold, the special cards and the buttons, then the menu comes down
+	protected void ShowResult(int finalScore, int[] specialCardsUsed){
+
+		//add top text
+		transform.Find("topText").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("result.topText");
+		transform.Find("resultText").GetComponent<TMP_Text>().text = finalScore + " " + I2.Loc.ScriptLocalization.Get("game.gold");
+
+		//add used card icons
+		for(int i = 0; i < 5; i++){
+			transform.Find("cardIcon" + i).GetComponent<tk2dSprite>().SetSprite(specialCardTypes.cardTypes[specialCardsUsed[i]]);
+		}
+
+		//add end text
+		if(result != "win"){
+			transform.Find("stateText").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("result.dailyLose") + GC.deck.Count;
+		}
+
+		//add buttons
+		GameObject button = transform.Find("button").gameObject;
+		button.transform.Find("text").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("pause.quit");
+		button.GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
+		button.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "QuitGame";
+		GameObject buttonRetry = transform.Find("buttonRetry").gameObject;
+		buttonRetry.transform.Find("text").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("pause.restart");
+		buttonRetry.GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
+		buttonRetry.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "Retry";
+
+		StartCoroutine(CoDisplay());
+	}
+
 	public void QuitGame(){
 		ObscuredPrefs.SetBool("startAnimation",false);
 
@@ -121,7 +129,7 @@ public class resultController : MonoBehaviour {
 			AudioController.Play("undeadRaise");
 		}
 
-		iTween.MoveTo(gameObject, iTween.Hash("y", 1030, "islocal", true, "easeType", iTween.EaseType.easeOutQuad, "time", 0.5f));
+		iTween.MoveTo(gameObject, iTween.Hash("y", hiddenY, "islocal", true, "easeType", iTween.EaseType.easeOutQuad, "time", 0.5f));
 
 		yield return new WaitForSeconds(0.55f);
 		GC.RestartGame();
@@ -144,7 +152,7 @@ public class resultController : MonoBehaviour {
 
 		//finish up
 		AudioController.Play("menuAppear");
-		iTween.MoveTo(gameObject,iTween.Hash("y",-190,"islocal",true,"easeType","easeOutBounce","time",1f));
+		iTween.MoveTo(gameObject,iTween.Hash("y",shownY,"islocal",true,"easeType","easeOutBounce","time",1f));
 		yield return new WaitForSeconds(0.4f);
 
 		//show smokefx
