@@ -31,6 +31,10 @@ public class startController : MonoBehaviour {
 		SceneTransitionManager.Instance.StartCoroutine(SceneTransitionManager.Instance.CoStartScene());
 		GameObject.Find("Intro").GetComponent<sharedAudio>().FadeInIntro();
 		GetComponent<DailyResults>().CheckResults();
+		//sign in to Google Play, which the trophies and the result screens read
+		if (!ObscuredPrefs.GetBool("isAmazon") && !ObscuredPrefs.GetBool("hasLoggedOut")) {
+			GooglePlayConnection.Instance.Connect();
+		}
 	}
 
 	//prefs that the other screens read before anyone writes them

@@ -1,6 +1,6 @@
 // Stands in for Stan's Assets' Google Play Games services (GooglePlayConnection, GooglePlayManager and
 // their GP* templates), written for this project. The device is signed out until Connect is called
-// (by the player or a test; the game never calls it); Connect signs in at once. While signed in,
+// (by the start screen); Connect signs in at once. While signed in,
 // scores submitted for the local player are kept per leaderboard (the best per player, highest first,
 // the same list for GLOBAL and FRIENDS) and the game's achievements (its Play Console list, the ids
 // gameController checks) keep their states. Results come back synchronously, through the static
