@@ -6,14 +6,8 @@ using Xunit;
 
 namespace CardCrawl.Tests
 {
-    public class CardTests : StartedDevice
+    public class CardTests : Device
     {
-        // "M/7" for a card of type M and amount 7, the bare name for a special card
-        static string Code(cardData card)
-        {
-            return card.specialCard ? card.cardType : card.cardType + "/" + card.amount;
-        }
-
         [Fact]
         public void DealtCardsAreSetUpFromTheDeckCodes()
         {

@@ -29,7 +29,7 @@ namespace CardCrawl.Tests
         static GameObject Card(string code)
         {
             return GameObject.FindGameObjectsWithTag("card").Select(go => go.GetComponent<cardData>())
-                .FirstOrDefault(c => (c.specialCard ? c.cardType : c.cardType + "/" + c.amount) == code)?.gameObject;
+                .FirstOrDefault(c => Code(c) == code)?.gameObject;
         }
 
         /// <summary>Drags the card onto a card, an object of the table, or nothing (null).</summary>
@@ -38,8 +38,6 @@ namespace CardCrawl.Tests
             TouchDevice.Drag(Card(card), target == null ? null : Card(target) ?? Display.Find(target));
             EngineLoop.Run(4);
         }
-
-        static string Text(string name) { return Display.Find(name).GetComponent<TMP_Text>().text; }
 
         [Fact]
         public void HandsTakeCardsAndTheShieldInAHandBlocks()

@@ -14,17 +14,8 @@ namespace CardCrawl.Tests
     {
         protected Tavern()
         {
-            SceneTable.Register("android");
-            SceneManager.LoadScene("StartScene");
-            EngineLoop.Run(1);
+            Open();
         }
-
-        protected static void Do(params string[] lines)
-        {
-            foreach (string line in lines) Program.Execute(line.Split(' '));
-        }
-
-        protected static string Text(string name) { return Display.Find(name).GetComponent<TMP_Text>().text; }
 
         protected static gameController Game { get { return GameObject.Find("GameController").GetComponent<gameController>(); } }
 
@@ -32,7 +23,7 @@ namespace CardCrawl.Tests
         protected static List<string> Table()
         {
             return GameObject.FindGameObjectsWithTag("card").Where(go => go.transform.parent.name == "table")
-                .Select(go => go.GetComponent<cardData>()).Select(c => c.specialCard ? c.cardType : c.cardType + "/" + c.amount).ToList();
+                .Select(go => Code(go.GetComponent<cardData>())).ToList();
         }
 
         /// <summary>The full version, bought through the unlock menu that the screen opened.</summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CardCrawl.Tests
 {
-    public class PluginTests : StartedDevice
+    public class PluginTests : Device
     {
         // The settings menu of each platform: TMP_Text labels on android and ios, tk2dTextMesh on amazon.
         [Theory]

@@ -50,8 +50,6 @@ namespace CardCrawl.Tests
             }
         }
 
-        internal static string Text(string name) { return Display.Find(name).GetComponent<TMP_Text>().text; }
-
         static cardData[] Table() { return GameObject.FindGameObjectsWithTag("card").Where(c => c.transform.parent.name == "table").Select(c => c.GetComponent<cardData>()).ToArray(); }
 
         // another player's score for the day, as their game uploads it
@@ -148,9 +146,9 @@ namespace CardCrawl.Tests
             SceneTable.Register("android");
             SceneManager.LoadScene("StartScene");
             ServerTests.Run("tap btnDaily");
-            Assert.Equal("start.ineterror", ServerTests.Text("Scaler/dailyErrorMenu/text"));
+            Assert.Equal("start.ineterror", Text("Scaler/dailyErrorMenu/text"));
             ServerTests.Run("tap Scaler/dailyErrorMenu/button", "tap btnBuilder");
-            Assert.Equal("selection.fail", ServerTests.Text("errorText"));
+            Assert.Equal("selection.fail", Text("errorText"));
         }
     }
 }

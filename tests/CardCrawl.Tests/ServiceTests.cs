@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CardCrawl.Tests
 {
-    public class ServiceTests : StartedDevice
+    public class ServiceTests : Device
     {
         [Theory]
         [InlineData(false, "androidUnlock.error.title")]

@@ -7,25 +7,7 @@ using Xunit;
 
 namespace CardCrawl.Tests
 {
-    /// <summary>A device started as the player starts it (scene table, StartScene), driven by the player's commands.</summary>
-    public abstract class StartedDevice : Device
-    {
-        protected static void Open(string platform = "android")
-        {
-            SceneTable.Register(platform);
-            SceneManager.LoadScene("StartScene");
-            EngineLoop.Run(1);
-        }
-
-        /// <summary>Runs player commands ("tap btnShop", "wait 5") and gives the scene they end in.</summary>
-        protected static string Do(params string[] commands)
-        {
-            foreach (string command in commands) Program.Execute(command.Split(' '));
-            return SceneManager.GetActiveScene().name;
-        }
-    }
-
-    public class StartTests : StartedDevice
+    public class StartTests : Device
     {
         [Theory]
         [InlineData("btnPlay", "GameScene", "normal")]
