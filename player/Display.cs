@@ -45,6 +45,13 @@ namespace CardCrawl.Player
             return screen.ToString().TrimEnd();
         }
 
+        /// <summary>" on X" for the table's place (a room slot, a hand, the backpack) the card lies on.</summary>
+        static string Place(GameObject card)
+        {
+            GameObject place = GameObject.FindGameObjectsWithTag("slot").FirstOrDefault(slot => (slot.transform.position - card.transform.position).magnitude < 50);
+            return place == null ? "" : " on " + place.name;
+        }
+
         static string Describe(GameObject go)
         {
             var parts = new StringBuilder();
@@ -62,7 +69,7 @@ namespace CardCrawl.Player
                         parts.Append("  [" + sprite.spriteName + "]");
                         break;
                     case cardData card when !string.IsNullOrEmpty(card.cardType):
-                        parts.Append("  {card " + card.cardType + (card.specialCard ? "" : " " + card.amount) + "}");
+                        parts.Append("  {card " + card.cardType + (card.specialCard ? "" : " " + card.amount) + Place(go) + "}");
                         break;
                     case tk2dUIItem item when !string.IsNullOrEmpty(item.SendMessageOnClickMethodName):
                         parts.Append("  <tap: " + item.SendMessageOnClickMethodName + ">");

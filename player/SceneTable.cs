@@ -1,11 +1,13 @@
 // The scene table and the prefab table: what Unity's scenes and prefabs hold that the code looks up.
 // Each entry is "path[#tag][:component,component][=field][@Root.Method]"; every object is a placeholder (blank content).
 // "@Root.Method" is a tk2dUIItem's click message set in the inspector: the tap calls Method on the scene root Root.
-// An inspector field left empty gets the object of its name, or a blank child of that name. A path ending in "!" starts inactive.
+// An inspector field left empty gets the object of its name, or a blank child of that name. A path ending in "!" starts inactive;
+// one ending in "(x,y)" lies there (GameScene's table: the room's row of four above, the player's row below).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -37,9 +39,10 @@ namespace CardCrawl.Player
             ["GameScene"] = new[]
             {
                 "GameController:gameController,DragRecognizer", "Scaler=scalerObj", "Scaler/Layout", "Scaler/table=tableObj",
-                "Scaler/table/slot0#slot", "Scaler/table/slot1#slot", "Scaler/table/slot2#slot", "Scaler/table/slot3#slot",
-                "Scaler/table/playerButton#slot", "Scaler/table/playerLeftHandButton#slot", "Scaler/table/playerRightHandButton#slot",
-                "Scaler/table/playerEquipHandButton#slot", "Scaler/table/discard#slot", "Scaler/table/deckButton", "Scaler/table/dealAnchorObj",
+                "Scaler/table/slot0(-429,330)#slot", "Scaler/table/slot1(-143,330)#slot", "Scaler/table/slot2(143,330)#slot",
+                "Scaler/table/slot3(429,330)#slot", "Scaler/table/playerLeftHandButton(-429,-200)#slot", "Scaler/table/playerButton(-143,-200)#slot",
+                "Scaler/table/playerRightHandButton(143,-200)#slot", "Scaler/table/playerEquipHandButton(429,-200)#slot",
+                "Scaler/table/discard(460,-855)#slot", "Scaler/table/deckButton(-460,-855)", "Scaler/table/dealAnchorObj(-460,-855)",
                 "Scaler/table/playerCard:playerCardController", "Scaler/UI/btnPause:batController=pauseBtnObj@GameController.Pause",
                 "Scaler/table/deckBg", "Scaler/table/deckAnim:tk2dSpriteAnimator", "Scaler/table/maskAnim",
                 "Keeper:keeperController,MovieClipBehaviour=keeper", "floatingCards:floatingCardController",
@@ -137,10 +140,13 @@ namespace CardCrawl.Player
             foreach (string entry in entries)
             {
                 var spec = Split(entry);
-                string[] path = spec.Item1.TrimEnd('!').Split('/');
+                Match place = Regex.Match(spec.Item1, @"^(.*)\((-?\d+),(-?\d+)\)(!?)$");
+                string name = place.Success ? place.Groups[1].Value + place.Groups[4].Value : spec.Item1;
+                string[] path = name.TrimEnd('!').Split('/');
                 if (!roots.TryGetValue(path[0], out GameObject root)) roots[path[0]] = root = GameObject.Placeholder(path[0]);
                 GameObject go = path.Length == 1 ? root : root.transform.Find(string.Join("/", path.Skip(1))).gameObject;
-                if (spec.Item1.EndsWith("!")) go.SetActive(false);
+                if (place.Success) go.transform.localPosition = new Vector3(int.Parse(place.Groups[2].Value), int.Parse(place.Groups[3].Value), 0);
+                if (name.EndsWith("!")) go.SetActive(false);
                 string[] click = spec.Item2.Split('@');
                 if (click.Length > 1) clicks.Add(Tuple.Create(go, click[1].Split('.')));
                 components.AddRange(Fill(go, click[0]));
