@@ -86,15 +86,10 @@ namespace UnityEngine
         /// <summary>Drops what is in memory so the next read comes from the file at path.</summary>
         public static void Reload() { values = null; dirty = false; }
 
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { dirty |= Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); dirty = true; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
         public static int GetInt(string key, int defaultValue = 0) { return int.TryParse(GetString(key), out int v) ? v : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0) { return float.TryParse(GetString(key), out float v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; dirty = true; }
         public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
-        public static void SetFloat(string key, float value) { SetString(key, value.ToString("R")); }
         public static void Save() { dirty = true; Flush(); }
 
         internal static void Flush()
