@@ -9,8 +9,8 @@ public partial class gameController : MonoBehaviour
 {
     public GameObject textDelve;
 
-    // the cards the tutorial's steps ask for: a sword and a shield for the hands, a potion for the backpack, monsters to fight and block, coins to sell
-    List<string> tutorialDeck = new List<string>() { "S/5", "C/5", "M/2", "H/3", "M/4", "M/3", "D/3", "S/3", "M/5", "D/4", "C/2", "M/6", "H/4", "D/5", "M/3", "S/4" };
+    // the tutorial's cards
+    List<string> tutorialDeck = new List<string>() { "S/5", "C/2", "D/3", "H/4", "M/4", "M/5", "H/2", "M/3", "S/4", "D/2", "C/3", "S/3", "trap", "D/4", "M/6", "H/3", "D/5" };
 
     void Start()
     {
@@ -39,6 +39,10 @@ public partial class gameController : MonoBehaviour
         room = 1;
         redrawCost = 5;
         activeDealer = ObscuredPrefs.GetInt("activeDealer");
+        if (ObscuredPrefs.GetString("unlockedDealers").Split(',')[activeDealer] != "1")
+        {
+            activeDealer = 0;
+        }
 
         if (!playerCard)
         {
@@ -79,8 +83,7 @@ public partial class gameController : MonoBehaviour
         {
             // the server's deck, in deal order, as dailyDungeonController stored it
             deck = ObscuredPrefs.GetString("dailyDeck").TrimEnd('\0').Split(',').ToList();
-            dailySpecialCardsUsed = deck.Where(card => specialCardTypes.cardTypes.Contains(card)).ToList();
-            specialCardsList = dailySpecialCardsUsed.Select(card => specialCardTypes.cardTypes.IndexOf(card)).ToList();
+            specialCardsList = deck.Where(card => specialCardTypes.cardTypes.Contains(card)).Select(card => specialCardTypes.cardTypes.IndexOf(card)).ToList();
             UpdateMainDisplay();
             StartCoroutine(CoDealCards());
         }
@@ -89,6 +92,11 @@ public partial class gameController : MonoBehaviour
             ShuffleDeck();
             UpdateMainDisplay();
             StartCoroutine(CoDealCards());
+        }
+
+        if (gameMode == "daily")
+        {
+            dailySpecialCardsUsed = specialCardsList.Select(id => specialCardTypes.cardTypes[id]).ToList();
         }
     }
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using PathologicalGames;
@@ -14,7 +13,7 @@ public partial class gameController : MonoBehaviour {
         // the special cards played on the player (their coroutines go to playerButton); the others are played on a card
         static readonly List<string> playerSpecialCards = new List<string> { "vanish", "swipe", "bash", "reflect", "revive", "frenzy", "deadlyShot", "shield", "suicide", "headhunt", "resurrect", "doom", "stab", "heist", "chaos", "faith", "champion", "steal", "bleed" };
         // the card specials whose coroutines also take a card in a hand or the backpack
-        static readonly List<string> handSpecialCards = new List<string> { "buff", "midas", "morph", "poisen", "potionMorph", "trade" };
+        static readonly List<string> handSpecialCards = new List<string> { "buff", "midas", "morph", "poisen", "potionMorph", "trade", "abilityMorph" };
 
         #region Tap Event
 
@@ -58,7 +57,7 @@ public partial class gameController : MonoBehaviour {
 					GameObject card = gesture.Selection;
 					bool allowed = ObscuredPrefs.GetString("gameMode") != "tutorial" || card == cardAllowedToDrag || cardsAllowedToDrag.Contains(card);
 
-					if (card && card.tag == "card" && allowed && card.GetComponent<BoxCollider>().enabled && (System.Array.IndexOf(playCards, card) >= 0 || card == leftHand || card == rightHand || card == equip))
+					if (card && card.tag == "card" && allowed && (System.Array.IndexOf(playCards, card) >= 0 || card == leftHand || card == rightHand || card == equip))
 					{
 						cardTapedOn = card;
 						cardTapedOn.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
@@ -108,9 +107,10 @@ public partial class gameController : MonoBehaviour {
 					canTap = false;
 
 					GameObject dropTarget = gesture.Selection;
-					if (dropTarget && dropTarget.GetComponent<BoxCollider>() && !dropTarget.GetComponent<BoxCollider>().enabled)
+					// a hand's slot stands for its card
+					if (activeMagicHand && dropTarget && (dropTarget == playerLeftHandButton || dropTarget == playerRightHandButton || dropTarget == playerEquipHandButton))
 					{
-						dropTarget = null;
+						dropTarget = dropTarget == playerLeftHandButton ? leftHand : dropTarget == playerRightHandButton ? rightHand : equip;
 					}
 					bool onPlayer = dropTarget && (dropTarget == playerButton || dropTarget == playerCard);
 					bool onTable = dropTarget && dropTarget != card && dropTarget.tag == "card" && System.Array.IndexOf(playCards, dropTarget) >= 0;
@@ -122,7 +122,7 @@ public partial class gameController : MonoBehaviour {
 						{
 							selectedPlayCard = onPlayer ? null : dropTarget;
 							abilityCardUsed = true;
-							StartCoroutine((IEnumerator)GetType().GetMethod("Co" + data.cardType, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase).Invoke(this, null));
+							StartCoroutine(CoSpecialCard(data.cardType));
 						}
 						else
 						{
@@ -199,6 +199,54 @@ public partial class gameController : MonoBehaviour {
 		}
 
         #endregion
+
+		IEnumerator CoSpecialCard(string type)
+		{
+			switch (type)
+			{
+			case "sap": return CoSap();
+			case "vanish": return CoVanish();
+			case "leech": return CoLeech();
+			case "sacrifice": return CoSacrifice();
+			case "potionMorph": return CoPotionMorph();
+			case "killingBlow": return CoKillingBlow();
+			case "exchange": return CoExchange();
+			case "steal": return CoSteal();
+			case "swipe": return CoSwipe();
+			case "bash": return CoBash();
+			case "reflect": return CoReflect();
+			case "betrayal": return CoBetrayal();
+			case "revive": return CoRevive();
+			case "frenzy": return CoFrenzy();
+			case "deadlyShot": return CoDeadlyShot();
+			case "trade": return CoTrade();
+			case "swap": return CoSwap();
+			case "morph": return CoMorph();
+			case "buff": return CoBuff();
+			case "midas": return CoMidas();
+			case "abilityMorph": return CoAbilityMorph();
+			case "trap": return CoTrap();
+			case "shield": return CoShield();
+			case "bleed": return CoBleed();
+			case "suicide": return CoSuicide();
+			case "bloodpact": return CoBloodPact();
+			case "headhunt": return CoHeadhunt();
+			case "battlecry": return CoBattlecry();
+			case "resurrect": return CoResurrect();
+			case "duplicate": return CoDuplicate();
+			case "poisen": return CoPoisen();
+			case "doom": return CoDoom();
+			case "bribe": return CoBribe();
+			case "stab": return CoStab();
+			case "heist": return CoHeist();
+			case "tame": return CoTame();
+			case "feast": return CoFeast();
+			case "chaos": return CoChaos();
+			case "faith": return CoFaith();
+			case "champion": return CoChampion();
+			default: return null;
+			}
+		}
 
 		// a monster dropped on the player: the player takes its value, as the damage a shield lets through in CoCheckPlayerHand
 		IEnumerator CoCheckPlayer()

@@ -2,12 +2,12 @@ using UnityEngine;
 using System.Collections;
 using pumpkin.display;
 
-// the dealer behind the table (gameController.keeper): plays its animations and shows the deck it holds
 public class keeperController : MonoBehaviour {
 
 	MovieClip keeper;
 	public bool resetSchaum;
 	gameController GC;
+	bool shuffling;
 
 	void Awake () {
 		keeper = gameObject.GetComponent<MovieClipBehaviour>().movieClip;
@@ -19,17 +19,23 @@ public class keeperController : MonoBehaviour {
 		MovieClip clip = keeper.getChildByName<MovieClip>(anim);
 		clip.gotoAndPlay(1);
 
-		// the alchemist shuffles his floating cards
 		if (GC.activeDealer == 1 && (anim == "shuffleStart" || anim == "shuffle")) {
-			floatingCardController floatingCards = GameObject.Find("floatingCards").GetComponent<floatingCardController>();
-			floatingCards.RemoveCards();
-			floatingCards.CreateCardsDelayed();
+			StartCoroutine(CoShuffleCards());
 		}
 	}
 
-	// the cards left in the deck
+	// the deck's cards wait for the shuffle
+	IEnumerator CoShuffleCards() {
+		floatingCardController floatingCards = GameObject.Find("floatingCards").GetComponent<floatingCardController>();
+		shuffling = true;
+		floatingCards.RemoveCards();
+		yield return floatingCards.StartCoroutine("CoCreateCardsDelayed");
+		shuffling = false;
+		UpdateCardStack();
+	}
+
 	public void UpdateCardStack() {
-		if (GC.activeDealer == 1) {
+		if (GC.activeDealer == 1 && !shuffling) {
 			GameObject.Find("floatingCards").GetComponent<floatingCardController>().UpdateCards(GC.deck.Count);
 		}
 	}

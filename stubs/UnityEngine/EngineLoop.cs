@@ -94,7 +94,7 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
-        static MethodInfo Message(Type type, string name)
+        internal static MethodInfo Message(Type type, string name)
         {
             if (!messages.TryGetValue(type, out var table)) messages[type] = table = new Dictionary<string, MethodInfo>();
             if (!table.TryGetValue(name, out MethodInfo method))

@@ -293,6 +293,8 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine); }
 
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)EngineLoop.Message(GetType(), methodName).Invoke(this, null)); }
+
         public static void print(object message) { Debug.Log(message); }
 
         internal override Component Copy()

@@ -136,6 +136,21 @@ namespace CardCrawl.Tests
             Assert.Null(Card("leech"));
         }
 
+        [Fact]
+        public void SpecialCardDroppedOnAHandsSlotTakesTheSpentPotionThere()
+        {
+            Deal("M/3,M/4,M/5,S/4,buff,H/1,S/2,S/3");
+            TouchDevice.Tap(Display.Find("deckButton"));
+            EngineLoop.Run(8);
+            Drag("buff", "playerRightHandButton");
+            Drag("H/1", "playerLeftHandButton");
+            Assert.Equal("9/13", Text("textPlayerHp"));
+
+            Drag("buff", "playerLeftHandButton");
+            Assert.Null(Card("buff"));
+            Assert.Equal("12/13", Text("textPlayerHp"));
+        }
+
         public static IEnumerable<object[]> Specials() { return specialCardTypes.cardTypes.Select(name => new object[] { name }); }
 
         [Theory, MemberData(nameof(Specials))]

@@ -66,12 +66,37 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
-        public void TutorialDealsItsCardsAfterTheBubbles()
+        public void TutorialIsPlayedToItsEndAndGoesOnAsANormalRun()
         {
             Do("tap btnSettings", "wait 1", "tap btnTutorial", "wait 3");
-            for (int i = 0; i < 10 && Table().Count < 4; i++) Do("tap deckButton", "wait 3");
-            Assert.Equal(new[] { "S/5", "C/5", "M/2", "H/3" }, Table());
+            Bubbles(10);
+            Assert.Equal(new[] { "S/5", "C/2", "D/3", "H/4" }, Table());
             Assert.Throws<System.ArgumentException>(() => Display.Find("textDeck"));
+            Play("drag card(Clone)001 playerLeftHandButton", "drag card(Clone)002 playerRightHandButton", "drag card(Clone)004 playerEquipHandButton");
+            Bubbles(3);
+            Play("drag card(Clone)001 card(Clone)005");
+            Bubbles(1);
+            Play("drag card(Clone)006 playerRightHandButton", "drag card(Clone)004 playerRightHandButton", "drag card(Clone)003 playerLeftHandButton");
+            Bubbles(9);
+            Play("drag card(Clone)002 discard", "drag card(Clone)004 discard", "drag card(Clone)001 discard");
+            Bubbles(3);
+            Play("hold card(Clone)003");
+            Bubbles(1);
+            Play("drag card(Clone)003 playerLeftHandButton", "drag card(Clone)003 card(Clone)005");
+            Bubbles(5);
+            Do("wait 10");
+            Assert.Equal("normal", ObscuredPrefs.GetString("gameMode"));
+            Assert.Equal(4, Table().Count);
+        }
+
+        static void Bubbles(int taps)
+        {
+            for (int i = 0; i < taps; i++) Do("tap deckButton", "wait 3");
+        }
+
+        static void Play(params string[] moves)
+        {
+            foreach (string move in moves) Do(move, "wait 3");
         }
 
         [Fact]

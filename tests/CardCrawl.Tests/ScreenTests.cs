@@ -56,8 +56,19 @@ namespace CardCrawl.Tests
         public void AlchemistsFloatingCardsShowTheDeck()
         {
             ObscuredPrefs.SetInt("activeDealer", 1);
+            ObscuredPrefs.SetString("unlockedDealers", "1,1,0");
             Do("tap btnPlay", "wait 12");
             Assert.Equal(50, GameObject.Find("floatingCards").GetComponent<floatingCardController>().cards.Count);
+        }
+
+        [Fact]
+        public void LockedDealerShownOnTheQuestScreenDoesNotDeal()
+        {
+            Do("tap btnQuests", "wait 3", "tap Scaler/androidUnlockMenu/closeButton", "wait 2", "tap handR", "wait 2", "tap QuestController/closeButton", "wait 3");
+            Assert.Equal(1, ObscuredPrefs.GetInt("activeDealer"));
+            Do("tap btnPlay", "wait 12");
+            Assert.Equal(0, Game.activeDealer);
+            Assert.Empty(GameObject.Find("floatingCards").GetComponent<floatingCardController>().cards);
         }
 
         [Fact]
@@ -86,6 +97,22 @@ namespace CardCrawl.Tests
             Assert.Equal("0 game.gold", Text("resultText"));
             Assert.Equal("result.dailyLose" + Game.deck.Count, Text("stateText"));
             Assert.Equal(0, ObscuredPrefs.GetInt("totalGold"));
+        }
+
+        [Fact]
+        public void ResumedDailyRunShowsItsSpecialCardsAtTheEnd()
+        {
+            ObscuredPrefs.SetString("gameMode", "daily");
+            ObscuredPrefs.SetString("dailyDeck", "M/7,C/5,M/4,D/4,sap,vanish,leech,trade,swap,S/6,H/3,M/2");
+            ObscuredPrefs.SetString("fixedDailyTime", System.DateTime.Now.ToString());
+            SceneManager.LoadScene("GameScene");
+            Do("wait 10");
+            SceneManager.LoadScene("GameScene");
+            Do("wait 10");
+            for (int i = 0; i < 3; i++) Do("tap deckButton", "wait 8");
+            Do("wait 10");
+            GameObject[] icons = GameObject.Find("dailyResultMenu").GetComponent<dailyResultController>().cardIcons;
+            Assert.Equal(new[] { "sap", "vanish", "leech", "trade", "swap" }, icons.Select(icon => icon.GetComponent<tk2dBaseSprite>().spriteName));
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 // Stands in for the touch screen and FingerGestures' recognizers, written for this project: one finger
 // that the player or a test moves. Each gesture goes as a Unity message (OnFingerDown, OnFingerUp,
 // OnLongPress, OnDrag) to every MonoBehaviour of the receivers, with the object under the finger as
-// Selection. Receivers are the active objects that hold an enabled ScreenRaycaster or DragRecognizer.
+// Selection (none where its collider is off or missing, as the hit test skips it). Receivers are the
+// active objects that hold an enabled ScreenRaycaster or DragRecognizer.
 // A frame runs after each step, so coroutines and tweens go on as under a real finger.
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +21,7 @@ public static class TouchDevice
     public static void FingerDown(GameObject selection)
     {
         Release();
-        Send("OnFingerDown", new FingerDownEvent { Selection = selection, Position = ScreenPosition(selection) });
+        Send("OnFingerDown", new FingerDownEvent { Selection = Hit(selection), Position = ScreenPosition(selection) });
         held = selection;
         down = true;
         EngineLoop.Step();
@@ -45,7 +46,7 @@ public static class TouchDevice
     {
         FingerDown(selection);
         EngineLoop.Run(longPressDuration);
-        Send("OnLongPress", new LongPressGesture { Selection = selection, Position = ScreenPosition(selection), State = GestureRecognitionState.Ended });
+        Send("OnLongPress", new LongPressGesture { Selection = Hit(selection), Position = ScreenPosition(selection), State = GestureRecognitionState.Ended });
         EngineLoop.Step();
     }
 
@@ -78,7 +79,7 @@ public static class TouchDevice
     static void Move(GameObject dragged, Vector2 start, Vector2 end, GameObject dropTarget)
     {
         FingerDown(dragged);
-        var gesture = new DragGesture { Selection = dragged, Position = start, State = GestureRecognitionState.Started, Phase = ContinuousGesturePhase.Started };
+        var gesture = new DragGesture { Selection = Hit(dragged), Position = start, State = GestureRecognitionState.Started, Phase = ContinuousGesturePhase.Started };
         Send("OnDrag", gesture);
         EngineLoop.Step();
         gesture.State = GestureRecognitionState.InProgress;
@@ -90,12 +91,12 @@ public static class TouchDevice
             gesture.DeltaMove = new Vector2(position.x - gesture.Position.x, position.y - gesture.Position.y);
             gesture.TotalMove = new Vector2(position.x - start.x, position.y - start.y);
             gesture.Position = position;
-            if (i == dragUpdates && dropTarget) gesture.Selection = dropTarget;
+            if (i == dragUpdates && dropTarget) gesture.Selection = Hit(dropTarget);
             Send("OnDrag", gesture);
             EngineLoop.Step();
         }
         Up(dropTarget);
-        gesture.Selection = dropTarget;
+        gesture.Selection = Hit(dropTarget);
         gesture.DeltaMove = new Vector2(0, 0);
         gesture.State = GestureRecognitionState.Ended;
         gesture.Phase = ContinuousGesturePhase.Ended;
@@ -107,7 +108,7 @@ public static class TouchDevice
     {
         down = false;
         held = null;
-        Send("OnFingerUp", new FingerUpEvent { Selection = selection, Position = ScreenPosition(selection) });
+        Send("OnFingerUp", new FingerUpEvent { Selection = Hit(selection), Position = ScreenPosition(selection) });
     }
 
     /// <summary>Active objects holding an enabled ScreenRaycaster or DragRecognizer: they get the gesture messages.</summary>
@@ -118,6 +119,12 @@ public static class TouchDevice
             return EngineLoop.Objects.Where(go => go.activeInHierarchy &&
                 go.components.Any(c => (c is ScreenRaycaster || c is DragRecognizer) && ((Behaviour)c).enabled)).ToList();
         }
+    }
+
+    /// <summary>The object as the hit test finds it: none where its collider is off or missing.</summary>
+    static GameObject Hit(GameObject go)
+    {
+        return go && (go.GetComponent<BoxCollider>()?.enabled ?? false) ? go : null;
     }
 
     static void Send(string message, object argument)
