@@ -74,6 +74,8 @@ namespace CardCrawl.Player
         static readonly Dictionary<string, string> prefabs = new Dictionary<string, string>
         {
             ["settingsMenu"] = ":{settings}",
+            ["statisticMenu"] = ":statisticMenuController",
+            ["usernameMenu"] = "/text/TextInput/button/preText",
             ["androidUnlockMenu"] = ":androidUnlockMenuController",
             ["androidUnlockInfoMenu"] = ":androidUnlockInfoMenuController",
             ["dailyHighscoreMenu"] = ":dailyHighscoreController/daily_ScrollableArea_Vertical",

@@ -29,7 +29,7 @@ public class androidUnlockInfoMenuController : MonoBehaviour
 
 		unlockButton.GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
         unlockButton.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "Unlock";
-		string buttonText = GameObject.Find("AndroidStoreManager").GetComponent<androidStoreManager>().localizedPrice;
+		string buttonText = GameObject.Find("AndroidStoreManager") ? GameObject.Find("AndroidStoreManager").GetComponent<androidStoreManager>().localizedPrice : "";
 		if (!string.IsNullOrEmpty(buttonText))
 		{
 			unlockButton.transform.Find("text").GetComponent<TMP_Text>().text = buttonText;

@@ -128,7 +128,7 @@ public partial class gameController : MonoBehaviour
             }
         }
 
-        if (normalCards[normalCards.Length-1].ToString() == ",")
+        if (normalCards.EndsWith(","))
         {
             string s = normalCards.Remove(normalCards.Length - 1);
             normalCards = s;
@@ -146,7 +146,7 @@ public partial class gameController : MonoBehaviour
 
         List<string> monsters = new List<string>();
 
-        deck = new List<string>(normalCards.Split(',').ToList<string>());
+        deck = new List<string>(normalCards.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
         specialSelected = ShuffleList(specialSelected);
 

@@ -114,17 +114,18 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
-        public void PlaytestRunDealsTheBuildersDungeon()
+        public void PlaytestRunDealsTheBuildersDungeonOfMonstersOnly()
         {
             ObscuredPrefs.SetBool("hasDoneBuilderTutorial", true);
             Do("tap btnBuilder", "wait 3");
             Buy();
             Do("tap builderButton", "wait 1", "tap draftButton", "wait 3", "tap BuilderController/playerCard/plusButton");
-            for (int i = 0; i < 25; i++) Do(i < 15 ? "tap addMonsterButton" : "tap addCoinButton");
+            for (int i = 0; i < 25; i++) Do("tap addMonsterButton");
             Do("tap builderButton", "wait 2", "tap playButton", "wait 10");
             Assert.Equal(4, Table().Count);
             Assert.Equal("2/2", Text("textPlayerHp"));
             Assert.Equal(26, Game.deck.Count);
+            Assert.Equal(5, Game.deck.Concat(Table()).Count(card => specialCardTypes.cardTypes.Contains(card)));
         }
 
         [Fact]

@@ -100,6 +100,18 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
+        public void StatisticsShowTheGamesPlayedAndCloseBackToAWorkingMenu()
+        {
+            Do("tap btnPlay", "wait 10", "tap btnPause", "wait 2", "tap btnQuit", "wait 5");
+            Do("tap btnSettings", "wait 2", "tap btnStatistic", "wait 3");
+            Assert.Equal("statistic.total: 1 statistic.played, 0 statistic.won, 1 statistic.lost", Text("Scaler/UI/statisticMenu/total"));
+            Assert.Equal("statistic.normal: 1 statistic.played, 0 statistic.won, 1 statistic.lost", Text("Scaler/UI/statisticMenu/normal"));
+            Assert.Equal("statistic.delve: 0 statistic.played, 0 statistic.won, 0 statistic.lost", Text("Scaler/UI/statisticMenu/delve"));
+            Do("tap btnClose", "wait 2");
+            Assert.Equal("GameScene", Do("tap btnDelve", "wait 3"));
+        }
+
+        [Fact]
         public void ResumedDailyRunShowsItsSpecialCardsAtTheEnd()
         {
             ObscuredPrefs.SetString("gameMode", "daily");
