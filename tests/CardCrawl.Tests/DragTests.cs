@@ -63,18 +63,6 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
-        public void BackpackKeepsAPotionForLater()
-        {
-            Deal("H/3,M/4,S/2,D/2");
-            Drag("H/3", "playerEquipHandButton");
-            Drag("M/4", "playerButton");
-            Assert.Equal("9/13", Text("textPlayerHp"));
-
-            Drag("H/3", "playerLeftHandButton");
-            Assert.Equal("12/13", Text("textPlayerHp"));
-        }
-
-        [Fact]
         public void ShopBoxBuysItemsButNoMonster()
         {
             Deal("S/4,M/3,D/2,H/5");

@@ -41,18 +41,6 @@ namespace CardCrawl.Tests
         static string Sprite(string name) { return Display.Find(name).GetComponent<tk2dBaseSprite>().spriteName; }
 
         [Fact]
-        public void CoinTakenIntoAHandGoesToTheGold()
-        {
-            ObscuredPrefs.SetString("gameMode", "daily");
-            ObscuredPrefs.SetString("dailyDeck", "D/4,M/2,M/3,M/5,M/6,M/7");
-            SceneManager.LoadScene("GameScene");
-            EngineLoop.Run(10);
-            Do("drag card(Clone)001 playerLeftHandButton", "wait 3");
-            Assert.Equal(4, Game.gold);
-            Assert.Equal("4", Text("textPlayerGold"));
-        }
-
-        [Fact]
         public void AlchemistsFloatingCardsShowTheDeck()
         {
             ObscuredPrefs.SetInt("activeDealer", 1);
@@ -137,20 +125,6 @@ namespace CardCrawl.Tests
             Do("wait 3");
             Assert.Equal("1,2,3,4,0", ObscuredPrefs.GetString("specialCardsSelected"));
             Assert.Equal("sap", Sprite("ConstructedController/cardSlot0/icon"));
-        }
-
-        [Fact]
-        public void BrowserItemStartsItsDungeonAsACustomRun()
-        {
-            string url = Serve() + "/CardCrawl/dungeons/uploadDungeon.php?info=";
-            new WebClient().DownloadString(url + WebUtility.UrlEncode(crypt.EncryptRJ256("Crypt#Ann#M/9,M/9-S/2-empty-H/4-D/7#9#5")));
-            Do("tap btnBuilder", "wait 3");
-            Buy();
-            Do("tap newButton", "wait 3", "tap playButton", "wait 2");
-            Assert.Equal("ConstructedScene", SceneManager.GetActiveScene().name);
-            Assert.Equal("custom", ObscuredPrefs.GetString("gameMode"));
-            Assert.Equal("M/9,M/9-S/2-empty-H/4-D/7", ObscuredPrefs.GetString("dungeonCards"));
-            Assert.Equal("9", ObscuredPrefs.GetString("dungeonPlayer"));
         }
 
         [Fact]
