@@ -58,11 +58,20 @@ namespace CardCrawl.Tests
         [Fact]
         public void ConstructedRunHoldsThePickedCards()
         {
+            ObscuredPrefs.SetString("specialCardUnlocked", string.Join(",", specialCardTypes.cardTypes.Select(t => "1")));
             Do("tap btnConstructed");
             Buy();
+            for (int i = 0; i < 5; i++) Do("tap cardSlot" + i, "wait 1");
+            string[] picked = { "champion", "chaos", "doom", "stab", "faith" };
+            foreach (string name in picked)
+            {
+                TouchDevice.Drag(GameObject.FindGameObjectsWithTag("card").First(c => c.GetComponent<cardData>().cardType == name), Display.Find("slot"));
+                Do("wait 3");
+            }
             Do("tap playButton", "wait 10");
             Assert.Equal(4, Table().Count);
-            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Game.specialCardsList);
+            Assert.Equal(picked.Select(n => specialCardTypes.cardTypes.IndexOf(n)).OrderBy(id => id), Game.specialCardsList);
+            Assert.Equal(picked.OrderBy(n => n), Game.deck.Concat(Table()).Where(specialCardTypes.cardTypes.Contains).OrderBy(n => n));
         }
 
         [Fact]
