@@ -1,6 +1,6 @@
-using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -11,15 +11,11 @@ namespace CardCrawl.Tests
         [Fact]
         public void DealtCardsAreSetUpFromTheDeckCodes()
         {
-            Open();
-            Random.InitState(4); // a delve deck with a special card in the first room (a normal deck has its first at the tenth card)
-            Do("tap btnDelve", "wait 0.5");
-            List<string> codes = GameObject.Find("GameController").GetComponent<gameController>().deck.Take(4).ToList();
-
-            Do("wait 8");
-            List<string> dealt = GameObject.FindGameObjectsWithTag("card").Select(c => Code(c.GetComponent<cardData>())).ToList();
-            Assert.Equal(codes.OrderBy(c => c), dealt.OrderBy(c => c));
-            Assert.Contains(dealt, specialCardTypes.cardTypes.Contains);
+            DragTests.Deal("M/7,buff,headhunt/10,sap");
+            cardData[] dealt = GameObject.FindGameObjectsWithTag("card").Select(c => c.GetComponent<cardData>()).OrderBy(c => c.transform.position.x).ToArray();
+            // a special card brings its own value unless the code gives one; the headhunt shows its gold for the kills so far
+            Assert.Equal(new[] { "M 7 7", "buff 3 3", "headhunt 10 0", "sap 0 " }, dealt.Select(c => c.cardType + " " + c.amount + " " + c.transform.Find("numberTop").GetComponent<TMP_Text>().text));
+            Assert.Equal(new[] { false, true, true, true }, dealt.Select(c => c.specialCard));
         }
 
         [Fact]

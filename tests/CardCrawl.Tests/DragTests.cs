@@ -15,7 +15,7 @@ namespace CardCrawl.Tests
     {
         const string filler = ",M/2,M/2,M/2,M/2,M/2,M/2";
 
-        static void Deal(string deck)
+        internal static void Deal(string deck)
         {
             SceneTable.Register("android");
             ObscuredPrefs.SetString("gameMode", "daily");
