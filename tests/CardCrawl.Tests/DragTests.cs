@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CardCrawl.Player;
 using CodeStage.AntiCheat.ObscuredTypes;
 using TMPro;
@@ -124,19 +125,101 @@ namespace CardCrawl.Tests
             Assert.Null(Card("leech"));
         }
 
-        public static IEnumerable<object[]> Specials() { return specialCardTypes.cardTypes.Select(name => new object[] { name }); }
-
-        [Theory, MemberData(nameof(Specials))]
-        public void EverySpecialCardIsPlayedOnThePlayerOrACard(string name)
+        static readonly Dictionary<string, string> places = new Dictionary<string, string>
         {
-            // a daily deck holds five specials, as its result screen shows
-            Deal(name + ",M/5,M/3,H/4," + string.Join(",", specialCardTypes.cardTypes.Where(other => other != name).Take(4)));
-            Drag(name, "playerLeftHandButton");
-            Drag(name, "playerButton");
-            EngineLoop.Run(8);
-            if (Card(name)) Drag(name, "M/5");
-            EngineLoop.Run(8);
-            Assert.Null(Card(name));
+            ["left"] = "playerLeftHandButton", ["right"] = "playerRightHandButton", ["pack"] = "playerEquipHandButton", ["player"] = "playerButton", ["shop"] = "discard",
+        };
+
+        /// <summary>Drags ("S/5 right,S/5 M/3"): a card onto a card or a place of the table.</summary>
+        static void Moves(string moves)
+        {
+            foreach (string[] move in moves.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(m => m.Split(' ')))
+            {
+                Drag(move[0], places.ContainsKey(move[1]) ? places[move[1]] : move[1]);
+                EngineLoop.Run(2);
+            }
+        }
+
+        /// <summary>Deals, takes the deal's first card (a special) into the left hand and plays it on the target, between the other moves.</summary>
+        static string Play(string deal, string before, string target, string after)
+        {
+            Deal(deal);
+            string name = deal.Split(',')[0];
+            Moves(name + " left," + before + "," + name + " " + target);
+            EngineLoop.Run(10);
+            Moves(after);
+            EngineLoop.Run(6);
+            return State();
+        }
+
+        /// <summary>Health, gold, the deck's count, the card on each room slot, hand and backpack ("-" for none), then the status icons shown.</summary>
+        static string State()
+        {
+            GameObject[] cards = GameObject.FindGameObjectsWithTag("card");
+            IEnumerable<string> lying = new[] { "slot0", "slot1", "slot2", "slot3", "playerLeftHandButton", "playerRightHandButton", "playerEquipHandButton" }
+                .Select(place => cards.FirstOrDefault(c => (c.transform.position - Display.Find(place).transform.position).magnitude < 50))
+                .Select(card => card ? Code(card.GetComponent<cardData>()) : "-");
+            IEnumerable<string> status = Regex.Matches(Display.Show(), @"\[(status\w+)\]").Cast<Match>().Select(m => m.Groups[1].Value);
+            string deck = GameObject.Find("GameController").GetComponent<gameController>().deck.Count.ToString();
+            return string.Join(" ", new[] { Text("textPlayerHp"), Text("textPlayerGold"), deck }.Concat(lying).Concat(status));
+        }
+
+        // the room is dealt from slot0, M/2s after the deal's cards; leech is played above
+        [Theory]
+        [InlineData("vanish,M/5,M/3,H/4", "", "", "13/13 0 5 M/2 M/2 M/2 M/2 - - -")]
+        [InlineData("swipe,M/3,H/4,C/2", "", "", "13/13 0 6 - - H/4 C/2 - - -")]
+        [InlineData("bash,C/5,M/3,H/4", "C/5 right", "C/5 M/3", "13/13 0 3 M/2 M/2 M/2 H/4 - C/4 - statusbash")]
+        [InlineData("reflect,M/5,M/3,H/4", "", "", "13/13 0 6 - M/5 M/3 H/4 - - - statusreflect")]
+        [InlineData("revive,M/9,M/8,H/4", "", "M/9 player,M/8 player", "1/13 0 3 M/2 M/2 M/2 H/4 - - -")]
+        [InlineData("frenzy,S/5,M/3,M/4", "S/5 right", "S/5 M/3", "13/13 0 3 M/2 M/2 M/2 M/4 - S/5 -")]
+        [InlineData("deadlyShot,D/2,M/9,M/9", "D/2 right", "", "13/13 2 [23] M/2 M/2 M/[29] M/[29] - - -")]
+        [InlineData("shield,M/5,M/3,H/4", "", "", "18/18 0 6 - M/5 M/3 H/4 - - -")]
+        [InlineData("suicide,M/2,M/2,H/4", "", "", "13/13 8 5 M/2 M/2 M/2 M/2 - - -")]
+        [InlineData("headhunt,S/10,M/10,H/4", "S/10 right,S/10 M/10", "", "13/13 5 3 M/2 M/2 M/2 H/4 - - -")]
+        [InlineData("resurrect,M/5,M/3,H/4", "M/3 player", "", "10/13 0 8 - M/5 - H/4 - - -")]
+        [InlineData("doom,M/5,M/3,H/4", "", "", "1/13 0 2 M/2 M/2 M/2 M/2 - - -")]
+        [InlineData("stab,M/5,M/3,H/4", "", "", "13/13 0 4 M/2 M/2 M/2 M/2 - - -")]
+        [InlineData("heist,M/5,M/3,H/4", "H/4 shop", "", "13/13 4 7 - M/5 M/3 - - - -")]
+        [InlineData("chaos,M/5,sap,trap", "", "", "5/13 0 6 - M/13 sap trap - - -")]
+        [InlineData("faith,M/5,M/3,H/4,C/3,D/2", "H/4 shop", "M/3 player", "10/13 4 5 C/6 M/5 D/4 M/2 - - -")]
+        [InlineData("steal,M/5,M/3,H/4,C/3", "", "", "13/13 0 6 - M/5 M/3 H/4 - - C/3")]
+        [InlineData("bleed,M/5,M/3,H/4", "M/3 player", "", "10/13 3 6 - M/5 - H/4 - - -")]
+        public void SpecialCardPlayedOnThePlayer(string deal, string before, string after, string state)
+        {
+            Assert.Matches("^" + state + "$", Play(deal, before, "player", after));
+        }
+
+        [Theory]
+        [InlineData("sap,M/5,M/3,H/4", "", "M/5", "13/13 0 7 - - M/3 H/4 - - -")]
+        [InlineData("sacrifice,M/5,M/9,H/4", "M/5 player", "M/9", "8/13 0 6 - - M/4 H/4 - - -")]
+        [InlineData("killingBlow,S/2,M/5,H/4", "S/2 right,S/2 M/5", "M/3", "13/13 0 3 M/2 M/2 M/2 H/4 - - -")]
+        [InlineData("exchange,M/5,M/3,H/4,sap", "", "M/5", "13/13 0 7 - sap M/3 H/4 - - -")]
+        [InlineData("betrayal,M/2,M/3,M/4", "", "M/3", "13/13 0 6 - - M/3 M/1 - - -")]
+        [InlineData("swap,M/5,M/3,H/4", "", "M/5", "13/13 0 6 - M/3 M/5 H/4 - - -")]
+        [InlineData("morph,M/11,M/3,H/4", "", "M/11", "13/13 0 6 - [SCDHM]/([2-9]|10) M/3 H/4 - - -")]
+        [InlineData("abilityMorph,M/5,M/3,H/4", "", "M/5", "13/13 0 6 - [a-zA-Z]+ M/3 H/4 - - -")]
+        [InlineData("trap,M/5,M/3,H/4", "", "M/5", "13/13 0 6 - M/5 M/3 H/4 - - - statustrap")]
+        [InlineData("bloodpact,M/5,M/3,H/4", "", "M/5", "5/13 0 6 - M/13 M/3 H/4 - - -")]
+        [InlineData("battlecry,M/5,M/3,H/4", "", "M/3", "13/13 0 6 - M/3 M/3 H/3 - - -")]
+        [InlineData("duplicate,M/5,M/3,H/4", "", "M/5", "13/13 0 7 - M/5 M/3 H/4 - - -")]
+        [InlineData("bribe,M/5,M/3,D/6", "D/6 right", "M/3", "13/13 3 3 M/2 M/5 M/2 M/2 - - -")]
+        [InlineData("tame,M/5,M/3,H/4", "", "M/5", "13/13 0 6 - tamed/5 M/3 H/4 - - -")]
+        [InlineData("feast,M/5,M/3,H/4", "", "M/3", "13/13 0 6 - M/5 M/12 H/4 - - -")]
+        public void SpecialCardPlayedOnARoomCard(string deal, string before, string target, string state)
+        {
+            Assert.Matches("^" + state + "$", Play(deal, before, target, ""));
+        }
+
+        // the deal's second card, a sword, is taken into the right hand and is the target
+        [Theory]
+        [InlineData("buff,S/5,M/3,H/4", "13/13 0 6 - - M/3 H/4 - S/8 -")]
+        [InlineData("midas,S/5,M/3,H/4", "13/13 5 6 - - M/3 H/4 - D/0 -")]
+        [InlineData("poisen,S/5,M/3,H/4", "13/13 0 6 - - M/3 H/4 - poisened/5 -")]
+        [InlineData("potionMorph,S/5,M/3,H/4", "13/13 0 6 - - M/3 H/4 - H/0 -")]
+        [InlineData("trade,S/5,M/3,H/4", "13/13 10 6 - - M/3 H/4 - - -")]
+        public void SpecialCardPlayedOnACardInAHand(string deal, string state)
+        {
+            Assert.Matches("^" + state + "$", Play(deal, "S/5 right", "S/5", ""));
         }
     }
 }
