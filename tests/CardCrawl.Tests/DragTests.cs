@@ -16,11 +16,11 @@ namespace CardCrawl.Tests
     {
         const string filler = ",M/2,M/2,M/2,M/2,M/2,M/2";
 
-        internal static void Deal(string deck)
+        internal static void Deal(string deck, string rest = filler)
         {
             SceneTable.Register("android");
             ObscuredPrefs.SetString("gameMode", "daily");
-            ObscuredPrefs.SetString("dailyDeck", deck + filler);
+            ObscuredPrefs.SetString("dailyDeck", deck + rest);
             ObscuredPrefs.SetString("fixedDailyTime", DateTime.Now.ToString());
             SceneManager.LoadScene("GameScene");
             EngineLoop.Run(10);
@@ -125,6 +125,30 @@ namespace CardCrawl.Tests
             Assert.Null(Card("leech"));
         }
 
+        [Fact]
+        public void WonRunThatCompletesAQuestCounterPopsItsBox()
+        {
+            ObscuredPrefs.SetInt("gamesWonOver100", 9);
+            Deal("D/51,D/50,sap,trap,tame,feast,vanish", "");
+            Moves("D/51 left,D/50 right,sap shop,trap shop,tame shop,feast shop");
+            Drag("vanish", "discard");
+            Assert.True(ObscuredPrefs.GetBool("dealerQuestBottomDone1"));
+            Assert.Equal("quest.complete", GameObject.Find("questBox(Clone)").GetComponent<questBoxController>().text.GetComponent<TMP_Text>().text);
+        }
+
+        [Fact]
+        public void WonRunUnlocksTheAchievementsItsGoldAndHealthEarn()
+        {
+            GooglePlayConnection.Instance.Connect();
+            // the champion sells the backpack's potion for gold and wins at once; it is an ability card
+            Deal("champion,H/100,M/10,M/4,sap,trap,tame,feast");
+            Moves("champion left,H/100 pack,M/10 player,champion player");
+            EngineLoop.Run(8);
+            Assert.Equal("3/13", Text("textPlayerHp"));
+            Assert.Equal(new[] { "ACHIEVEMENT_ID_1", "ACHIEVEMENT_ID_2", "ACHIEVEMENT_ID_3", "ACHIEVEMENT_ID_5" },
+                GooglePlayManager.Instance.Achievements.Where(a => a.state == GPAchievementState.STATE_UNLOCKED).Select(a => a.id));
+        }
+
         static readonly Dictionary<string, string> places = new Dictionary<string, string>
         {
             ["left"] = "playerLeftHandButton", ["right"] = "playerRightHandButton", ["pack"] = "playerEquipHandButton", ["player"] = "playerButton", ["shop"] = "discard",
@@ -164,7 +188,7 @@ namespace CardCrawl.Tests
             return string.Join(" ", new[] { Text("textPlayerHp"), Text("textPlayerGold"), deck }.Concat(lying).Concat(status));
         }
 
-        // the room is dealt from slot0, M/2s after the deal's cards; leech is played above
+        // the room is dealt from slot0, M/2s after the deal's cards; leech is played above, champion in the achievements test
         [Theory]
         [InlineData("vanish,M/5,M/3,H/4", "", "", "13/13 0 5 M/2 M/2 M/2 M/2 - - -")]
         [InlineData("swipe,M/3,H/4,C/2", "", "", "13/13 0 6 - - H/4 C/2 - - -")]
