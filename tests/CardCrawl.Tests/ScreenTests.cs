@@ -128,6 +128,19 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
+        public void QuestScreenUnlocksADealerWhoseTwoQuestsAreDone()
+        {
+            ObscuredPrefs.SetBool("dealerQuestTopDone1", true);
+            ObscuredPrefs.SetBool("dealerQuestBottomDone1", true);
+            Do("tap btnQuests", "wait 3", "tap handR", "wait 1", "tap questBoxDealerButton", "wait 2");
+            Assert.Equal("1,0,0", ObscuredPrefs.GetString("unlockedDealers"));
+            Buy();
+            Do("tap questBoxDealerButton", "wait 3");
+            Assert.Equal("1,1,0", ObscuredPrefs.GetString("unlockedDealers"));
+            Assert.Equal(1, ObscuredPrefs.GetInt("activeDealer"));
+        }
+
+        [Fact]
         public void TrophyItemShowsTheDecodedScoreAfterSignIn()
         {
             Serve();
