@@ -112,6 +112,32 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
+        public void PlaytestResultRetriesALostRunAndMarksAWonOneComplete()
+        {
+            ObscuredPrefs.SetString("gameMode", "playtest");
+            ObscuredPrefs.SetInt("draftID", 1);
+            ObscuredPrefs.SetString("dungeonCards", "empty-S/2,S/2-C/2,C/2-H/2,H/2-D/2,D/2");
+            ObscuredPrefs.SetString("dungeonPlayer", "2");
+            SceneManager.LoadScene("GameScene");
+            // the knife costs more than the 2 life
+            Do("wait 10", "tap deckButton", "wait 15", "tap btnRetry", "wait 12");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal("2/2", Text("textPlayerHp"));
+            Assert.False(ObscuredPrefs.GetBool("isComplete1"));
+
+            // a fresh run, every card to the shop box: after Retry the shop box stays shut (GameOver turns the slots off)
+            SceneManager.LoadScene("GameScene");
+            Do("wait 10");
+            for (int i = 0; i < 30 && !GameObject.Find("playtestMenu"); i++)
+            {
+                GameObject card = GameObject.FindGameObjectsWithTag("card").FirstOrDefault(c => c.transform.parent.name == "table");
+                if (card) TouchDevice.Drag(card, Display.Find("discard"));
+                Do("wait 4");
+            }
+            Assert.True(ObscuredPrefs.GetBool("isComplete1"));
+        }
+
+        [Fact]
         public void DailyRunDealsTheServersDeckInOrder()
         {
             ObscuredPrefs.SetString("gameMode", "daily");
