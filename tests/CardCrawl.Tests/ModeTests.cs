@@ -58,11 +58,20 @@ namespace CardCrawl.Tests
         [Fact]
         public void ConstructedRunHoldsThePickedCards()
         {
+            ObscuredPrefs.SetString("specialCardUnlocked", string.Join(",", specialCardTypes.cardTypes.Select(t => "1")));
             Do("tap btnConstructed");
             Buy();
+            for (int i = 0; i < 5; i++) Do("tap cardSlot" + i, "wait 1");
+            string[] picked = { "champion", "chaos", "doom", "stab", "faith" };
+            foreach (string name in picked)
+            {
+                TouchDevice.Drag(GameObject.FindGameObjectsWithTag("card").First(c => c.GetComponent<cardData>().cardType == name), Display.Find("slot"));
+                Do("wait 3");
+            }
             Do("tap playButton", "wait 10");
             Assert.Equal(4, Table().Count);
-            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Game.specialCardsList);
+            Assert.Equal(picked.Select(n => specialCardTypes.cardTypes.IndexOf(n)).OrderBy(id => id), Game.specialCardsList);
+            Assert.Equal(picked.OrderBy(n => n), Game.deck.Concat(Table()).Where(specialCardTypes.cardTypes.Contains).OrderBy(n => n));
         }
 
         [Fact]
@@ -126,6 +135,32 @@ namespace CardCrawl.Tests
             Assert.Equal("2/2", Text("textPlayerHp"));
             Assert.Equal(26, Game.deck.Count);
             Assert.Equal(5, Game.deck.Concat(Table()).Count(card => specialCardTypes.cardTypes.Contains(card)));
+        }
+
+        [Fact]
+        public void PlaytestResultRetriesALostRunAndMarksAWonOneComplete()
+        {
+            ObscuredPrefs.SetString("gameMode", "playtest");
+            ObscuredPrefs.SetInt("draftID", 1);
+            ObscuredPrefs.SetString("dungeonCards", "empty-S/2,S/2-C/2,C/2-H/2,H/2-D/2,D/2");
+            ObscuredPrefs.SetString("dungeonPlayer", "2");
+            SceneManager.LoadScene("GameScene");
+            // the knife costs more than the 2 life
+            Do("wait 10", "tap deckButton", "wait 15", "tap btnRetry", "wait 12");
+            Assert.Equal(4, Table().Count);
+            Assert.Equal("2/2", Text("textPlayerHp"));
+            Assert.False(ObscuredPrefs.GetBool("isComplete1"));
+
+            // a fresh run, every card to the shop box: after Retry the shop box stays shut (GameOver turns the slots off)
+            SceneManager.LoadScene("GameScene");
+            Do("wait 10");
+            for (int i = 0; i < 30 && !GameObject.Find("playtestMenu"); i++)
+            {
+                GameObject card = GameObject.FindGameObjectsWithTag("card").FirstOrDefault(c => c.transform.parent.name == "table");
+                if (card) TouchDevice.Drag(card, Display.Find("discard"));
+                Do("wait 4");
+            }
+            Assert.True(ObscuredPrefs.GetBool("isComplete1"));
         }
 
         [Fact]
