@@ -1,6 +1,6 @@
 public static class CheckTexturesLoaded {
 
-	//textures are loaded with the scene here, so there is nothing left to wait for or show
+	//textures loaded with the scene
 	public static void Show() {
 	}
 }

@@ -22,7 +22,7 @@ public class SceneTransitionManager : MonoBehaviour {
 		yield return null;
 	}
 
-	//loads the scene that the caller put into levelToLoad
+	//load levelToLoad
 	public IEnumerator CoEndScene() {
 		yield return null;
 		SceneManager.LoadScene(ObscuredPrefs.GetString("levelToLoad"));

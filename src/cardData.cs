@@ -20,9 +20,7 @@ public class cardData : MonoBehaviour {
 	GameObject shadow;
 	GameObject particle;
 
-	// Value of the special cards whose effect reads their own amount (buff, swipe, shield, faith, heist, headhunt).
-	// A bare name in the deck carries no number, so the card brings its own; the other specials have none.
-	// src holds no such numbers: these are chosen here.
+	// values of the specials
 	static Dictionary<string, int> specialValues = new Dictionary<string, int>{
 		{"buff", 3}, {"swipe", 3}, {"shield", 5}, {"faith", 2}, {"heist", 2}, {"headhunt", 5}
 	};
@@ -34,7 +32,7 @@ public class cardData : MonoBehaviour {
 		shadow.SetActive(false);
 	}
 
-	// The code ("M/7", "poisened/4", "sap", "headhunt/10") is the one the caller put into cardType; s is always empty.
+	// code in cardType
 	public void SetupCard(string s){
 		string[] code = cardType.Split('/');
 		specialParticle = code.Length == 1 || code[0].Length > 1;
@@ -76,7 +74,7 @@ public class cardData : MonoBehaviour {
 	public void DisplayValues(){
 		string value = amount.ToString();
 		if (cardType == "headhunt"){
-			// the gold it pays: its amount for every monster of 10 or more killed
+			// gold for big kills
 			GameObject gc = GameObject.Find("GameController");
 			value = (amount * (gc ? gc.GetComponent<gameController>().headhuntAmount : 1)).ToString();
 		} else if (specialCard && amount == 0){
@@ -95,18 +93,18 @@ public class cardData : MonoBehaviour {
 		numberTop.SetActive(false);
 	}
 
-	// Face up where the deal tween brought it.
+	// face up
 	public void FlipVisible(GameObject slot){
 		transform.localPosition = new Vector3(slot.transform.localPosition.x, slot.transform.localPosition.y, transform.localPosition.z);
 		ShowFront();
 	}
 
-	// Face down before it goes back to the deck.
+	// face down
 	public void HideCard(){
 		DisplayBack();
 	}
 
-	// In a hand the value sits on the outer side.
+	// value on the outer side
 	public void DisplayEquip(string side){
 		float x = side == "left" ? -93 : 93;
 		numberTop.transform.localPosition = new Vector3(x, numberTop.transform.localPosition.y, 0);
@@ -116,7 +114,7 @@ public class cardData : MonoBehaviour {
 		iTween.PunchScale(gameObject, iTween.Hash("x", -0.4f, "y", -0.4f, "z", -0.4f, "time", 1.0f));
 	}
 
-	// true: gone for good; false: see-through, as MakeCardTransparent (FadeIn brings it back).
+	// true: gone; false: see-through
 	public void FadeOut(bool complete){
 		SetTouchable(false);
 		FadeTo(complete ? 0f : 0.3f);
@@ -131,7 +129,7 @@ public class cardData : MonoBehaviour {
 		SetColor(new Color(1f, 1f, 1f, 0.3f));
 	}
 
-	// A spent potion or coin: greyed and no longer touchable.
+	// spent card
 	public void DeactivateCard(){
 		SetColor(new Color(0.5f, 0.5f, 0.5f, 1f));
 		SetTouchable(false);
@@ -150,7 +148,7 @@ public class cardData : MonoBehaviour {
 		shadow.SetActive(false);
 	}
 
-	// Stays on its slot, out of play: the room counts it as cleared.
+	// out of play
 	public void Trap(){
 		isTrapped = true;
 		SetTouchable(false);

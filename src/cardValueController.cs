@@ -1,8 +1,6 @@
 using UnityEngine;
 using TMPro;
 
-// a card of the dungeon builder whose value is picked with plus and minus: the player's health (playerCard)
-// and the value of the next monster, sword, shield, potion or coin card added
 public class cardValueController : MonoBehaviour
 {
 	public int cardValue = 1;
@@ -50,7 +48,7 @@ public class cardValueController : MonoBehaviour
 		}
 	}
 
-	// the value was set from outside (a loaded draft, or the start value): show it and give it to the builder
+	// value set from outside
 	public void UpdateValueLoad()
 	{
 		DisplayValue();

@@ -9,7 +9,7 @@ public class coinParticleController : MonoBehaviour {
 
     public void StartMove()
     {
-        // one particle is one coin of the amount CreateMovingCoinFloater was given: it goes to the player's gold
+        // one coin
         gameController GC = GameObject.Find("GameController").GetComponent<gameController>();
         GC.gold++;
         GC.UpdateMainDisplay();

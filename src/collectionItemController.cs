@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
 
-// one special card of the shop list (prefab collectionItem): the card, in its pack while locked
 public class collectionItemController : MonoBehaviour
 {
 	public string cardType;

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// one of the five slots of the constructed screen (constructedController.cardSlot0..4): shows the special card
-// put into it; a tap takes the card out again
 public class constructedSlotController : MonoBehaviour
 {
 	public bool slotFree = true;

@@ -5,7 +5,7 @@ using System.Text;
 
 public static class crypt {
 
-	//same key and iv as dailyDungeonController.DecryptRJ256
+	//same key and iv as the daily
 	const string sKy = "KEY_PLACEHOLDER_0000000000000000";
 	const string sIV = "IV_PLACEHOLDER_00000000000000000";
 

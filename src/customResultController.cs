@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// result of a custom dungeon from the dungeon browser (prefab customResultMenu): the result screen of the other runs, without their totals
 public class customResultController : resultController {
 
 	public int finalScore;

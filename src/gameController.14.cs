@@ -61,7 +61,7 @@ public partial class gameController : MonoBehaviour
         else if (gameMode == "tutorial")
         {
             deck = new List<string>(tutorialDeck);
-            // the deck, its skip price and the banderole come in at tutorial step 23, which shows them again
+            // deck shown at step 23
             textDeck.SetActive(false);
             knifeIcon.SetActive(false);
             deckBg.SetActive(false);
@@ -75,13 +75,13 @@ public partial class gameController : MonoBehaviour
         }
         else if (gameMode == "custom" || gameMode == "playtest")
         {
-            // the five picked in the ConstructedScene, as ShuffleDeck keeps them for constructed: the result and the saved game read them
+            // the picked specials
             specialCardsList = ObscuredPrefs.GetString("specialCardsSelected").Split(',').Select(int.Parse).OrderBy(id => id).ToList();
             CreateCustomDeck();
         }
         else if (gameMode == "daily")
         {
-            // the server's deck, in deal order, as dailyDungeonController stored it
+            // the server's deck
             deck = ObscuredPrefs.GetString("dailyDeck").TrimEnd('\0').Split(',').ToList();
             specialCardsList = deck.Where(card => specialCardTypes.cardTypes.Contains(card)).Select(card => specialCardTypes.cardTypes.IndexOf(card)).ToList();
             UpdateMainDisplay();
@@ -110,7 +110,7 @@ public partial class gameController : MonoBehaviour
         }
     }
 
-    // the deck button: the knife takes redrawCost life, the room's cards go back under the deck and a new room is dealt
+    // skip the room
     IEnumerator CoSkipRoom()
     {
         canTap = false;

@@ -10,9 +10,9 @@ public partial class gameController : MonoBehaviour {
         float playCardOrgPosX;
         float playCardOrgPosY;
 
-        // the special cards played on the player (their coroutines go to playerButton); the others are played on a card
+        // specials played on the player
         static readonly List<string> playerSpecialCards = new List<string> { "vanish", "swipe", "bash", "reflect", "revive", "frenzy", "deadlyShot", "shield", "suicide", "headhunt", "resurrect", "doom", "stab", "heist", "chaos", "faith", "champion", "steal", "bleed" };
-        // the card specials whose coroutines also take a card in a hand or the backpack
+        // specials that take a hand's card
         static readonly List<string> handSpecialCards = new List<string> { "buff", "midas", "morph", "poisen", "potionMorph", "trade", "abilityMorph" };
 
         #region Tap Event
@@ -170,12 +170,12 @@ public partial class gameController : MonoBehaviour {
 						}
 					}
 
-					// the drop was refused when nothing took the card: it goes back to its place
+					// refused: back to its place
 					if (canTap)
 					{
 						StartCoroutine(MoveCardToOrgPosition(card, playCardOrgPosX, playCardOrgPosY));
 					}
-					// the tutorial goes on once the cards it asked for are played
+					// next tutorial step
 					else if (ObscuredPrefs.GetString("gameMode") == "tutorial")
 					{
 						cardAllowedToDrag = null;
@@ -248,7 +248,7 @@ public partial class gameController : MonoBehaviour {
 			}
 		}
 
-		// a monster dropped on the player: the player takes its value, as the damage a shield lets through in CoCheckPlayerHand
+		// monster on the player
 		IEnumerator CoCheckPlayer()
 		{
 			canSkip = false;

@@ -4,7 +4,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using TMPro;
 
-// result of a normal, delve or constructed run (prefab resultMenu)
 public class resultController : MonoBehaviour {
 
 	public string result;
@@ -38,7 +37,7 @@ public class resultController : MonoBehaviour {
 			ObscuredPrefs.Save();
 		}
 
-		//delve level: a win goes one level deeper, a death has already gone one back (tempDelveScore is the level lost)
+		//delve level
 		long leaderboardScore = 0;
 		if(gameMode == "delve"){
 			TMP_Text depthText = transform.Find("depthText").GetComponent<TMP_Text>();
@@ -52,7 +51,7 @@ public class resultController : MonoBehaviour {
 				depthText.text = I2.Loc.ScriptLocalization.Get("result.depth") + " " + ObscuredPrefs.GetInt("tempDelveScore");
 			}
 		} else {
-			//[1 loose / 2 win][gold 000][5 special cards 000], as gameCenterController reads it
+			//[1 loose / 2 win][gold 000][5 special cards 000]
 			string scoreString = (result == "win" ? "2" : "1") + finalScore.ToString("000");
 			for(int i = 0; i < 5; i++){
 				scoreString += GC.specialCardsList[i].ToString("000");
@@ -75,7 +74,7 @@ public class resultController : MonoBehaviour {
 		}
 	}
 
-	//the gold, the special cards and the buttons, then the menu comes down
+	//prep GFX
 	protected void ShowResult(int finalScore, int[] specialCardsUsed){
 
 		//add top text

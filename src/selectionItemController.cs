@@ -3,8 +3,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using TMPro;
 using UnityEngine;
 
-// one uploaded dungeon of the dungeon browser (prefab selectionItem); playing it starts it as a custom game,
-// whose five special cards are picked in the ConstructedScene first
 public class selectionItemController : MonoBehaviour
 {
 	public string ID;

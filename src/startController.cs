@@ -31,13 +31,13 @@ public class startController : MonoBehaviour {
 		SceneTransitionManager.Instance.StartCoroutine(SceneTransitionManager.Instance.CoStartScene());
 		GameObject.Find("Intro").GetComponent<sharedAudio>().FadeInIntro();
 		GetComponent<DailyResults>().CheckResults();
-		//sign in to Google Play, which the trophies and the result screens read
+		//sign in
 		if (!ObscuredPrefs.GetBool("isAmazon") && !ObscuredPrefs.GetBool("hasLoggedOut")) {
 			GooglePlayConnection.Instance.Connect();
 		}
 	}
 
-	//prefs that the other screens read before anyone writes them
+	//first start prefs
 	void SetupFirstStart () {
 		if (ObscuredPrefs.GetString("specialCardUnlocked") == string.Empty) {
 			ObscuredPrefs.SetString("specialCardUnlocked", string.Join(",", Enumerable.Range(0, specialCardTypes.cardTypes.Count).Select(i => i < 5 ? "1" : "0").ToArray()));
