@@ -118,7 +118,7 @@ public partial class gameController : MonoBehaviour {
 
 					if (activeMagicHand)
 					{
-						if (playerSpecialCards.Contains(data.cardType) ? onPlayer : onTable || (onHand && handSpecialCards.Contains(data.cardType)))
+						if (data.specialCard && (playerSpecialCards.Contains(data.cardType) ? onPlayer : onTable || (onHand && handSpecialCards.Contains(data.cardType))))
 						{
 							selectedPlayCard = onPlayer ? null : dropTarget;
 							abilityCardUsed = true;
