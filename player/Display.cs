@@ -13,14 +13,24 @@ namespace CardCrawl.Player
     {
         public static string PathOf(GameObject go)
         {
-            return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+            return go.transform.parent == null ? Label(go) : PathOf(go.transform.parent.gameObject) + "/" + Label(go);
         }
 
-        /// <summary>An active object by its path as shown, or else by its name.</summary>
+        /// <summary>The name as shown: the second sibling of a name is "name[2]", and so on.</summary>
+        static string Label(GameObject go)
+        {
+            IEnumerable<GameObject> siblings = go.transform.parent == null ? EngineLoop.Objects.Where(o => o.transform.parent == null)
+                : go.transform.parent.Cast<Transform>().Select(t => t.gameObject);
+            int index = siblings.Where(o => o.name == go.name).ToList().IndexOf(go);
+            return index > 0 ? go.name + "[" + (index + 1) + "]" : go.name;
+        }
+
+        /// <summary>An active object by its path as shown, or else by the end of it ("selectionItem(Clone)[2]/playButton"), or else by its name.</summary>
         public static GameObject Find(string name)
         {
             List<GameObject> active = EngineLoop.Objects.Where(go => go.activeInHierarchy).ToList();
-            GameObject found = active.FirstOrDefault(go => PathOf(go) == name) ?? active.FirstOrDefault(go => go.name == name);
+            GameObject found = active.FirstOrDefault(go => PathOf(go) == name) ?? active.FirstOrDefault(go => ("/" + PathOf(go)).EndsWith("/" + name, StringComparison.Ordinal))
+                ?? active.FirstOrDefault(go => go.name == name);
             if (found == null) throw new ArgumentException("nothing called '" + name + "' on the screen");
             return found;
         }
