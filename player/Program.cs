@@ -11,7 +11,7 @@ namespace CardCrawl.Player
 {
     public static class Program
     {
-        const string usage = "commands: tap NAME | drag NAME TARGET | hold NAME | type NAME TEXT | wait SECONDS | show | quit";
+        const string usage = "commands: tap NAME | drag NAME TARGET | swipe NAME DX DY | hold NAME | type NAME TEXT | wait SECONDS | show | quit";
 
         public static int Main(string[] args)
         {
@@ -54,6 +54,10 @@ namespace CardCrawl.Player
                     break;
                 case "drag" when words.Count == 3:
                     TouchDevice.Drag(Display.Touch(words[1]), Display.Find(words[2]));
+                    EngineLoop.Step();
+                    break;
+                case "swipe" when words.Count == 4 && float.TryParse(words[2], out float dx) && float.TryParse(words[3], out float dy):
+                    TouchDevice.Swipe(Display.Touch(words[1]), new Vector2(dx, dy));
                     EngineLoop.Step();
                     break;
                 case "hold" when words.Count == 2:
