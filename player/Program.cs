@@ -1,5 +1,5 @@
 // The start of the game: plays Unity's part. Loads StartScene from the scene table, runs frames on
-// simulated time, takes typed gestures from stdin and prints what the screen shows.
+// simulated time, takes typed gestures from stdin and prints what the screen and the phone show.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,6 +33,7 @@ namespace CardCrawl.Player
                 int errors = EngineLoop.errors.Count;
                 try { Console.WriteLine(Execute(words)); }
                 catch (ArgumentException e) { Console.WriteLine(e.Message); }
+                foreach (string shown in Phone.News()) Console.WriteLine(shown);
                 foreach (Exception e in EngineLoop.errors.Skip(errors)) Console.WriteLine("error in the game: " + e.GetType().Name + ": " + e.Message);
             }
             PlayerPrefs.Save();

@@ -7,6 +7,8 @@ public class AndroidMessage
 {
     /// <summary>The last message box the game opened.</summary>
     public static string lastTitle, lastMessage;
+    /// <summary>Every message box the game opened, oldest first.</summary>
+    public static readonly List<AndroidMessage> shown = new List<AndroidMessage>();
 
     public string title { get; private set; }
     public string message { get; private set; }
@@ -15,7 +17,8 @@ public class AndroidMessage
     {
         lastTitle = title;
         lastMessage = message;
-        return new AndroidMessage { title = title, message = message };
+        shown.Add(new AndroidMessage { title = title, message = message });
+        return shown[shown.Count - 1];
     }
 }
 

@@ -3,8 +3,9 @@
 // (by the start screen); Connect signs in at once. While signed in,
 // scores submitted for the local player are kept per leaderboard (the best per player, highest first,
 // the same list for GLOBAL and FRIENDS) and the game's achievements (its Play Console list, the ids
-// gameController checks) keep their states. Results come back synchronously, through the static
-// events, inside the call that asked; signed out, loads answer failure and unlocks are ignored.
+// gameController checks) keep their states; the openings of the achievements screen are counted.
+// Results come back synchronously, through the static events, inside the call that asked; signed out,
+// loads answer failure and unlocks are ignored.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,7 +109,10 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
         if (SignedIn && achievement != null) achievement.state = GPAchievementState.STATE_UNLOCKED;
     }
 
-    public void ShowAchievementsUI() { }
+    /// <summary>Times the game opened the achievements screen.</summary>
+    public int achievementsUIShown { get; private set; }
+
+    public void ShowAchievementsUI() { achievementsUIShown++; }
 }
 
 public class GooglePlayerTemplate
