@@ -1,9 +1,10 @@
 // The display and the touch screen's hit test: finds objects by the paths it shows, and prints each
-// active object's path with its text, sprite, card and button.
+// active object's path with its text, sprite, card, movie clip label and button.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 
@@ -47,12 +48,18 @@ namespace CardCrawl.Player
         public static string Show()
         {
             var screen = new StringBuilder();
-            foreach (GameObject go in EngineLoop.Objects.Where(go => go.activeInHierarchy).OrderBy(PathOf, StringComparer.Ordinal))
+            foreach (GameObject go in EngineLoop.Objects.Where(go => go.activeInHierarchy).OrderBy(SortKey, StringComparer.Ordinal))
             {
                 string line = Describe(go);
                 if (line.Length > 0) screen.AppendLine(PathOf(go) + line);
             }
             return screen.ToString().TrimEnd();
+        }
+
+        // [2] before [10]
+        static string SortKey(GameObject go)
+        {
+            return Regex.Replace(PathOf(go), @"\[(\d+)\]", m => "[" + m.Groups[1].Value.PadLeft(4, '0') + "]");
         }
 
         /// <summary>" on X" for the table's place (a room slot, a hand, the backpack) the card lies on.</summary>
@@ -80,6 +87,9 @@ namespace CardCrawl.Player
                         break;
                     case cardData card when !string.IsNullOrEmpty(card.cardType):
                         parts.Append("  {card " + card.cardType + (card.specialCard ? "" : " " + card.amount) + Place(go) + "}");
+                        break;
+                    case MovieClipBehaviour clip when !string.IsNullOrEmpty(clip.movieClip.currentLabel):
+                        parts.Append("  (clip " + clip.movieClip.currentLabel + ")");
                         break;
                     case tk2dUIItem item when !string.IsNullOrEmpty(item.SendMessageOnClickMethodName):
                         parts.Append("  <tap: " + item.SendMessageOnClickMethodName + ">");
