@@ -35,6 +35,7 @@ namespace CardCrawl.Player
                 "StartController/btnPlay#button", "StartController/btnDelve#button", "StartController/btnConstructed#button",
                 "StartController/btnDaily#button", "StartController/btnBuilder#button", "StartController/btnQuests#button",
                 "StartController/btnShop#button", "StartController/btnTrophies#button",
+                "Tavern/chain:moveChain", "Tavern/shell:shakeShell",
             },
             ["GameScene"] = new[]
             {
@@ -47,14 +48,21 @@ namespace CardCrawl.Player
                 "Scaler/table/deckBg", "Scaler/table/deckAnim:tk2dSpriteAnimator", "Scaler/table/maskAnim",
                 "Keeper:keeperController,MovieClipBehaviour=keeper", "floatingCards:floatingCardController",
                 "alchiFlameLeft", "alchiFlameRight", "alchiFlameParticles",
+                "fackel:fackelController", "fackel/fackelSpark", "fackel/fackelShine:fackelShineMove", "gnom:MovieClipBehaviour,gnomAnimationController",
             },
-            ["ShopScene"] = new[] { "ShopController:shopController,ScreenRaycaster", "TOP", "BOTTOM", "closeButton#button", "listMover", "unlockArea" },
+            ["ShopScene"] = new[] { "ShopController:shopController,ScreenRaycaster", "TOP", "BOTTOM", "closeButton#button", "listMover", "unlockArea", "unlockArea/key:shakeKey" },
             ["QuestScene"] = new[] { "QuestController:questController,ScreenRaycaster", "TOP", "BOTTOM", "Dealer" },
-            ["TrophyScene"] = new[] { "GameCenterController:gameCenterController,ScreenRaycaster", "TOP", "BOTTOM", "Scaler/Layout", "Scaler/Layout/Content" },
+            ["TrophyScene"] = new[]
+            {
+                "GameCenterController:gameCenterController,ScreenRaycaster", "TOP", "BOTTOM", "Scaler/Layout", "Scaler/Layout/Content",
+                "trophyHead:moveTrophyHead", "trophyHead/ears:earsmove", "Scaler/Layout/sparkle:playSparkle",
+            },
             ["BuilderSelectionScene"] = new[]
             {
                 "DungeonSelectionController:DungeonSelectionController", "DraftController:draftController",
                 "Lurchi:moveLurchi", "TavernBg:moveTavern", "Scaler/UI/DraftUI!", "Scaler/UI/DraftUI/draftUI", "Scaler/UI/closeBtnDraft!",
+                "Scaler/UI:moveUI", "Scaler/UI/BrowseUI/newButton#button", "Scaler/UI/BrowseUI/bestButton#button", "Scaler/UI/BrowseUI/playedButton#button",
+                "Scaler/UI/BrowseUI/searchButton#button", "Scaler/UI/BrowseUI/builderUI/builderButton#button", "Scaler/UI/BrowseUI/builderUI/builderText",
             },
             ["BuilderBuilderScene"] = new[]
             {
@@ -66,7 +74,7 @@ namespace CardCrawl.Player
             ["ConstructedScene"] = new[]
             {
                 "ConstructedController:constructedController,ScreenRaycaster", "Scaler/Layout", "Scaler/Layout/ScrollableArea_Horizontal:tk2dUIScrollableArea",
-                "Scaler/Layout/ScrollableArea_Horizontal/Content", "Scaler/Layout/slot#slot",
+                "Scaler/Layout/ScrollableArea_Horizontal/Content", "Scaler/Layout/slot#slot", "ConstructedController/playButton#button",
             },
         };
 
@@ -100,6 +108,9 @@ namespace CardCrawl.Player
             ["TrophyListItemFriends"] = "#listItem:trophyListItemControllerAndroid",
             ["TrophyListItemStreak"] = "#listItem:{streakItem}",
             ["trophyGlass"] = "#glass",
+            ["playerDeathSkullAnim"] = ":deathSkullScaler",
+            ["sparkParticleRetina"] = ":removeAfterTime",
+            ["Overlay"] = ":removeOverlay", ["loadOverlay"] = ":removeOverlay",
         };
 
         static Dictionary<string, string> variants;

@@ -106,7 +106,7 @@ namespace CardCrawl.Tests
         {
             ObscuredPrefs.SetInt("activeItem", 8);
             ObscuredPrefs.SetInt("totalGold", 200);
-            Do("tap btnShop", "wait 2", "tap ShopController/key", "wait 4");
+            Do("tap btnShop", "wait 2", "tap unlockArea/key", "wait 4");
             Assert.Equal(75, ObscuredPrefs.GetInt("totalGold"));
             Assert.Equal("1", ObscuredPrefs.GetString("specialCardUnlocked").Split(',')[8]);
             Assert.False(All<collectionItemController>().First(i => i.cardId == 8).transform.Find("pack").gameObject.activeInHierarchy);
