@@ -69,6 +69,12 @@ namespace CardCrawl.Player
             return place == null ? "" : " on " + place.name;
         }
 
+        // greyed or faded, as the trophy boards' banners behind the one in front
+        static bool Dim(Color color)
+        {
+            return color.a < 1 || Math.Max(color.r, Math.Max(color.g, color.b)) < 1;
+        }
+
         static string Describe(GameObject go)
         {
             var parts = new StringBuilder();
@@ -77,7 +83,7 @@ namespace CardCrawl.Player
                 switch (component)
                 {
                     case TMP_Text text when !string.IsNullOrEmpty(text.text):
-                        parts.Append("  \"" + text.text + "\"");
+                        parts.Append("  \"" + text.text + "\"" + (Dim(text.color) ? " (dim)" : ""));
                         break;
                     case tk2dTextMesh mesh when !string.IsNullOrEmpty(mesh.text):
                         parts.Append("  \"" + mesh.text + "\"");

@@ -78,7 +78,11 @@ namespace CardCrawl.Player
             },
         };
 
-        /// <summary>Prefabs by their Resources or pool name: "[#tag][:component,...][/child...]", children being the ones the code finds by name.</summary>
+        // a trophy board: its banner's text and icon are lit or dimmed by their tags
+        const string glass = "#glass/banner.text#trophyText/banner.icon#trophyIcon";
+
+        /// <summary>Prefabs by their Resources or pool name: "[#tag][:component,...][/child[#tag]...]", children being the ones the code
+        /// finds by name ("a.b" is b inside a).</summary>
         static readonly Dictionary<string, string> prefabs = new Dictionary<string, string>
         {
             ["settingsMenu"] = ":{settings}",
@@ -107,7 +111,8 @@ namespace CardCrawl.Player
             ["TrophyListItem"] = "#listItem:trophyListItemControllerAndroid",
             ["TrophyListItemFriends"] = "#listItem:trophyListItemControllerAndroid",
             ["TrophyListItemStreak"] = "#listItem:{streakItem}",
-            ["trophyGlass"] = "#glass",
+            ["trophyGlass0"] = glass, ["trophyGlass1"] = glass, ["trophyGlass2"] = glass,
+            ["trophyGlass3"] = glass, ["trophyGlass4"] = glass, ["trophyGlass5"] = glass,
             ["playerDeathSkullAnim"] = ":deathSkullScaler",
             ["sparkParticleRetina"] = ":removeAfterTime",
             ["Overlay"] = ":removeOverlay", ["loadOverlay"] = ":removeOverlay",
@@ -133,7 +138,11 @@ namespace CardCrawl.Player
                 Resources.prefabBuilders[prefab.Key] = go =>
                 {
                     string[] parts = prefab.Value.Split('/');
-                    foreach (string child in parts.Skip(1)) go.transform.Find(child);
+                    foreach (string[] child in parts.Skip(1).Select(c => c.Split('#')))
+                    {
+                        GameObject found = go.transform.Find(child[0].Replace('.', '/')).gameObject;
+                        if (child.Length > 1) found.tag = child[1];
+                    }
                     Wire(Fill(go, parts[0]), go.transform);
                 };
             if (platform == "amazon")
