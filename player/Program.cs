@@ -1,5 +1,5 @@
 // The start of the game: plays Unity's part. Loads StartScene from the scene table, runs frames on
-// simulated time, takes typed gestures from stdin and prints what the screen shows.
+// simulated time, takes typed gestures from stdin and prints what the screen and the phone show.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ namespace CardCrawl.Player
 {
     public static class Program
     {
-        const string usage = "commands: tap NAME | drag NAME TARGET | hold NAME | type NAME TEXT | wait SECONDS | show | quit";
+        const string usage = "commands: tap NAME | drag NAME TARGET | swipe NAME DX DY | hold NAME | type NAME TEXT | wait SECONDS | show | quit";
 
         public static int Main(string[] args)
         {
@@ -33,6 +33,7 @@ namespace CardCrawl.Player
                 int errors = EngineLoop.errors.Count;
                 try { Console.WriteLine(Execute(words)); }
                 catch (ArgumentException e) { Console.WriteLine(e.Message); }
+                foreach (string shown in Phone.News()) Console.WriteLine(shown);
                 foreach (Exception e in EngineLoop.errors.Skip(errors)) Console.WriteLine("error in the game: " + e.GetType().Name + ": " + e.Message);
             }
             PlayerPrefs.Save();
@@ -54,6 +55,10 @@ namespace CardCrawl.Player
                     break;
                 case "drag" when words.Count == 3:
                     TouchDevice.Drag(Display.Touch(words[1]), Display.Find(words[2]));
+                    EngineLoop.Step();
+                    break;
+                case "swipe" when words.Count == 4 && float.TryParse(words[2], out float dx) && float.TryParse(words[3], out float dy):
+                    TouchDevice.Swipe(Display.Touch(words[1]), new Vector2(dx, dy));
                     EngineLoop.Step();
                     break;
                 case "hold" when words.Count == 2:
