@@ -65,7 +65,8 @@ namespace CardCrawl.Player
         /// <summary>" on X" for the table's place (a room slot, a hand, the backpack) the card lies on.</summary>
         static string Place(GameObject card)
         {
-            GameObject place = GameObject.FindGameObjectsWithTag("slot").FirstOrDefault(slot => (slot.transform.position - card.transform.position).magnitude < 50);
+            GameObject place = EngineLoop.Objects.Where(go => go.tag == "slot" || (go.name.Length == 5 && go.name.StartsWith("slot")) || go.name == "discard")
+                .FirstOrDefault(slot => (slot.transform.position - card.transform.position).magnitude < 50);
             return place == null ? "" : " on " + place.name;
         }
 

@@ -40,10 +40,10 @@ namespace CardCrawl.Player
             ["GameScene"] = new[]
             {
                 "GameController:gameController,DragRecognizer", "Scaler=scalerObj", "Scaler/Layout", "Scaler/table=tableObj",
-                "Scaler/table/slot0(-429,330)#slot", "Scaler/table/slot1(-143,330)#slot", "Scaler/table/slot2(143,330)#slot",
-                "Scaler/table/slot3(429,330)#slot", "Scaler/table/playerLeftHandButton(-429,-200)#slot", "Scaler/table/playerButton(-143,-200)#slot",
+                "Scaler/table/slot0(-429,330)", "Scaler/table/slot1(-143,330)", "Scaler/table/slot2(143,330)",
+                "Scaler/table/slot3(429,330)", "Scaler/table/playerLeftHandButton(-429,-200)#slot", "Scaler/table/playerButton(-143,-200)#slot",
                 "Scaler/table/playerRightHandButton(143,-200)#slot", "Scaler/table/playerEquipHandButton(429,-200)#slot",
-                "Scaler/table/discard(460,-855)#slot", "Scaler/table/deckButton(-460,-855)", "Scaler/table/dealAnchorObj(-460,-855)",
+                "Scaler/table/discard(460,-855)", "Scaler/table/deckButton(-460,-855)", "Scaler/table/dealAnchorObj(-460,-855)",
                 "Scaler/table/playerCard:playerCardController", "Scaler/UI/btnPause:batController=pauseBtnObj@GameController.Pause",
                 "Scaler/table/deckBg", "Scaler/table/deckAnim:tk2dSpriteAnimator", "Scaler/table/maskAnim",
                 "Keeper:keeperController,MovieClipBehaviour=keeper", "floatingCards:floatingCardController",

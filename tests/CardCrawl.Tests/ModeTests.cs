@@ -151,9 +151,7 @@ namespace CardCrawl.Tests
             Assert.Equal("2/2", Text("textPlayerHp"));
             Assert.False(ObscuredPrefs.GetBool("isComplete1"));
 
-            // a fresh run, every card to the shop box: after Retry the shop box stays shut (GameOver turns the slots off)
-            SceneManager.LoadScene("GameScene");
-            Do("wait 10");
+            // every card to the shop box
             for (int i = 0; i < 30 && !GameObject.Find("playtestMenu"); i++)
             {
                 GameObject card = GameObject.FindGameObjectsWithTag("card").FirstOrDefault(c => c.transform.parent.name == "table");
