@@ -256,6 +256,7 @@ namespace CardCrawl.Tests
         [InlineData("poisen,S/5,M/3,H/4", "13/13 0 6 - - M/3 H/4 - poisened/5 -")]
         [InlineData("potionMorph,S/5,M/3,H/4", "13/13 0 6 - - M/3 H/4 - H/0 -")]
         [InlineData("trade,S/5,M/3,H/4", "13/13 10 6 - - M/3 H/4 - - -")]
+        [InlineData("abilityMorph,S/5,M/3,H/4", "13/13 0 6 - - M/3 H/4 - [a-zA-Z]+ -")]
         public void SpecialCardPlayedOnACardInAHand(string deal, string state)
         {
             Assert.Matches("^" + state + "$", Play(deal, "S/5 right", "S/5", ""));
