@@ -62,10 +62,13 @@ namespace CardCrawl.Player
             return Regex.Replace(PathOf(go), @"\[(\d+)\]", m => "[" + m.Groups[1].Value.PadLeft(4, '0') + "]");
         }
 
+        // the table's places that carry no tag "slot"
+        static readonly string[] roomPlaces = { "slot0", "slot1", "slot2", "slot3", "discard" };
+
         /// <summary>" on X" for the table's place (a room slot, a hand, the backpack) the card lies on.</summary>
         static string Place(GameObject card)
         {
-            GameObject place = EngineLoop.Objects.Where(go => go.tag == "slot" || (go.name.Length == 5 && go.name.StartsWith("slot")) || go.name == "discard")
+            GameObject place = EngineLoop.Objects.Where(go => go.tag == "slot" || roomPlaces.Contains(go.name))
                 .FirstOrDefault(slot => (slot.transform.position - card.transform.position).magnitude < 50);
             return place == null ? "" : " on " + place.name;
         }
