@@ -87,7 +87,7 @@ namespace CardCrawl.Player
         {
             ["settingsMenu"] = ":{settings}",
             ["statisticMenu"] = ":statisticMenuController",
-            ["usernameMenu"] = "/text/TextInput/button/preText",
+            ["usernameMenu"] = "/text/TextInput/button/preText/pretext",
             ["androidUnlockMenu"] = ":androidUnlockMenuController",
             ["androidUnlockInfoMenu"] = ":androidUnlockInfoMenuController",
             ["dailyHighscoreMenu"] = ":dailyHighscoreController/daily_ScrollableArea_Vertical",

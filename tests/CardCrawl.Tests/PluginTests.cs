@@ -24,5 +24,23 @@ namespace CardCrawl.Tests
             Assert.False(ObscuredPrefs.GetBool("sound"));
             Assert.Contains("settingsMenu/btnSound/text  \"settings.soundoff\"", Display.Show());
         }
+
+        // Amazon's username menu shows the old name in its tk2dTextMesh "pretext"; empty input keeps it.
+        [Fact]
+        public void AmazonSettingsChangeTheUsername()
+        {
+            ObscuredPrefs.SetString("username", "Hero");
+            Open("amazon");
+            Do("tap btnSettings", "wait 2", "tap btnUsername", "wait 3");
+            Assert.Equal("Hero", Display.Find("pretext").GetComponent<tk2dTextMesh>().text);
+
+            Do("tap usernameMenu(Clone)/button", "wait 1");
+            Assert.Equal("Hero", ObscuredPrefs.GetString("username"));
+
+            Do("tap btnUsername", "wait 3");
+            Program.Execute(new[] { "type", "TextInput", "Bob Smith-99" });
+            Do("tap usernameMenu(Clone)/button", "wait 1");
+            Assert.Equal("BobSmith99", ObscuredPrefs.GetString("username"));
+        }
     }
 }
