@@ -9,7 +9,7 @@ public static class ExtensionMethods
         T[] sourceItems = source.ToArray();
         T[] mixItems = mix.ToArray();
         int totalCount = sourceItems.Count() + mixItems.Count();
-        int interval = sourceItems.Count() / mixItems.Count() + 1;
+        int interval = sourceItems.Count() / Mathf.Max(mixItems.Count(), 1) + 1;
         int sourceIndex = 0;
         int mixIndex = 0;
         List<T> result = new List<T>();
@@ -17,7 +17,7 @@ public static class ExtensionMethods
         for (int i = 0; i < totalCount; i++)
         {
             int position = i + 1;
-            if (position % interval == 0)
+            if (position % interval == 0 && mixIndex < mixItems.Length || sourceIndex == sourceItems.Length)
             {
                 result.Add(mixItems[mixIndex]);
                 mixIndex++;

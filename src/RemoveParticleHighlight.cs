@@ -27,6 +27,7 @@ public class RemoveParticleHighlight : MonoBehaviour
 	{
         gameObject.SetActive(true);
         ParticleSystem.EmissionModule em = ps.emission;
-        em.enabled = false;
+        em.enabled = true;
+        ps.Play();
     }
 }

@@ -311,7 +311,7 @@ public partial class gameController : MonoBehaviour {
 		CreateFloaterAtCard(selectedPlayCard, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 
 		if(selectedPlayCard.GetComponent<cardData>().cardType == "M") {
-			selectedPlayCard.GetComponent<cardData>().amount = Mathf.RoundToInt(selectedPlayCard.GetComponent<cardData>().amount / 2);
+			selectedPlayCard.GetComponent<cardData>().amount = Mathf.RoundToInt(selectedPlayCard.GetComponent<cardData>().amount / 2f);
 		}
 
 		if(selectedPlayCard.GetComponent<cardData>().specialCard) {

@@ -65,9 +65,9 @@ public partial class gameController : MonoBehaviour {
 		if(statusIcons.Count > 0) {
 			for(int i = 0; i < statusIcons.Count; i++) {
 				if(i == 0) {
-					iTween.MoveTo(statusIcons[i],iTween.Hash("x",-105,"y",171,"islocal",true,"easyType",iTween.EaseType.linear,"time",0.3F));
+					iTween.MoveTo(statusIcons[i],iTween.Hash("x",-105,"y",171,"islocal",true,"easeType",iTween.EaseType.linear,"time",0.3F));
 				} else {
-					iTween.MoveTo(statusIcons[i],iTween.Hash("x",statusIcons[i-1].transform.localPosition.x+35.0F,"y",171,"islocal",true,"easyType",iTween.EaseType.linear,"time",0.3F));
+					iTween.MoveTo(statusIcons[i],iTween.Hash("x",-105.0F+35.0F*i,"y",171,"islocal",true,"easeType",iTween.EaseType.linear,"time",0.3F));
 				}
 			}
 		} else if(GameObject.Find("statusIconParticles") == true) {

@@ -31,7 +31,7 @@ public partial class gameController : MonoBehaviour {
 						tutorialStep = 33;
 						cardHoldOn = gesture.Selection;
 
-						 if (cardHoldOn.GetComponent<cardData>().specialCard)
+						 if (cardHoldOn && cardHoldOn.GetComponent<cardData>() && cardHoldOn.GetComponent<cardData>().specialCard)
 						{
 							CreateToolTip();
 						}

@@ -432,7 +432,7 @@ public partial class gameController : MonoBehaviour
 		if (values.Count > 1) {
 			List<int> tempValues = new List<int> ();
 			for (int v = 0; v < values.Count; v++) {
-				tempValues.Insert (UnityEngine.Random.Range (0, tempValues.Count), values [v]);
+				tempValues.Insert (UnityEngine.Random.Range (0, tempValues.Count + 1), values [v]);
 			}
 
 			values = new List<int> (tempValues);

@@ -508,6 +508,7 @@ public partial class gameController : MonoBehaviour
 
                             cardData2.cardType = s;
                             cardData2.SetupCard(string.Empty);
+                            if (bool.Parse((string)cardInfo["isTrapped"])) cardData2.Trap();
                             UpdateDeckDisplay();
 
                             if (cardObj.GetComponent<cardData>().cardType == "headhunt")

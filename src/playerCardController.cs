@@ -40,7 +40,7 @@ public class playerCardController : MonoBehaviour {
 		}
 
 		// ANDROID
-		if (ObscuredPrefs.GetInt("activeAvatar") == 0 && ObscuredPrefs.GetBool("androidActive")){
+		if (ObscuredPrefs.GetInt("activeAvatar") == 0 && ObscuredPrefs.GetBool("androidActive") && !isAndroid){
 			avatarId += "Android";
 			isAndroid = true;
 		}

@@ -366,10 +366,10 @@ public class questController : MonoBehaviour
 					toggleCards[0].transform.localPosition = new Vector3(backX, backY, -1);
 				} else 
 				{
-					SetLayerForCard(toggleCards[0], 4, 5, 6);
-					SetLayerForCard(toggleCards[1], 1, 2, 3);
-					toggleCards[0].transform.localPosition = new Vector3(frontX, frontY, -1);
-					toggleCards[1].transform.localPosition = new Vector3(backX, backY, -1);
+					SetLayerForCard(toggleCards[1], 4, 5, 6);
+					SetLayerForCard(toggleCards[0], 1, 2, 3);
+					toggleCards[1].transform.localPosition = new Vector3(frontX, frontY, -1);
+					toggleCards[0].transform.localPosition = new Vector3(backX, backY, -1);
 				}
 			} else
 			{
@@ -381,10 +381,10 @@ public class questController : MonoBehaviour
 					toggleCards[1].transform.localPosition = new Vector3(backX, backY, -1);
 				} else
 				{
-					SetLayerForCard(toggleCards[1], 4, 5, 6);
-					SetLayerForCard(toggleCards[0], 1, 2, 3);
-					toggleCards[1].transform.localPosition = new Vector3(frontX, frontY, -1);
-					toggleCards[0].transform.localPosition = new Vector3(backX, backY, -1);
+					SetLayerForCard(toggleCards[0], 4, 5, 6);
+					SetLayerForCard(toggleCards[1], 1, 2, 3);
+					toggleCards[0].transform.localPosition = new Vector3(frontX, frontY, -1);
+					toggleCards[1].transform.localPosition = new Vector3(backX, backY, -1);
 				}
 			}
 

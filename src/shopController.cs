@@ -529,6 +529,7 @@ public class shopController : MonoBehaviour
 
 								if(ObscuredPrefs.GetBool("isTheLabel"))
 								{
+									StartCoroutine(CoResetKey(keyOrgX, keyOrgY));
 								} 
 								else 
 								{
@@ -611,6 +612,8 @@ public class shopController : MonoBehaviour
 
 			if(ObscuredPrefs.GetBool("isTheLabel"))
 			{
+				canDrag = true;
+				canRelease = true;
 			} 
 			else 
 			{
@@ -739,7 +742,7 @@ public class shopController : MonoBehaviour
 				ObscuredPrefs.SetInt("totalGold", ObscuredPrefs.GetInt("totalGold") - specialCardsCost[cardId]);
 				ObscuredPrefs.Save();
 
-				goldText.SetText((ObscuredPrefs.GetInt("totalGold")).ToString());
+				goldText.SetText("<sprite=\"CardCrawlIcons\" index=1 color=#B84743FF>" + ObscuredPrefs.GetInt("totalGold"));
 
 				string[] specialCardUnlocks = ObscuredPrefs.GetString("specialCardUnlocked").Split(","[0]);
 				specialCardUnlocks[cardId] = "1";
@@ -797,8 +800,12 @@ public class shopController : MonoBehaviour
 		yield return new WaitForSeconds(0.3f);
 		AudioController.Play("shieldHit1");
 
-		canDrag = true;
-		canRelease = true;
+		// the unlock menu gives dragging back when it closes
+		if(!GameObject.Find("androidUnlockMenu"))
+		{
+			canDrag = true;
+			canRelease = true;
+		}
 		dragDirection = "empty";
 		interactionPhaseActive = false;
 		dragKey = false;

@@ -154,6 +154,7 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static float Round(float f) => (float)Math.Round(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
+        public static int Max(int a, int b) => Math.Max(a, b);
     }
 
     public struct Color : IEquatable<Color>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CardCrawl.Tests
 {
-    /// <summary>Cards played by dragging them in GameScene. A daily run deals its deck in the order given.</summary>
+    /// <summary>Cards played by dragging them in GameScene. A daily run deals its deck in the order given; chance is seeded, so a shuffle comes out the same each run.</summary>
     public class DragTests : Device
     {
         const string filler = ",M/2,M/2,M/2,M/2,M/2,M/2";
@@ -19,6 +19,7 @@ namespace CardCrawl.Tests
         internal static void Deal(string deck, string rest = filler)
         {
             SceneTable.Register("android");
+            UnityEngine.Random.InitState(4);
             ObscuredPrefs.SetString("gameMode", "daily");
             ObscuredPrefs.SetString("dailyDeck", deck + rest);
             ObscuredPrefs.SetString("fixedDailyTime", DateTime.Now.ToString());
@@ -141,6 +142,27 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
+        public void StatusIconsCloseTheGapOfOneThatGoes()
+        {
+            Deal("frenzy,revive,reflect,S/5");
+            Moves("S/5 right,frenzy left,frenzy player,revive left,revive player,reflect left,reflect player");
+            EngineLoop.Run(6);
+            Moves("S/5 M/2");
+            EngineLoop.Run(4);
+            Assert.Null(GameObject.Find("frenzy"));
+            Assert.Equal(new[] { -105f, -70f }, new[] { "revive", "reflect" }.Select(icon => GameObject.Find(icon).transform.localPosition.x));
+        }
+
+        [Fact]
+        public void TrappedCardStaysTrappedWhenTheRunGoesOn()
+        {
+            Play("trap,M/5,M/3,H/4", "", "M/5", "M/3 player,H/4 pack");
+            SceneManager.LoadScene("GameScene");
+            EngineLoop.Run(10);
+            Assert.True(Card("M/5").GetComponent<cardData>().isTrapped);
+        }
+
+        [Fact]
         public void WonRunThatCompletesAQuestCounterPopsItsBox()
         {
             ObscuredPrefs.SetInt("gamesWonOver100", 9);
@@ -219,7 +241,7 @@ namespace CardCrawl.Tests
         [InlineData("doom,M/5,M/3,H/4", "", "", "1/13 0 2 M/2 M/2 M/2 M/2 - - -")]
         [InlineData("stab,M/5,M/3,H/4", "", "", "13/13 0 4 M/2 M/2 M/2 M/2 - - -")]
         [InlineData("heist,M/5,M/3,H/4", "H/4 shop", "", "13/13 4 7 - M/5 M/3 - - - -")]
-        [InlineData("chaos,M/5,sap,trap", "", "", "5/13 0 6 - M/13 sap trap - - -")]
+        [InlineData("chaos,M/5,sap,trap", "", "", "13/13 0 6 - M/5 sap trap - - -")]
         [InlineData("faith,M/5,M/3,H/4,C/3,D/2", "H/4 shop", "M/3 player", "10/13 4 5 C/6 M/5 D/4 M/2 - - -")]
         [InlineData("steal,M/5,M/3,H/4,C/3", "", "", "13/13 0 6 - M/5 M/3 H/4 - - C/3")]
         [InlineData("bleed,M/5,M/3,H/4", "M/3 player", "", "10/13 3 6 - M/5 - H/4 - - -")]

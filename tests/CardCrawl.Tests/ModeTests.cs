@@ -43,6 +43,9 @@ namespace CardCrawl.Tests
             Assert.Equal(4, Table().Count);
             Assert.Equal("50", Text("textMainDisplay"));
             Assert.Equal("13/13", Text("textPlayerHp"));
+            // the merge the deal is made with: the mixed cards spread while they last, nothing mixed in when there are none
+            Assert.Equal(new[] { 1, 7, 2, 8, 3, 9, 4, 5 }, new[] { 1, 2, 3, 4, 5 }.Mix(new[] { 7, 8, 9 }));
+            Assert.Equal(new[] { 1, 2 }, new[] { 1, 2 }.Mix(new int[0]));
         }
 
         [Fact]
@@ -89,6 +92,7 @@ namespace CardCrawl.Tests
             Bubbles(9);
             Play("drag card(Clone)002 discard", "drag card(Clone)004 discard", "drag card(Clone)001 discard");
             Bubbles(3);
+            TouchDevice.LongPress(null); // a press on no card
             Play("hold card(Clone)003");
             Bubbles(1);
             Play("drag card(Clone)003 playerLeftHandButton", "drag card(Clone)003 card(Clone)005");

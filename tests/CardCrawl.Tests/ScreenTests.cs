@@ -180,6 +180,22 @@ namespace CardCrawl.Tests
         }
 
         [Fact]
+        public void QuestScreenPutsTheAndroidInFrontOfTheFirstAvatarWhenTurnedOn()
+        {
+            ObscuredPrefs.SetString("unlockedAvatars", "1,1,0,0");
+            ObscuredPrefs.SetInt("activeAvatar", 1);
+            Do("tap btnQuests", "wait 3");
+            Buy();
+            GameObject first = Display.Find("avatarList/avatarItem(Clone)"), android = Display.Find("avatarList/avatarItem(Clone)[2]");
+            float front = first.transform.localPosition.x;
+            Do("tap avatarList/avatarItem(Clone)[2]");
+            Assert.True(ObscuredPrefs.GetBool("androidActive"));
+            Assert.Equal(front, android.transform.localPosition.x);
+            Do("tap avatarList/avatarItem(Clone)[2]");
+            Assert.Equal(front, first.transform.localPosition.x);
+        }
+
+        [Fact]
         public void TrophyItemShowsTheDecodedScoreAfterSignIn()
         {
             Serve();
