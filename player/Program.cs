@@ -65,7 +65,9 @@ namespace CardCrawl.Player
                     TouchDevice.LongPress(Display.Touch(words[1]));
                     break;
                 case "type" when words.Count == 3:
-                    Display.Find(words[1]).GetComponent<tk2dUITextInput>().Text = words[2];
+                    var input = Display.Find(words[1]).GetComponent<tk2dUITextInput>();
+                    if (input == null) throw new ArgumentException("'" + words[1] + "' takes no text");
+                    input.Text = words[2];
                     EngineLoop.Step();
                     break;
                 case "wait" when words.Count == 2 && float.TryParse(words[1], out float seconds):

@@ -41,6 +41,8 @@ namespace CardCrawl.Tests
             Program.Execute(new[] { "type", "TextInput", "Bob Smith-99" });
             Do("tap usernameMenu(Clone)/button", "wait 1");
             Assert.Equal("BobSmith99", ObscuredPrefs.GetString("username"));
+            // typing into what takes no text is refused
+            Assert.Throws<ArgumentException>(() => Program.Execute(new[] { "type", "SceneTransitionManager", "Bob" }));
         }
     }
 }
