@@ -479,10 +479,16 @@ public class DungeonSelectionController : MonoBehaviour
 	private IEnumerator CoLoadDungeons ()
 	{
 		string url = "http://www.backend.example/CardCrawl/dungeons/getDungeons.php?selection=" + this.currentSelection + "&start=" + this.lastDungeonIndex;
+		string selection = this.currentSelection;
+		int start = this.lastDungeonIndex;
 
 		WWW www = new WWW (url);
 		yield return www;
-		if (www.text != "error") {
+		// an answer for another tab, or for a page already shown
+		if (selection != this.currentSelection || start != this.lastDungeonIndex) {
+			yield break;
+		}
+		if (www.text != "error" && www.error == null) {
 			string jsonString = www.text;
 			var outer = MiniJSON.Json.Deserialize (jsonString) as Dictionary<string, object>;
 			object o;

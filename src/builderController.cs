@@ -1084,7 +1084,7 @@ public class builderController : MonoBehaviour
 			WWW www = new WWW(url);
 			yield return www;
 
-			if (www.text != "error")
+			if (www.text != "error" && www.error == null)
 			{
 				dungeonID = www.text;
 				uploadComplete = true;
@@ -1124,6 +1124,7 @@ public class builderController : MonoBehaviour
         yield return new WaitForSeconds(0.71f);
 
         Destroy(dungeonNameMenu);
+        Destroy(uploadMenu);
         Resources.UnloadUnusedAssets();
 		
 		if (uploadComplete)

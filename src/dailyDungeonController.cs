@@ -93,6 +93,9 @@ public class dailyDungeonController : MonoBehaviour
                             if(fixedDailyTime.Date != serverTime.Date){
                                 //host has username?
                                 if(string.IsNullOrEmpty(ObscuredPrefs.GetString("username")) && string.IsNullOrEmpty(ObscuredPrefs.GetString("ID"))){
+                                    ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
+                                    ObscuredPrefs.SetString("fixedDailyTime", serverTime.ToString() );
+                                    ObscuredPrefs.Save();
                                     StartCoroutine(LoadUsernameMenu());
                                 }
                                 else{
@@ -345,6 +348,8 @@ public class dailyDungeonController : MonoBehaviour
             string trimmedUsername = Regex.Replace(usernameInput, @"\s+", ""); 
             trimmedUsername = Regex.Replace(trimmedUsername, @"[^0-9a-zA-Z]+", "");
             print(trimmedUsername);
+            if(trimmedUsername == "")
+                return;
             ObscuredPrefs.SetString("username", trimmedUsername ); 
             ObscuredPrefs.Save();
             iTween.MoveTo(usernameMenu, iTween.Hash("y", 1900, "x", 0, "isLocal", true, "easeType",iTween.EaseType.easeInExpo,  "time", 0.7f));
@@ -441,9 +446,12 @@ public class dailyDungeonController : MonoBehaviour
 		var msDecrypt = new MemoryStream(sEncrypted);
 		var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read);
 
-		csDecrypt.Read(fromEncrypt, 0, fromEncrypt.Length);
+		int length = 0, read;
+		using (myRijndael) using (decryptor) using (csDecrypt)
+			while ((read = csDecrypt.Read(fromEncrypt, length, fromEncrypt.Length - length)) > 0)
+				length += read;
 
-		return Encoding.ASCII.GetString(fromEncrypt);
+		return Encoding.ASCII.GetString(fromEncrypt, 0, length);
 	}   
 	
 }

@@ -223,7 +223,7 @@ public class dailyResultController : MonoBehaviour {
 			DateTime fixedDailyTime = new DateTime();
 			fixedDailyTime = Convert.ToDateTime(ObscuredPrefs.GetString("fixedDailyTime"));
 			string url = string.Empty;
-			url = string.Concat("http://studio.example/CardCrawl/Daily/insertDailyDeckHighscore.php?id=", ObscuredPrefs.GetString("ID"), "&username=", ObscuredPrefs.GetString("username"), "&score=", finalScore, "&date=", fixedDailyTime.Year, "-", fixedDailyTime.Month, "-", fixedDailyTime.Day, "&result=", result);
+			url = string.Concat("http://studio.example/CardCrawl/Daily/insertDailyDeckHighscore.php?id=", ObscuredPrefs.GetString("ID"), "&username=", WWW.EscapeURL(ObscuredPrefs.GetString("username")), "&score=", finalScore, "&date=", fixedDailyTime.Year, "-", fixedDailyTime.Month, "-", fixedDailyTime.Day, "&result=", result);
 			ObscuredPrefs.SetInt("dailyHighscore",finalScore);
 			ObscuredPrefs.Save();
 			

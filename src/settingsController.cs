@@ -254,6 +254,10 @@ public class settingsController : MonoBehaviour
 			print(usernameInput);
 			string username = System.Text.RegularExpressions.Regex.Replace(usernameInput, @"\s+", string.Empty);
 			username = System.Text.RegularExpressions.Regex.Replace(username, @"[^0-9a-zA-Z]+", string.Empty);
+			if (username == string.Empty)
+			{
+				username = oldUsername;
+			}
 			print(username);
 			ObscuredPrefs.SetString("username", username);
 			ObscuredPrefs.Save();

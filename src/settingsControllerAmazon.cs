@@ -262,6 +262,9 @@ public class settingsControllerAmazon : MonoBehaviour
 			print (usernameInput);
 			string username = Regex.Replace (usernameInput, @"\s+", string.Empty);
 			username = Regex.Replace (username, @"[^0-9a-zA-Z]+", string.Empty);
+			if (username == string.Empty) {
+				username = oldUsername;
+			}
 			print (username);
 			ObscuredPrefs.SetString ("username", username);
 			ObscuredPrefs.Save ();

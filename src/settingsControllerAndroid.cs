@@ -262,6 +262,9 @@ public class settingsControllerAndroid : MonoBehaviour {
         if(!string.IsNullOrEmpty(usernameInput)) {
             string username = System.Text.RegularExpressions.Regex.Replace(usernameInput, @"\s+", "");
             username = System.Text.RegularExpressions.Regex.Replace(username, @"[^0-9a-zA-Z]+", string.Empty);
+            if(username == string.Empty) {
+                username = oldUsername;
+            }
             print(username);
             ObscuredPrefs.SetString("username", username);
             ObscuredPrefs.Save();

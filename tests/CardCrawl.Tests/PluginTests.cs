@@ -41,8 +41,13 @@ namespace CardCrawl.Tests
             Program.Execute(new[] { "type", "TextInput", "Bob Smith-99" });
             Do("tap usernameMenu(Clone)/button", "wait 1");
             Assert.Equal("BobSmith99", ObscuredPrefs.GetString("username"));
-            // typing into what takes no text is refused
+
+            // a name of no letter or digit keeps the old one; typing into what takes no text is refused
+            Do("tap btnUsername", "wait 3");
             Assert.Throws<ArgumentException>(() => Program.Execute(new[] { "type", "SceneTransitionManager", "Bob" }));
+            Program.Execute(new[] { "type", "TextInput", "!?!" });
+            Do("tap usernameMenu(Clone)/button", "wait 1");
+            Assert.Equal("BobSmith99", ObscuredPrefs.GetString("username"));
         }
     }
 }

@@ -94,7 +94,8 @@ namespace CardCrawl.Tests
             Run("tap btnDaily", "type TextInput Hero", "tap button", "wait 5");
 
             Assert.Equal("daily", ObscuredPrefs.GetString("gameMode"));
-            string[] deck = ObscuredPrefs.GetString("dailyDeck").TrimEnd('\0').Split(',');
+            string[] deck = ObscuredPrefs.GetString("dailyDeck").Split(',');
+            Assert.DoesNotContain('\0', deck.Last());
             Assert.Equal(54, deck.Length);
             Assert.Equal(5, deck.Count(specialCardTypes.cardTypes.Contains));
             Assert.Equal(deck.Take(4).OrderBy(c => c), Table().Select(c => c.specialCard ? c.cardType : c.cardType + "/" + c.amount).OrderBy(c => c));
@@ -148,6 +149,8 @@ namespace CardCrawl.Tests
             ServerTests.Run("tap btnDaily");
             Assert.Equal("start.ineterror", Text("Scaler/dailyErrorMenu/text"));
             ServerTests.Run("tap Scaler/dailyErrorMenu/button", "tap btnBuilder");
+            Assert.Equal("selection.fail", Text("errorText"));
+            ServerTests.Run("tap Scaler/androidUnlockMenu/closeButton", "tap bestButton");
             Assert.Equal("selection.fail", Text("errorText"));
         }
     }
