@@ -612,8 +612,7 @@ public class shopController : MonoBehaviour
 
 			if(ObscuredPrefs.GetBool("isTheLabel"))
 			{
-				canDrag = true;
-				canRelease = true;
+				KeyAndPack(true);
 			} 
 			else 
 			{
