@@ -82,7 +82,7 @@ public partial class gameController : MonoBehaviour
         else if (gameMode == "daily")
         {
             // the server's deck
-            deck = ObscuredPrefs.GetString("dailyDeck").TrimEnd('\0').Split(',').ToList();
+            deck = ObscuredPrefs.GetString("dailyDeck").Split(',').ToList();
             specialCardsList = deck.Where(card => specialCardTypes.cardTypes.Contains(card)).Select(card => specialCardTypes.cardTypes.IndexOf(card)).ToList();
             UpdateMainDisplay();
             StartCoroutine(CoDealCards());
