@@ -98,7 +98,7 @@ namespace CardCrawl.Tests
             Assert.DoesNotContain('\0', deck.Last());
             Assert.Equal(54, deck.Length);
             Assert.Equal(5, deck.Count(specialCardTypes.cardTypes.Contains));
-            Assert.Equal(deck.Take(4).OrderBy(c => c), Table().Select(c => c.specialCard ? c.cardType : c.cardType + "/" + c.amount).OrderBy(c => c));
+            Assert.Equal(deck.Take(4).OrderBy(c => c), Table().Select(Code).OrderBy(c => c));
         }
 
         [Fact]
