@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CardCrawl.Player;
@@ -83,7 +84,7 @@ namespace CardCrawl.Tests
             Do("tap btnSettings", "wait 1", "tap btnTutorial", "wait 3");
             Bubbles(10);
             Assert.Equal(new[] { "S/5", "C/2", "D/3", "H/4" }, Table());
-            Assert.Throws<System.ArgumentException>(() => Display.Find("textDeck"));
+            Assert.Throws<ArgumentException>(() => Display.Find("textDeck"));
             Play("drag card(Clone)001 playerLeftHandButton", "drag card(Clone)002 playerRightHandButton", "drag card(Clone)004 playerEquipHandButton");
             Bubbles(3);
             Play("drag card(Clone)001 card(Clone)005");

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -104,7 +105,7 @@ namespace CardCrawl.Tests
         {
             ObscuredPrefs.SetString("gameMode", "daily");
             ObscuredPrefs.SetString("dailyDeck", "M/7,C/5,M/4,D/4,sap,vanish,leech,trade,swap,S/6,H/3,M/2");
-            ObscuredPrefs.SetString("fixedDailyTime", System.DateTime.Now.ToString());
+            ObscuredPrefs.SetString("fixedDailyTime", DateTime.Now.ToString());
             SceneManager.LoadScene("GameScene");
             Do("wait 10");
             SceneManager.LoadScene("GameScene");
@@ -158,7 +159,7 @@ namespace CardCrawl.Tests
             Buy();
             Do("tap cardSlot0", "wait 1");
             Assert.Equal("1,2,3,4", ObscuredPrefs.GetString("specialCardsSelected"));
-            Assert.Throws<System.ArgumentException>(() => Display.Find("ConstructedController/cardSlot0/icon"));
+            Assert.Throws<ArgumentException>(() => Display.Find("ConstructedController/cardSlot0/icon"));
             GameObject sap = All<cardData>().First(c => c.cardType == "sap").gameObject;
             TouchDevice.Drag(sap, Display.Find("slot"));
             Do("wait 3");
