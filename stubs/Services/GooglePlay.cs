@@ -54,7 +54,7 @@ public class GooglePlayResult
 
 public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
 {
-    /// <summary>The achievements the game has on the Play Console (gameController.13.cs checks these ids).</summary>
+    /// <summary>The achievements the game has on the Play Console (gameController.GameOver.cs checks these ids).</summary>
     public static readonly string[] consoleAchievements =
         { "ACHIEVEMENT_ID_1", "ACHIEVEMENT_ID_2", "ACHIEVEMENT_ID_3", "ACHIEVEMENT_ID_4", "ACHIEVEMENT_ID_5", "ACHIEVEMENT_ID_6" };
 
