@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
 using PathologicalGames;
 using pumpkin.swf;
 using UnityEngine;
@@ -67,8 +68,8 @@ public partial class gameController : MonoBehaviour
         {
             isWin = true;
         }
-        statisticTracker.UpdateStatistic(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode"), isWin);
-        if (activeDealer == 1 && !CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("energySave"))
+        statisticTracker.UpdateStatistic(ObscuredPrefs.GetString("gameMode"), isWin);
+        if (activeDealer == 1 && !ObscuredPrefs.GetBool("energySave"))
         {
             foreach (Transform child in GameObject.Find("alchiFlameParticles").transform)
             {
@@ -86,59 +87,59 @@ public partial class gameController : MonoBehaviour
                 emission.rate = new ParticleSystem.MinMaxCurve(0f);
             }
         }
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "custom" && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "playtest")
+        if (ObscuredPrefs.GetString("gameMode") != "custom" && ObscuredPrefs.GetString("gameMode") != "playtest")
         {
             if (gold > 100 && isWin)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("gamesWonOver100", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonOver100") + 1);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetInt("gamesWonOver100", ObscuredPrefs.GetInt("gamesWonOver100") + 1);
+                ObscuredPrefs.Save();
             }
-            if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("dealerQuestBottomDone1") && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonOver100") >= 10)
+            if (!ObscuredPrefs.GetBool("dealerQuestBottomDone1") && ObscuredPrefs.GetInt("gamesWonOver100") >= 10)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("dealerQuestBottomDone1", true);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetBool("dealerQuestBottomDone1", true);
+                ObscuredPrefs.Save();
                 DisplayQuestBox(true, false, 1);
             }
         }
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "custom" && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "playtest")
+        if (ObscuredPrefs.GetString("gameMode") != "custom" && ObscuredPrefs.GetString("gameMode") != "playtest")
         {
             if (gold > 120 && isWin)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("gamesWonOver120", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonOver120") + 1);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetInt("gamesWonOver120", ObscuredPrefs.GetInt("gamesWonOver120") + 1);
+                ObscuredPrefs.Save();
             }
-            if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("dealerQuestBottomDone2") && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonOver120") >= 10)
+            if (!ObscuredPrefs.GetBool("dealerQuestBottomDone2") && ObscuredPrefs.GetInt("gamesWonOver120") >= 10)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("dealerQuestBottomDone2", true);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetBool("dealerQuestBottomDone2", true);
+                ObscuredPrefs.Save();
                 DisplayQuestBox(true, false, 2);
             }
         }
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "custom" && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "playtest")
+        if (ObscuredPrefs.GetString("gameMode") != "custom" && ObscuredPrefs.GetString("gameMode") != "playtest")
         {
             if (!abilityCardUsed && isWin)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("gamesWonWithoutAbility", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonWithoutAbility") + 1);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetInt("gamesWonWithoutAbility", ObscuredPrefs.GetInt("gamesWonWithoutAbility") + 1);
+                ObscuredPrefs.Save();
             }
-            if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("avatarQuestBottomDone1") && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonWithoutAbility") >= 10)
+            if (!ObscuredPrefs.GetBool("avatarQuestBottomDone1") && ObscuredPrefs.GetInt("gamesWonWithoutAbility") >= 10)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("avatarQuestBottomDone1", true);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetBool("avatarQuestBottomDone1", true);
+                ObscuredPrefs.Save();
                 DisplayQuestBox(false, false, 1);
             }
         }
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "custom" && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "playtest")
+        if (ObscuredPrefs.GetString("gameMode") != "custom" && ObscuredPrefs.GetString("gameMode") != "playtest")
         {
             if (isWin && health > 20)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("gamesWonWithMoreThan20Life", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonWithMoreThan20Life") + 1);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetInt("gamesWonWithMoreThan20Life", ObscuredPrefs.GetInt("gamesWonWithMoreThan20Life") + 1);
+                ObscuredPrefs.Save();
             }
-            if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("avatarQuestBottomDone3") && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("gamesWonWithMoreThan20Life") >= 10)
+            if (!ObscuredPrefs.GetBool("avatarQuestBottomDone3") && ObscuredPrefs.GetInt("gamesWonWithMoreThan20Life") >= 10)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("avatarQuestBottomDone3", true);
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+                ObscuredPrefs.SetBool("avatarQuestBottomDone3", true);
+                ObscuredPrefs.Save();
                 DisplayQuestBox(false, false, 3);
             }
         }
@@ -148,7 +149,7 @@ public partial class gameController : MonoBehaviour
             playerCard.GetComponent<playerCardController>().FadeOut();
         }
         yield return new WaitForSeconds(0.3f);
-        UnityEngine.Object.Destroy(playerCard);
+        Destroy(playerCard);
         GameObject[] cards = GameObject.FindGameObjectsWithTag("card");
         foreach (GameObject card in cards)
         {
@@ -156,27 +157,26 @@ public partial class gameController : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
         }
         yield return new WaitForSeconds(0.2f);
-        GameObject[] array = cards;
-        foreach (GameObject card2 in array)
+        foreach (GameObject card in cards)
         {
-            PoolManager.Pools["Pool"].Despawn(card2.transform, PoolManager.Pools["Pool"].transform);
+            PoolManager.Pools["Pool"].Despawn(card.transform, PoolManager.Pools["Pool"].transform);
         }
         PoolManager.Pools.Destroy("Pool");
         pool = null;
-        if ((bool)GameObject.Find("collectionCardSpecial(Clone)"))
+        if (GameObject.Find("collectionCardSpecial(Clone)"))
         {
-            UnityEngine.Object.Destroy(GameObject.Find("collectionCardSpecial(Clone)"));
+            Destroy(GameObject.Find("collectionCardSpecial(Clone)"));
         }
-        if ((bool)GameObject.Find("collectionCardSpecial2(Clone)"))
+        if (GameObject.Find("collectionCardSpecial2(Clone)"))
         {
-            UnityEngine.Object.Destroy(GameObject.Find("collectionCardSpecial2(Clone)"));
+            Destroy(GameObject.Find("collectionCardSpecial2(Clone)"));
         }
-        if ((bool)GameObject.Find("collectionCards(Clone)"))
+        if (GameObject.Find("collectionCards(Clone)"))
         {
-            UnityEngine.Object.Destroy(GameObject.Find("collectionCards(Clone)"));
+            Destroy(GameObject.Find("collectionCards(Clone)"));
         }
-        int activeAvatar = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("activeAvatar");
-        List<string> unlockedAvatars = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("unlockedAvatars").Split(new char[1] { ',' }).ToList();
+        int activeAvatar = ObscuredPrefs.GetInt("activeAvatar");
+        List<string> unlockedAvatars = ObscuredPrefs.GetString("unlockedAvatars").Split(',').ToList();
         if (unlockedAvatars[activeAvatar] != "1")
         {
             activeAvatar = 0;
@@ -196,7 +196,7 @@ public partial class gameController : MonoBehaviour
         {
             keeper.PlayAnimation("joy");
         }
-        if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("energySave"))
+        if (!ObscuredPrefs.GetBool("energySave"))
         {
             yield return new WaitForSeconds(1f);
         }
@@ -224,40 +224,40 @@ public partial class gameController : MonoBehaviour
         }
         string menu = "resultMenu";
         string parent = "Layout";
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "daily")
+        if (ObscuredPrefs.GetString("gameMode") == "daily")
         {
             menu = "dailyResultMenu";
             parent = "Scaler";
         }
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "playtest")
+        if (ObscuredPrefs.GetString("gameMode") == "playtest")
         {
             menu = "playtestMenu";
             parent = "Scaler";
         }
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "custom")
+        if (ObscuredPrefs.GetString("gameMode") == "custom")
         {
             menu = "customResultMenu";
             parent = "Scaler";
         }
-        GameObject resultMenu = UnityEngine.Object.Instantiate(Resources.Load(menu)) as GameObject;
+        GameObject resultMenu = Instantiate(Resources.Load(menu)) as GameObject;
         resultMenu.transform.parent = GameObject.Find(parent).transform;
         resultMenu.transform.localScale = new Vector3(1f, 1f, 1f);
         resultMenu.name = "resultMenu";
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "daily")
+        if (ObscuredPrefs.GetString("gameMode") == "daily")
         {
             resultMenu.GetComponent<dailyResultController>().result = result;
             resultMenu.GetComponent<dailyResultController>().finalScore = gold;
             resultMenu.GetComponent<dailyResultController>().specialCardsUsed = dailySpecialCardsUsed.ToArray();
             resultMenu.GetComponent<dailyResultController>().StartResult();
         }
-        else if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "playtest")
+        else if (ObscuredPrefs.GetString("gameMode") == "playtest")
         {
             resultMenu.GetComponent<playtestMenuController>().result = result;
             resultMenu.GetComponent<playtestMenuController>().finalScore = gold;
             resultMenu.GetComponent<playtestMenuController>().specialCardsUsed = specialCardsList.ToArray();
             resultMenu.GetComponent<playtestMenuController>().StartResult();
         }
-        else if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "custom")
+        else if (ObscuredPrefs.GetString("gameMode") == "custom")
         {
             resultMenu.GetComponent<customResultController>().result = result;
             resultMenu.GetComponent<customResultController>().finalScore = gold;
@@ -276,12 +276,12 @@ public partial class gameController : MonoBehaviour
     {
         if (result == "win")
         {
-            if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("isAmazon") && !CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("hasLoggedOut") && GooglePlayConnection.State == GPConnectionState.STATE_CONNECTED)
+            if (!ObscuredPrefs.GetBool("isAmazon") && !ObscuredPrefs.GetBool("hasLoggedOut") && GooglePlayConnection.State == GPConnectionState.STATE_CONNECTED)
             {
                 GooglePlayManager.ActionAchievementsLoaded += OnAchivmentsLoaded;
                 GooglePlayManager.Instance.LoadAchievements();
             }
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+            ObscuredPrefs.Save();
         }
     }
 
@@ -330,17 +330,16 @@ public partial class gameController : MonoBehaviour
 
     private void GameOver(string result)
     {
-        CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("gameStateSaved" + CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode"), false);
-        CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "custom" && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") != "playtest")
+        ObscuredPrefs.SetBool("gameStateSaved" + ObscuredPrefs.GetString("gameMode"), false);
+        ObscuredPrefs.Save();
+        if (ObscuredPrefs.GetString("gameMode") != "custom" && ObscuredPrefs.GetString("gameMode") != "playtest")
         {
             CheckAchievements(result);
         }
         canTap = false;
         pauseBtnObj.GetComponent<BoxCollider>().enabled = false;
         iTween.MoveTo(pauseBtnObj, iTween.Hash("x", 475, "y", 310, "islocal", true, "easeType", iTween.EaseType.easeInBack, "time", 0.5f));
-        GameObject[] array = GameObject.FindGameObjectsWithTag("slot");
-        foreach (GameObject slot in array)
+        foreach (GameObject slot in GameObject.FindGameObjectsWithTag("slot"))
         {
             slot.GetComponent<BoxCollider>().enabled = false;
         }
@@ -354,16 +353,16 @@ public partial class gameController : MonoBehaviour
 
     private IEnumerator CoPlayerDeath()
     {
-        CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("gameStateSaved" + CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode"), false);
-        CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "delve")
+        ObscuredPrefs.SetBool("gameStateSaved" + ObscuredPrefs.GetString("gameMode"), false);
+        ObscuredPrefs.Save();
+        if (ObscuredPrefs.GetString("gameMode") == "delve")
         {
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("tempDelveScore", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("delveScore"));
-            if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("delveScore") > 1)
+            ObscuredPrefs.SetInt("tempDelveScore", ObscuredPrefs.GetInt("delveScore"));
+            if (ObscuredPrefs.GetInt("delveScore") > 1)
             {
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("delveScore", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("delveScore") - 1);
+                ObscuredPrefs.SetInt("delveScore", ObscuredPrefs.GetInt("delveScore") - 1);
             }
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+            ObscuredPrefs.Save();
         }
         canTap = false;
         pauseBtnObj.GetComponent<BoxCollider>().enabled = false;
@@ -380,17 +379,17 @@ public partial class gameController : MonoBehaviour
         iTween.ScaleTo(playerCard, iTween.Hash("x", 1.05f, "y", 1.05f, "z", 1, "islocal", true, "easeType", iTween.EaseType.easeOutBounce, "time", 0.3f));
         yield return new WaitForSeconds(0.4f);
         StartCoroutine(Shake(8f, 1f));
-        GameObject DeathMask = UnityEngine.Object.Instantiate(Resources.Load("playerDeathMask")) as GameObject;
+        GameObject DeathMask = Instantiate(Resources.Load("playerDeathMask")) as GameObject;
         DeathMask.transform.parent = tableObj.transform;
         DeathMask.transform.localScale = new Vector3(1f, 1f, 1f);
         DeathMask.transform.localPosition = new Vector3(playerCard.transform.localPosition.x, playerCard.transform.localPosition.y + 200f, 1f);
         GameObject DeathParticles = DeathMask.transform.Find("DeathParticles").gameObject;
-        DeathParticles.transform.Find("glow").gameObject.SetActive(value: false);
-        DeathParticles.transform.Find("card").gameObject.SetActive(value: false);
-        DeathParticles.transform.Find("flames").gameObject.SetActive(value: false);
+        DeathParticles.transform.Find("glow").gameObject.SetActive(false);
+        DeathParticles.transform.Find("card").gameObject.SetActive(false);
+        DeathParticles.transform.Find("flames").gameObject.SetActive(false);
         iTween.MoveTo(DeathMask, iTween.Hash("x", playerCard.transform.localPosition.x, "y", playerCard.transform.localPosition.y - 250f, "z", 1, "islocal", true, "easeType", iTween.EaseType.easeInOutQuad, "time", 1f));
         yield return new WaitForSeconds(0.5f);
-        GameObject DeathAnim = UnityEngine.Object.Instantiate(Resources.Load("playerDeathSkullAnim")) as GameObject;
+        GameObject DeathAnim = Instantiate(Resources.Load("playerDeathSkullAnim")) as GameObject;
         DeathAnim.transform.parent = tableObj.transform;
         DeathAnim.transform.localScale = new Vector3(1f, 1f, 1f);
         DeathAnim.transform.position = new Vector3(playerCard.transform.position.x, playerCard.transform.position.y, 1f);
@@ -414,8 +413,7 @@ public partial class gameController : MonoBehaviour
     {
         print("restart sgame");
         GameObject[] cards = GameObject.FindGameObjectsWithTag("card");
-        GameObject[] array = cards;
-        foreach (GameObject card in array)
+        foreach (GameObject card in cards)
         {
             if (card != null)
             {
@@ -424,26 +422,24 @@ public partial class gameController : MonoBehaviour
         }
         if (cards.Length > 0)
         {
-            GameObject[] array2 = cards;
-            foreach (GameObject card2 in array2)
+            foreach (GameObject card in cards)
             {
-                if (card2 != null)
+                if (card != null)
                 {
-                    card2.GetComponent<cardData>().FadeOut(true);
+                    card.GetComponent<cardData>().FadeOut(true);
                     yield return new WaitForSeconds(0.1f);
                 }
             }
             yield return new WaitForSeconds(0.2f);
-            GameObject[] array3 = cards;
-            foreach (GameObject card3 in array3)
+            foreach (GameObject card in cards)
             {
-                if (card3 != null)
+                if (card != null)
                 {
-                    PoolManager.Pools["Pool"].Despawn(card3.transform, PoolManager.Pools["Pool"].transform);
+                    PoolManager.Pools["Pool"].Despawn(card.transform, PoolManager.Pools["Pool"].transform);
                 }
             }
         }
-        if ((bool)playerCard)
+        if (playerCard)
         {
             playerCard.GetComponent<playerCardController>().FadeOut();
             yield return new WaitForSeconds(0.3f);
@@ -483,7 +479,7 @@ public partial class gameController : MonoBehaviour
         textMainDisplay.GetComponent<TMPro.TMP_Text>().text = "0";
         UpdateDelveUI();
         pauseBtnObj.GetComponent<BoxCollider>().enabled = true;
-        if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("energySave"))
+        if (!ObscuredPrefs.GetBool("energySave"))
         {
             yield return new WaitForSeconds(4f);
         }
