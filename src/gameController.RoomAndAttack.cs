@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Holoville.HOTween;
 using I2.Loc;
+using PathologicalGames;
 using UnityEngine;
 
 public partial class gameController : MonoBehaviour {
@@ -16,7 +17,7 @@ public partial class gameController : MonoBehaviour {
             canTap = false;
             bool playCardsEmpty = true;
             foreach (GameObject card in playCards) {
-                if (card != empty && !(card.GetComponent<cardData>().isTrapped)) {
+                if (card != empty && !card.GetComponent<cardData>().isTrapped) {
                     playCardsEmpty = false;
                 }
             }
@@ -45,13 +46,13 @@ public partial class gameController : MonoBehaviour {
                     AudioController.Play("cardHoerniPlay");
                     card.GetComponent<BoxCollider>().enabled = false;
 
-                    if (card == (leftHand)) {
+                    if (card == leftHand) {
                         leftHand = null;
                     }
-                    else if (card == (rightHand)) {
+                    else if (card == rightHand) {
                         rightHand = null;
                     }
-                    else if (card == (equip)) {
+                    else if (card == equip) {
                         equip = null;
                     }
 
@@ -61,7 +62,7 @@ public partial class gameController : MonoBehaviour {
 
                     yield return new WaitForSeconds(0.4f);
 
-                    PathologicalGames.PoolManager.Pools["Pool"].Despawn(card.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                    PoolManager.Pools["Pool"].Despawn(card.transform, PoolManager.Pools["Pool"].transform);
                 }
                 playedCardsToRemove.Clear();
 
@@ -74,7 +75,7 @@ public partial class gameController : MonoBehaviour {
             else if (deck.Count >= 1) {
                 int cardsLeft = 0;
                 foreach (GameObject card in playCards) {
-                    if (card != empty && !(card.GetComponent<cardData>().isTrapped)) {
+                    if (card != empty && !card.GetComponent<cardData>().isTrapped) {
                         cardsLeft++;
                     }
                 }
@@ -85,11 +86,11 @@ public partial class gameController : MonoBehaviour {
                         card.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
                         AudioController.Play("cardHoerniPlay");
                         card.GetComponent<BoxCollider>().enabled = false;
-                        if (card == (leftHand)) {
+                        if (card == leftHand) {
                             leftHand = null;
-                        } else if (card == (rightHand)) {
+                        } else if (card == rightHand) {
                             rightHand = null;
-                        } else if (card == (equip)) {
+                        } else if (card == equip) {
                             equip = null;
                         }
 
@@ -99,7 +100,7 @@ public partial class gameController : MonoBehaviour {
 
                         yield return new WaitForSeconds(0.4f);
 
-                        PathologicalGames.PoolManager.Pools["Pool"].Despawn(card.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                        PoolManager.Pools["Pool"].Despawn(card.transform, PoolManager.Pools["Pool"].transform);
                     }
                     playedCardsToRemove.Clear();
                     resetDamageTaken = true;
@@ -118,7 +119,7 @@ public partial class gameController : MonoBehaviour {
     IEnumerator CoCheckDiscard() {
         bool isNotInHand = false;
         foreach (GameObject playCard in playCards) {
-            if (playCard == (selectedPlayCard)) {
+            if (playCard == selectedPlayCard) {
                 isNotInHand = true;
             }
         }
@@ -136,7 +137,7 @@ public partial class gameController : MonoBehaviour {
             if (ObscuredPrefs.GetString("gameMode") == "tutorial") {
                 foreach (Transform child in selectedPlayCard.transform) {
                     if (child.tag == "highlight") {
-                        PathologicalGames.PoolManager.Pools["Pool"].Despawn(child, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                        PoolManager.Pools["Pool"].Despawn(child, PoolManager.Pools["Pool"].transform);
                     }
                 }
             }
@@ -162,9 +163,9 @@ public partial class gameController : MonoBehaviour {
 
             yield return new WaitForSeconds(0.3f);
 
-            PathologicalGames.PoolManager.Pools["Pool"].Despawn(selectedPlayCard.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+            PoolManager.Pools["Pool"].Despawn(selectedPlayCard.transform, PoolManager.Pools["Pool"].transform);
 
-            if (selectedPlayCard == (equip)) {
+            if (selectedPlayCard == equip) {
                 playedCardsToRemove.Remove(equip);
                 equip = null;
             }
@@ -181,7 +182,7 @@ public partial class gameController : MonoBehaviour {
     #region particles
     IEnumerator CreateMovingCoinFloater(int amount, string obj, GameObject target = null) {
         for (int i = 0; i < amount; i++) {
-            GameObject floaterClone = (GameObject)PathologicalGames.PoolManager.Pools["Pool"].Spawn("coinParticleMove").gameObject;
+            GameObject floaterClone = PoolManager.Pools["Pool"].Spawn("coinParticleMove").gameObject;
 
             if (floaterClone != null) {
                 floaterClone.transform.parent = scalerObj.transform;
@@ -297,21 +298,21 @@ public partial class gameController : MonoBehaviour {
 
                 if (frenzyActive > 0) {
                     AudioController.Play("cardHoerniPlay");
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerLeftHandButton.transform.localPosition.x, "y", playerLeftHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
-                    } else if (activeSwordHand == (rightHand)) {
+                    } else if (activeSwordHand == rightHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerRightHandButton.transform.localPosition.x, "y", playerRightHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
                     }
                     yield return new WaitForSeconds(0.4f);
                     activeSwordHand.transform.localPosition = new Vector3(activeSwordHand.transform.localPosition.x, activeSwordHand.transform.localPosition.y, -1f);
                 } else {
                     AddCardToRemovedCards(activeSwordHand);
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         leftHand = null;
                     } else {
                         rightHand = null;
                     }
-                    PathologicalGames.PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                    PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PoolManager.Pools["Pool"].transform);
                 }
 
                 yield return new WaitForSeconds(0.5f);
@@ -319,7 +320,7 @@ public partial class gameController : MonoBehaviour {
                 AddCardToRemovedCards(selectedPlayCard);
                 PlayCardsRemove(selectedPlayCard);
                 yield return new WaitForSeconds(0.3f);
-                PathologicalGames.PoolManager.Pools["Pool"].Despawn(selectedPlayCard.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                PoolManager.Pools["Pool"].Despawn(selectedPlayCard.transform, PoolManager.Pools["Pool"].transform);
                 selectedPlayCard = null;
             } else {
                 selectedPlayCard.GetComponent<cardData>().amount = selectedPlayCard.GetComponent<cardData>().amount - activeSwordHand.GetComponent<cardData>().amount;
@@ -328,21 +329,21 @@ public partial class gameController : MonoBehaviour {
 
                 if(frenzyActive > 0) {
                     AudioController.Play("cardHoerniPlay");
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerLeftHandButton.transform.localPosition.x, "y", playerLeftHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
-                    } else if (activeSwordHand == (rightHand)) {
+                    } else if (activeSwordHand == rightHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerRightHandButton.transform.localPosition.x, "y", playerRightHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
                     }
                     yield return new WaitForSeconds(0.4f);
                     activeSwordHand.transform.localPosition = new Vector3(activeSwordHand.transform.localPosition.x, activeSwordHand.transform.localPosition.y, -1f);
                 } else {
                     AddCardToRemovedCards(activeSwordHand);
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         leftHand = null;
                     } else {
                         rightHand = null;
                     }
-                    PathologicalGames.PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                    PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PoolManager.Pools["Pool"].transform);
                 }
             }
         } else if (activeSwordHand.GetComponent<cardData>().cardType == "C") {
@@ -369,9 +370,9 @@ public partial class gameController : MonoBehaviour {
 
                 if (frenzyActive > 0) {
                     AudioController.Play("cardHoerniPlay");
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerLeftHandButton.transform.localPosition.x, "y", playerLeftHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
-                    } else if (activeSwordHand == (rightHand)) {
+                    } else if (activeSwordHand == rightHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerRightHandButton.transform.localPosition.x, "y", playerRightHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
                     }
                     yield return new WaitForSeconds(0.4f);
@@ -379,9 +380,9 @@ public partial class gameController : MonoBehaviour {
                 }
                 else if(activeSwordHand.GetComponent<cardData>().amount - 1 > 0) {
                     AudioController.Play("cardHoerniPlay");
-                    if(activeSwordHand == (leftHand)) {
+                    if(activeSwordHand == leftHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerLeftHandButton.transform.localPosition.x, "y", playerLeftHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
-                    } else if (activeSwordHand == (rightHand)) {
+                    } else if (activeSwordHand == rightHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerRightHandButton.transform.localPosition.x, "y", playerRightHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
                     }
                     yield return new WaitForSeconds(0.4f);
@@ -396,18 +397,18 @@ public partial class gameController : MonoBehaviour {
                     activeSwordHand.GetComponent<cardData>().FadeOut(true);
                     AddCardToRemovedCards(activeSwordHand);
                     yield return new WaitForSeconds(0.3f);
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         playerLeftHandButton.GetComponent<BoxCollider>().enabled = true;
                     } else {
                         playerRightHandButton.GetComponent<BoxCollider>().enabled = true;
                     }
 
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         leftHand = null;
                     } else {
                         rightHand = null;
                     }
-                    PathologicalGames.PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                    PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PoolManager.Pools["Pool"].transform);
                 }
 
                 yield return new WaitForSeconds(0.5f);
@@ -415,7 +416,7 @@ public partial class gameController : MonoBehaviour {
                 AddCardToRemovedCards(selectedPlayCard);
                 PlayCardsRemove(selectedPlayCard);
                 yield return new WaitForSeconds(0.3f);
-                PathologicalGames.PoolManager.Pools["Pool"].Despawn(selectedPlayCard.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                PoolManager.Pools["Pool"].Despawn(selectedPlayCard.transform, PoolManager.Pools["Pool"].transform);
                 selectedPlayCard = null;
             } else {
                 selectedPlayCard.GetComponent<cardData>().amount = selectedPlayCard.GetComponent<cardData>().amount - activeSwordHand.GetComponent<cardData>().amount;
@@ -424,9 +425,9 @@ public partial class gameController : MonoBehaviour {
 
                 if (frenzyActive > 0) {
                     AudioController.Play("cardHoerniPlay");
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerLeftHandButton.transform.localPosition.x, "y", playerLeftHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
-                    } else if (activeSwordHand == (rightHand)) {
+                    } else if (activeSwordHand == rightHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerRightHandButton.transform.localPosition.x, "y", playerRightHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
                     }
                     yield return new WaitForSeconds(0.4f);
@@ -434,9 +435,9 @@ public partial class gameController : MonoBehaviour {
                 }
                 else if(activeSwordHand.GetComponent<cardData>().amount - 1 > 0) {
                     AudioController.Play("cardHoerniPlay");
-                    if(activeSwordHand == (leftHand)) {
+                    if(activeSwordHand == leftHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerLeftHandButton.transform.localPosition.x, "y", playerLeftHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
-                    } else if (activeSwordHand == (rightHand)) {
+                    } else if (activeSwordHand == rightHand) {
                         iTween.MoveTo(activeSwordHand, iTween.Hash("x", playerRightHandButton.transform.localPosition.x, "y", playerRightHandButton.transform.localPosition.y, "islocal", true, "easeType", "easeOutQuad", "time", 0.3f));
                     }
                     yield return new WaitForSeconds(0.4f);
@@ -451,18 +452,18 @@ public partial class gameController : MonoBehaviour {
                     activeSwordHand.GetComponent<cardData>().FadeOut(true);
                     AddCardToRemovedCards(activeSwordHand);
                     yield return new WaitForSeconds(0.3f);
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         playerLeftHandButton.GetComponent<BoxCollider>().enabled = true;
                     } else {
                         playerRightHandButton.GetComponent<BoxCollider>().enabled = true;
                     }
 
-                    if (activeSwordHand == (leftHand)) {
+                    if (activeSwordHand == leftHand) {
                         leftHand = null;
                     } else {
                         rightHand = null;
                     }
-                    PathologicalGames.PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                    PoolManager.Pools["Pool"].Despawn(activeSwordHand.transform, PoolManager.Pools["Pool"].transform);
                 }
             }
         }
@@ -483,7 +484,7 @@ public partial class gameController : MonoBehaviour {
 
     #region base particle and GO handling
     IEnumerator CreateAttackParticleAt(GameObject target) {
-        GameObject hit = (GameObject)PathologicalGames.PoolManager.Pools["Pool"].Spawn("specialFX").gameObject;
+        GameObject hit = PoolManager.Pools["Pool"].Spawn("specialFX").gameObject;
         hit.transform.parent = target.transform;
         hit.transform.localScale = new Vector3(1f, 1f, 1f);
         hit.transform.position = target.transform.position;
@@ -506,11 +507,11 @@ public partial class gameController : MonoBehaviour {
         hit.GetComponent<SortingLayerExposed>().order = (GetNextHighestSortLayer() + 10);
         hit.GetComponent<SortingLayerExposed>().UpdateOrder();
         yield return new WaitForSeconds(1f);
-        PathologicalGames.PoolManager.Pools["Pool"].Despawn(hit.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+        PoolManager.Pools["Pool"].Despawn(hit.transform, PoolManager.Pools["Pool"].transform);
     }
 
     IEnumerator CreateBlockParticleAt(GameObject target) {
-        GameObject hit = (GameObject)PathologicalGames.PoolManager.Pools["Pool"].Spawn("blockFx").gameObject;
+        GameObject hit = PoolManager.Pools["Pool"].Spawn("blockFx").gameObject;
         hit.transform.parent = target.transform;
         hit.transform.localScale = new Vector3(1f, 1f, 1f);
         hit.GetComponent<tk2dSprite>().color = new Color(1f, 1f, 1f, 1f);
@@ -523,7 +524,7 @@ public partial class gameController : MonoBehaviour {
         tk2dSprite sprite = hit.GetComponent<tk2dSprite>();
         HOTween.To(sprite, 0.3f, new TweenParms().Prop("color", new Color(sprite.color.r, sprite.color.g, sprite.color.b, 0f)));
         yield return new WaitForSeconds(0.3f);
-        PathologicalGames.PoolManager.Pools["Pool"].Despawn(hit.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+        PoolManager.Pools["Pool"].Despawn(hit.transform, PoolManager.Pools["Pool"].transform);
     }
     #endregion
 
