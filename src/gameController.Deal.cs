@@ -4,6 +4,7 @@ using UnityEngine;
 using I2.Loc;
 using Holoville.HOTween;
 using CodeStage.AntiCheat.ObscuredTypes;
+using PathologicalGames;
 
 
 public partial class gameController : MonoBehaviour
@@ -156,7 +157,7 @@ public partial class gameController : MonoBehaviour
                         keeper.PlayAnimation("draw");
                         yield return new WaitForSeconds(0.2f);
 
-                        GameObject card = ((Transform)PathologicalGames.PoolManager.Pools["Pool"].Spawn("card")).gameObject;
+                        GameObject card = PoolManager.Pools["Pool"].Spawn("card").gameObject;
                         card.transform.parent = tableObj.transform;
 
                         if (activeDealer == 1)
@@ -284,7 +285,7 @@ public partial class gameController : MonoBehaviour
                             keeper.PlayAnimation("draw");
                             yield return new WaitForSeconds(0.2f);
 
-                            GameObject card = ((Transform)PathologicalGames.PoolManager.Pools["Pool"].Spawn("card")).gameObject;
+                            GameObject card = PoolManager.Pools["Pool"].Spawn("card").gameObject;
                             card.transform.parent = tableObj.transform;
                             card.transform.position = deckButton.transform.position;
 
@@ -431,7 +432,7 @@ public partial class gameController : MonoBehaviour
         
         yield return new WaitForSeconds(0.5f);
 
-        CreateFloaterAtCard(activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData>().cardType));
+        CreateFloaterAtCard(activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData>().cardType));
         
         StartCoroutine(Shake(8f, 0.3f));
         StartCoroutine(ActivateSpecialCard(activeMagicHand));
@@ -486,7 +487,7 @@ public partial class gameController : MonoBehaviour
 
                     targetData.FadeOut(true);
                     yield return new WaitForSeconds(0.3f);
-                    PathologicalGames.PoolManager.Pools["Pool"].Despawn(targetCard.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                    PoolManager.Pools["Pool"].Despawn(targetCard.transform, PoolManager.Pools["Pool"].transform);
                 }
                 else
                 {
@@ -501,7 +502,7 @@ public partial class gameController : MonoBehaviour
                 yield return new WaitForSeconds(1f);
                 targetData.FadeOut(true);
                 yield return new WaitForSeconds(0.3f);
-                PathologicalGames.PoolManager.Pools["Pool"].Despawn(targetCard.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                PoolManager.Pools["Pool"].Despawn(targetCard.transform, PoolManager.Pools["Pool"].transform);
             }
         }
         
@@ -509,7 +510,7 @@ public partial class gameController : MonoBehaviour
         
 
         activeMagicHand.GetComponent<BoxCollider>().enabled = false;
-        PathologicalGames.PoolManager.Pools["Pool"].Despawn(activeMagicHand.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+        PoolManager.Pools["Pool"].Despawn(activeMagicHand.transform, PoolManager.Pools["Pool"].transform);
 
         if (activeMagicHand == leftHand)
         {
@@ -562,7 +563,7 @@ public partial class gameController : MonoBehaviour
 
                 yield return new WaitForSeconds(0.3f);
                 keeper.UpdateCardStack();
-                PathologicalGames.PoolManager.Pools["Pool"].Despawn(card.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                PoolManager.Pools["Pool"].Despawn(card.transform, PoolManager.Pools["Pool"].transform);
             }
         }
 

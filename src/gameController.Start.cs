@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
+using PathologicalGames;
 using TMPro;
 using UnityEngine;
 
@@ -161,7 +162,7 @@ public partial class gameController : MonoBehaviour
 
                 yield return new WaitForSeconds(0.3f);
                 keeper.UpdateCardStack();
-                PathologicalGames.PoolManager.Pools["Pool"].Despawn(card.transform, PathologicalGames.PoolManager.Pools["Pool"].transform);
+                PoolManager.Pools["Pool"].Despawn(card.transform, PoolManager.Pools["Pool"].transform);
             }
         }
 
