@@ -590,7 +590,7 @@ public partial class gameController : MonoBehaviour
 			DisplayQuestBox(true, true, 1);
 		}
 		
-		CreateFloaterAtCard(playerCard, "+" + damageTakenThisTurn, Convert.ToInt32(20f));
+		CreateFloaterAtCard(playerCard, "+" + damageTakenThisTurn, 20);
 		StartCoroutine(CreateMovingCoinFloater(damageTakenThisTurn, "playerCard"));
 		UpdateMainDisplay();
 

@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 using System;
 using PathologicalGames;
 using CodeStage.AntiCheat.ObscuredTypes;
+using I2.Loc;
 using UnityEngine.UI;
 
 public partial class gameController : MonoBehaviour
@@ -22,7 +23,7 @@ public partial class gameController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.5f);
 
-		CreateFloaterAtCard (activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
+		CreateFloaterAtCard (activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 		StartCoroutine (Shake (8, 0.3f));
 		StartCoroutine (ActivateSpecialCard(activeMagicHand));
 
@@ -123,7 +124,7 @@ public partial class gameController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.5f);
 
-		CreateFloaterAtCard (activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
+		CreateFloaterAtCard (activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 		StartCoroutine (Shake (8, 0.3f));
 		StartCoroutine (ActivateSpecialCard(activeMagicHand));
 
@@ -228,7 +229,7 @@ public partial class gameController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.5f);
 
-		CreateFloaterAtCard (activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
+		CreateFloaterAtCard (activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 		StartCoroutine (Shake (8, 0.3f));
 		StartCoroutine (ActivateSpecialCard(activeMagicHand));
 
@@ -273,7 +274,7 @@ public partial class gameController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.5f);
 
-		CreateFloaterAtCard (activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
+		CreateFloaterAtCard (activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 		StartCoroutine (Shake (8, 0.3f));
 		StartCoroutine (ActivateSpecialCard(activeMagicHand));
 
@@ -344,7 +345,7 @@ public partial class gameController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.5f);
 
-		CreateFloaterAtCard (activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
+		CreateFloaterAtCard (activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 		StartCoroutine (Shake (8, 0.3f));
 		StartCoroutine (ActivateSpecialCard(activeMagicHand));
 
@@ -407,7 +408,7 @@ public partial class gameController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.5f);
 
-		CreateFloaterAtCard (activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
+		CreateFloaterAtCard (activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 		StartCoroutine (Shake (8, 0.3f));
 		StartCoroutine (ActivateSpecialCard(activeMagicHand));
 
@@ -612,7 +613,7 @@ public partial class gameController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.5f);
 
-		CreateFloaterAtCard (activeMagicHand, I2.Loc.ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
+		CreateFloaterAtCard (activeMagicHand, ScriptLocalization.Get("cardtype." + activeMagicHand.GetComponent<cardData> ().cardType));
 		StartCoroutine (Shake (8, 0.3f));
 		StartCoroutine (ActivateSpecialCard(activeMagicHand));
 
