@@ -127,7 +127,7 @@ public partial class gameController : MonoBehaviour {
 		string st = "";
 		List<string> unlockedCards = new List<string>();
 		List<string> unlockedCardsLocal = new List<string>();
-		if(ObscuredPrefs.GetString("gameMode") == "normal" || CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "delve") {
+		if(ObscuredPrefs.GetString("gameMode") == "normal" || ObscuredPrefs.GetString("gameMode") == "delve") {
 			//load special cards
 			unlockedCards = ObscuredPrefs.GetString("specialCardUnlocked").Split(',').ToList<string>();
 			for(int i = 0; i < unlockedCards.Count; i++) {
@@ -149,9 +149,6 @@ public partial class gameController : MonoBehaviour {
 			}
 		}
 		specialCardsList.Sort();
-		foreach(int i in specialCardsList) 
-		{
-		}
 		
 
 		deck.Clear();
@@ -456,7 +453,7 @@ public partial class gameController : MonoBehaviour {
 			highlightName = "shopHighlight";
 		}
 		
-		if(slot == UnityEngine.GameObject.Find("deckBg")) {
+		if(slot == GameObject.Find("deckBg")) {
 			highlightName = "banderoleHighlight";
 		}
 

@@ -223,7 +223,7 @@ public partial class gameController : MonoBehaviour {
 		case 7:
 			RemoveTutorialBubble ();
 			yield return new WaitForSeconds (0.6f);
-			base.StartCoroutine (CoDealCards ());
+			StartCoroutine (CoDealCards ());
 			yield return new WaitForSeconds (2f);
 			canTap = false;
 			CreateTutorialBubble (ScriptLocalization.Get("tutorial.step8"), 0,205);
