@@ -130,8 +130,7 @@ public partial class gameController : MonoBehaviour
 
         if (normalCards.EndsWith(","))
         {
-            string s = normalCards.Remove(normalCards.Length - 1);
-            normalCards = s;
+            normalCards = normalCards.Remove(normalCards.Length - 1);
         }
 
 
@@ -484,7 +483,7 @@ public partial class gameController : MonoBehaviour
                             cardObj.transform.localPosition = new Vector3(cardObj.transform.localPosition.x, cardObj.transform.localPosition.y, -1);
 
 
-                            cardData cardData2 = cardObj.GetComponent<cardData>();
+                            cardData data = cardObj.GetComponent<cardData>();
 
                             string s = (string)cardInfo["cardType"];
 
@@ -497,18 +496,18 @@ public partial class gameController : MonoBehaviour
                                 prefix = values[0];
                                 if(prefix.Length > 1)
                                 {
-                                    cardData2.specialParticle = true;
+                                    data.specialParticle = true;
                                 }
                             } else
                             {
-                                cardData2.specialParticle = true;
+                                data.specialParticle = true;
                             }
 
                             
 
-                            cardData2.cardType = s;
-                            cardData2.SetupCard(string.Empty);
-                            if (bool.Parse((string)cardInfo["isTrapped"])) cardData2.Trap();
+                            data.cardType = s;
+                            data.SetupCard(string.Empty);
+                            if (bool.Parse((string)cardInfo["isTrapped"])) data.Trap();
                             UpdateDeckDisplay();
 
                             if (cardObj.GetComponent<cardData>().cardType == "headhunt")
@@ -565,7 +564,7 @@ public partial class gameController : MonoBehaviour
                             cardObj.transform.localPosition = new Vector3(cardObj.transform.localPosition.x, cardObj.transform.localPosition.y, int.Parse((string)cardInfo["z"]));
 
 
-                            cardData cardData2 = cardObj.GetComponent<cardData>();
+                            cardData data = cardObj.GetComponent<cardData>();
 
                             string s = (string)cardInfo["cardType"];
 
@@ -578,18 +577,18 @@ public partial class gameController : MonoBehaviour
                                 prefix = values[0];
                                 if (prefix.Length > 1)
                                 {
-                                    cardData2.specialParticle = true;
+                                    data.specialParticle = true;
                                 }
                             }
                             else
                             {
-                                cardData2.specialParticle = true;
+                                data.specialParticle = true;
                             }
 
 
 
-                            cardData2.cardType = s;
-                            cardData2.SetupCard(string.Empty);
+                            data.cardType = s;
+                            data.SetupCard(string.Empty);
                             UpdateDeckDisplay();
 
                             if (cardObj.GetComponent<cardData>().cardType == "headhunt")
@@ -645,20 +644,20 @@ public partial class gameController : MonoBehaviour
 
                             if(j == 0 || j == 1)
                             {
-                                if(cardData2.cardType == "H" || cardData2.cardType == "D")
+                                if(data.cardType == "H" || data.cardType == "D")
                                 {
-                                    if(cardData2.amount == 0)
+                                    if(data.amount == 0)
                                     {
-                                        cardData2.DeactivateCard();
+                                        data.DeactivateCard();
                                     }
                                 }
                             }
 
                             if (j == 2)
                             {
-                                if (cardData2.cardType == "D" && cardData2.amount == 0)
+                                if (data.cardType == "D" && data.amount == 0)
                                 {
-                                    cardData2.DeactivateCard();
+                                    data.DeactivateCard();
                                 }
                             }
                         }
@@ -1033,14 +1032,12 @@ public partial class gameController : MonoBehaviour
             menuObj.transform.localPosition = new Vector3(0, 1845, 0);
             menuObj.name = "pauseMenu";
 
-            GameObject temp = pauseBtnObj;
+            pauseBtnObj.GetComponent<BoxCollider>().enabled = false;
 
-            temp.GetComponent<BoxCollider>().enabled = false;
+            pauseBtnObj.transform.parent = menuObj.transform;
+            pauseBtnObj.transform.localPosition = new Vector3(475, -1845, pauseBtnObj.transform.localPosition.z);
 
-            temp.transform.parent = menuObj.transform;
-            temp.transform.localPosition = new Vector3(475, -1845, temp.transform.localPosition.z);
-
-            temp.GetComponent<batController>().Active();
+            pauseBtnObj.GetComponent<batController>().Active();
 
         }
         
