@@ -47,7 +47,7 @@ public class floatingCardController : MonoBehaviour
             dif *= -1;
             for (int i = 0; i < dif; i++)
             {
-                GameObject obj = (GameObject)Instantiate((GameObject)Resources.Load("floatingCard"));
+                GameObject obj = Instantiate((GameObject)Resources.Load("floatingCard"));
                 obj.transform.parent = gameObject.transform;
                 obj.transform.localScale = new Vector3(1, 1, 1);
                 obj.GetComponent<tk2dSprite>().SortingOrder = 57 - cards.Count;
@@ -98,7 +98,7 @@ public class floatingCardController : MonoBehaviour
 
         for (int i = 0; i < GC.deck.Count; i++)
         {
-            GameObject obj = (GameObject)Instantiate((GameObject)Resources.Load("floatingCard"));
+            GameObject obj = Instantiate((GameObject)Resources.Load("floatingCard"));
             obj.transform.parent = gameObject.transform;
             obj.transform.localScale = new Vector3(1, 1, 1);
             obj.GetComponent<tk2dSprite>().SortingOrder = order;

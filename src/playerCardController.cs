@@ -6,6 +6,7 @@ using UnityEngine;
 using System.Linq;
 
 using CodeStage.AntiCheat.ObscuredTypes;
+using Holoville.HOTween;
 
 public class playerCardController : MonoBehaviour {
 
@@ -116,19 +117,19 @@ public class playerCardController : MonoBehaviour {
 		};
 
 		foreach (tk2dSprite spr in sprites){
-			Holoville.HOTween.HOTween.To(spr, 0.3f, new Holoville.HOTween.TweenParms().Prop("color", new Color(spr.color.r, spr.color.g, spr.color.b, 0f)));
+			HOTween.To(spr, 0.3f, new TweenParms().Prop("color", new Color(spr.color.r, spr.color.g, spr.color.b, 0f)));
 		}    	
 
 		foreach (tk2dSlicedSprite spr in slicedSprites){
-			Holoville.HOTween.HOTween.To(spr, 0.3f, new Holoville.HOTween.TweenParms().Prop("color", new Color(spr.color.r, spr.color.g, spr.color.b, 0f)));
+			HOTween.To(spr, 0.3f, new TweenParms().Prop("color", new Color(spr.color.r, spr.color.g, spr.color.b, 0f)));
 		}    	
 
 		foreach (TMPro.TMP_Text spr in tmpUnitys){
-			Holoville.HOTween.HOTween.To(spr, 0.3f, new Holoville.HOTween.TweenParms().Prop("color", new Color(spr.color.r, spr.color.g, spr.color.b, 0f)));
+			HOTween.To(spr, 0.3f, new TweenParms().Prop("color", new Color(spr.color.r, spr.color.g, spr.color.b, 0f)));
 		}    	
 
 		MovieClip p_Container = playerClip.GetComponent<MovieClipBehaviour>().movieClip;
-		Holoville.HOTween.HOTween.To(p_Container, 0.3f, new Holoville.HOTween.TweenParms().Prop("alpha", 0f));
+		HOTween.To(p_Container, 0.3f, new TweenParms().Prop("alpha", 0f));
 
 		StartCoroutine(CoDestroy(0.3f));
 	}

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
+using I2.Loc;
 using UnityEngine;
 using TMPro;
 
@@ -43,12 +44,12 @@ public class resultController : MonoBehaviour {
 			TMP_Text depthText = transform.Find("depthText").GetComponent<TMP_Text>();
 			if(result == "win"){
 				leaderboardScore = ObscuredPrefs.GetInt("delveScore");
-				depthText.text = I2.Loc.ScriptLocalization.Get("result.depth") + " " + leaderboardScore + " " + I2.Loc.ScriptLocalization.Get("result.complete");
+				depthText.text = ScriptLocalization.Get("result.depth") + " " + leaderboardScore + " " + ScriptLocalization.Get("result.complete");
 				ObscuredPrefs.SetInt("delveScore", ObscuredPrefs.GetInt("delveScore") + 1);
 				ObscuredPrefs.Save();
 				GC.UpdateDelveUI();
 			} else {
-				depthText.text = I2.Loc.ScriptLocalization.Get("result.depth") + " " + ObscuredPrefs.GetInt("tempDelveScore");
+				depthText.text = ScriptLocalization.Get("result.depth") + " " + ObscuredPrefs.GetInt("tempDelveScore");
 			}
 		} else {
 			//[1 loose / 2 win][gold 000][5 special cards 000]
@@ -78,8 +79,8 @@ public class resultController : MonoBehaviour {
 	protected void ShowResult(int finalScore, int[] specialCardsUsed){
 
 		//add top text
-		transform.Find("topText").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("result.topText");
-		transform.Find("resultText").GetComponent<TMP_Text>().text = finalScore + " " + I2.Loc.ScriptLocalization.Get("game.gold");
+		transform.Find("topText").GetComponent<TMP_Text>().text = ScriptLocalization.Get("result.topText");
+		transform.Find("resultText").GetComponent<TMP_Text>().text = finalScore + " " + ScriptLocalization.Get("game.gold");
 
 		//add used card icons
 		for(int i = 0; i < 5; i++){
@@ -88,16 +89,16 @@ public class resultController : MonoBehaviour {
 
 		//add end text
 		if(result != "win"){
-			transform.Find("stateText").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("result.dailyLose") + GC.deck.Count;
+			transform.Find("stateText").GetComponent<TMP_Text>().text = ScriptLocalization.Get("result.dailyLose") + GC.deck.Count;
 		}
 
 		//add buttons
 		GameObject button = transform.Find("button").gameObject;
-		button.transform.Find("text").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("pause.quit");
+		button.transform.Find("text").GetComponent<TMP_Text>().text = ScriptLocalization.Get("pause.quit");
 		button.GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
 		button.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "QuitGame";
 		GameObject buttonRetry = transform.Find("buttonRetry").gameObject;
-		buttonRetry.transform.Find("text").GetComponent<TMP_Text>().text = I2.Loc.ScriptLocalization.Get("pause.restart");
+		buttonRetry.transform.Find("text").GetComponent<TMP_Text>().text = ScriptLocalization.Get("pause.restart");
 		buttonRetry.GetComponent<tk2dUIItem>().sendMessageTarget = gameObject;
 		buttonRetry.GetComponent<tk2dUIItem>().SendMessageOnClickMethodName = "Retry";
 
