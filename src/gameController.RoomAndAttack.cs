@@ -180,7 +180,7 @@ public partial class gameController : MonoBehaviour {
     #endregion 
 
     #region particles
-    IEnumerator CreateMovingCoinFloater(int amount, string obj, GameObject target = null) {
+    IEnumerator CreateMovingCoinFloater(int amount, string source, GameObject target = null) {
         for (int i = 0; i < amount; i++) {
             GameObject floaterClone = PoolManager.Pools["Pool"].Spawn("coinParticleMove").gameObject;
 
@@ -190,23 +190,23 @@ public partial class gameController : MonoBehaviour {
                 float posX = Random.Range(discard.transform.position.x - 50, discard.transform.position.x + 50);
                 float posY = Random.Range(discard.transform.position.y - 50, discard.transform.position.y + 50);
 
-                if (obj != null) {
-                    if (obj == "leftHand") {
+                if (source != null) {
+                    if (source == "leftHand") {
                         posX = Random.Range(playerLeftHandButton.transform.position.x - 77, playerLeftHandButton.transform.position.x + 77);
                         posY = Random.Range(playerLeftHandButton.transform.position.y - 100, playerLeftHandButton.transform.position.y + 100);
                     }
-                    else if (obj == "rightHand") {
+                    else if (source == "rightHand") {
                         posX = Random.Range(playerRightHandButton.transform.position.x - 77, playerRightHandButton.transform.position.x + 77);
                         posY = Random.Range(playerRightHandButton.transform.position.y - 100, playerRightHandButton.transform.position.y + 100);
                     }
-                    else if (obj == "equip") {
+                    else if (source == "equip") {
                         posX = Random.Range(playerEquipHandButton.transform.position.x - 77, playerEquipHandButton.transform.position.x + 77);
                         posY = Random.Range(playerEquipHandButton.transform.position.y - 100, playerEquipHandButton.transform.position.y + 100);
                     }
-                    else if (obj == "playerCard") {
+                    else if (source == "playerCard") {
                         posX = Random.Range(playerCard.transform.position.x - 77, playerCard.transform.position.x + 77);
                         posY = Random.Range(playerCard.transform.position.y - 100, playerCard.transform.position.y + 100);
-                    } else if (obj == "card") {
+                    } else if (source == "card") {
                         posX = Random.Range(target.transform.position.x - 77, target.transform.position.x + 77);
                         posY = Random.Range(target.transform.position.y - 100, target.transform.position.y + 100);
                     }
@@ -214,7 +214,7 @@ public partial class gameController : MonoBehaviour {
 
                 floaterClone.transform.position = new Vector2(posX, posY);
                 floaterClone.transform.localScale = new Vector3(1, 1, 1);
-                floaterClone.GetComponent<coinParticleController>().obj = obj;
+                floaterClone.GetComponent<coinParticleController>().obj = source;
                 floaterClone.GetComponent<coinParticleController>().StartMove();
             }
         }

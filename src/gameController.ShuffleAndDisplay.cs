@@ -191,7 +191,7 @@ public partial class gameController : MonoBehaviour {
 	        "H/10",
         };
 
-		List<string> tempBaseDeck = new List<string>() {
+		List<string> monsters = new List<string>() {
 			"M/2",
 			"M/3", 
 			"M/4",
@@ -212,22 +212,22 @@ public partial class gameController : MonoBehaviour {
 			"M/8",
 			"M/9"
 		};
-		List<string> specialCards = new List<string>();
+		List<string> randomMonsters = new List<string>();
 
 		for(int i = 0; i < 5; i++) {
-			int index = Random.Range(0,tempBaseDeck.Count);
-			specialCards.Add(tempBaseDeck[index]);
-			tempBaseDeck.RemoveAt(index);
+			int index = Random.Range(0,monsters.Count);
+			randomMonsters.Add(monsters[index]);
+			monsters.RemoveAt(index);
 		}
 
-		tempBaseDeck = ShuffleList(tempBaseDeck);
-		specialCards = ShuffleList(specialCards);
+		monsters = ShuffleList(monsters);
+		randomMonsters = ShuffleList(randomMonsters);
 		specialCardsSelected = ShuffleList(specialCardsSelected);
 		deck = ShuffleList(deck);
 		// merge
-		deck = deck.Mix(tempBaseDeck).ToList<string>();
-		foreach(string i in specialCards) {
-			deck.Insert(Random.Range(0,deck.Count-5),i);
+		deck = deck.Mix(monsters).ToList<string>();
+		foreach(string monster in randomMonsters) {
+			deck.Insert(Random.Range(0,deck.Count-5),monster);
 		}
 		deck = deck.Mix(specialCardsSelected).ToList<string>();
 	}
@@ -387,29 +387,29 @@ public partial class gameController : MonoBehaviour {
 
 	}
 	public int GetNextHighestSortLayer(){
-		GameObject[] objList = GameObject.FindGameObjectsWithTag("card");
+		GameObject[] cards = GameObject.FindGameObjectsWithTag("card");
 		int max = 20;
-		foreach(GameObject obj in objList) {
-			if(obj.GetComponent<tk2dSprite>()) {
-				if(obj.GetComponent<tk2dSprite>().SortingOrder + 10 > max){
-					max = obj.GetComponent<tk2dSprite>().SortingOrder + 10;
+		foreach(GameObject card in cards) {
+			if(card.GetComponent<tk2dSprite>()) {
+				if(card.GetComponent<tk2dSprite>().SortingOrder + 10 > max){
+					max = card.GetComponent<tk2dSprite>().SortingOrder + 10;
 				}
 			}
 		}
 		return max;
 	}
 	private void ResetSortingLayers() {
-		GameObject[] objList = GameObject.FindGameObjectsWithTag("card");
+		GameObject[] cards = GameObject.FindGameObjectsWithTag("card");
 		int layerAmount = 10;
-		foreach(GameObject obj in objList) {
-			if(obj.GetComponent<tk2dSprite>()) {
-				obj.GetComponent<tk2dSprite>().SortingOrder = layerAmount;
+		foreach(GameObject card in cards) {
+			if(card.GetComponent<tk2dSprite>()) {
+				card.GetComponent<tk2dSprite>().SortingOrder = layerAmount;
 				layerAmount+=1;
 			}
 		}
-		foreach(GameObject obj in objList) {
-			if(obj.GetComponent<tk2dSprite>()) {
-				obj.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
+		foreach(GameObject card in cards) {
+			if(card.GetComponent<tk2dSprite>()) {
+				card.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
 			}
 		}
 	}
@@ -566,16 +566,16 @@ public partial class gameController : MonoBehaviour {
 	}
 	private void RemoveAllCardHighlights(bool all) {
 		GameObject[] cardHighlightList = GameObject.FindGameObjectsWithTag("highlight");
-		foreach(GameObject card in cardHighlightList) {
-			StartCoroutine(CoRemoveCardHighlights(card));
+		foreach(GameObject highlight in cardHighlightList) {
+			StartCoroutine(CoRemoveCardHighlights(highlight));
 		}
 	}
 	private void RemoveAllCardHighlights() {
 		if(currentHighlightSlot) {
 			currentHighlightSlot = null;
 			GameObject[] cardHighlightList = GameObject.FindGameObjectsWithTag("highlight");
-			foreach(GameObject card in cardHighlightList) {
-				StartCoroutine(CoRemoveCardHighlights(card));
+			foreach(GameObject highlight in cardHighlightList) {
+				StartCoroutine(CoRemoveCardHighlights(highlight));
 			}
 		}
 	}
