@@ -489,52 +489,52 @@ public partial class gameController : MonoBehaviour
 		}
 
 		if (leftHand != null || rightHand != null) {
-			GameObject specialCard = null;
+			GameObject handCard = null;
 			if (leftHand != null && leftHand != activeMagicHand) {
-				specialCard = leftHand;
+				handCard = leftHand;
 			} else if (rightHand != null && rightHand != activeMagicHand) {
-				specialCard = rightHand;
+				handCard = rightHand;
 			}
-			if (specialCard != null) {
-				if (specialCard.GetComponent<cardData> ().cardType == "H") {
+			if (handCard != null) {
+				if (handCard.GetComponent<cardData> ().cardType == "H") {
 					print ("potion");
-					if (specialCard.GetComponent<cardData> ().amount == 0) {
-						specialCard.GetComponent<cardData> ().DeactivateCard ();
+					if (handCard.GetComponent<cardData> ().amount == 0) {
+						handCard.GetComponent<cardData> ().DeactivateCard ();
 					} else {
-						StartCoroutine(CreatePotionParticleAt(specialCard));
-						CreateFloaterAtCard (playerCard, "+" + specialCard.GetComponent<cardData> ().amount);
+						StartCoroutine(CreatePotionParticleAt(handCard));
+						CreateFloaterAtCard (playerCard, "+" + handCard.GetComponent<cardData> ().amount);
 						AudioController.Play ("equipPotion");
-						specialCard.GetComponent<cardData> ().DeactivateCard ();
-						playerCard.GetComponent<playerCardController>().CheckPlayerHp(health, health + specialCard.GetComponent<cardData> ().amount);
-						if (health + specialCard.GetComponent<cardData> ().amount >= maxHealth) {
+						handCard.GetComponent<cardData> ().DeactivateCard ();
+						playerCard.GetComponent<playerCardController>().CheckPlayerHp(health, health + handCard.GetComponent<cardData> ().amount);
+						if (health + handCard.GetComponent<cardData> ().amount >= maxHealth) {
 							health = maxHealth;
 						} else {
-							health += specialCard.GetComponent<cardData> ().amount;
+							health += handCard.GetComponent<cardData> ().amount;
 						}
-						specialCard.GetComponent<cardData> ().amount = 0;
-						specialCard.GetComponent<cardData> ().DisplayValues ();
+						handCard.GetComponent<cardData> ().amount = 0;
+						handCard.GetComponent<cardData> ().DisplayValues ();
 						UpdateMainDisplay ();
 					}
 				}
 
-				if (specialCard.GetComponent<cardData> ().cardType == "D") {
+				if (handCard.GetComponent<cardData> ().cardType == "D") {
 					print ("coin");
-					if (specialCard.GetComponent<cardData> ().amount == 0) {
-						specialCard.GetComponent<cardData> ().DeactivateCard ();
+					if (handCard.GetComponent<cardData> ().amount == 0) {
+						handCard.GetComponent<cardData> ().DeactivateCard ();
 					} else {
-						specialCard.GetComponent<cardData> ().DeactivateCard ();
-						CreateFloaterAtCard (specialCard, "+<sprite=\"CardCrawlIcons\" index=1 tint=1>" + specialCard.GetComponent<cardData> ().amount);
+						handCard.GetComponent<cardData> ().DeactivateCard ();
+						CreateFloaterAtCard (handCard, "+<sprite=\"CardCrawlIcons\" index=1 tint=1>" + handCard.GetComponent<cardData> ().amount);
 						AudioController.Play ("equipCoin");
-						StartCoroutine(CreateCoinParticleAt(specialCard));
-						if (specialCard == leftHand) {
-							StartCoroutine (CreateMovingCoinFloater(specialCard.GetComponent<cardData> ().amount, "leftHand", null));
-						} else if (specialCard == rightHand) {
-							StartCoroutine (CreateMovingCoinFloater(specialCard.GetComponent<cardData> ().amount, "rightHand", null));
-						} else if (specialCard == equip) {
-							StartCoroutine (CreateMovingCoinFloater(specialCard.GetComponent<cardData> ().amount, "equip", null));
+						StartCoroutine(CreateCoinParticleAt(handCard));
+						if (handCard == leftHand) {
+							StartCoroutine (CreateMovingCoinFloater(handCard.GetComponent<cardData> ().amount, "leftHand", null));
+						} else if (handCard == rightHand) {
+							StartCoroutine (CreateMovingCoinFloater(handCard.GetComponent<cardData> ().amount, "rightHand", null));
+						} else if (handCard == equip) {
+							StartCoroutine (CreateMovingCoinFloater(handCard.GetComponent<cardData> ().amount, "equip", null));
 						}
-						specialCard.GetComponent<cardData> ().amount = 0;
-						specialCard.GetComponent<cardData> ().DisplayValues ();
+						handCard.GetComponent<cardData> ().amount = 0;
+						handCard.GetComponent<cardData> ().DisplayValues ();
 					}
 
 				}
@@ -542,24 +542,24 @@ public partial class gameController : MonoBehaviour
 		}
 
 		if (equip != null) {
-			GameObject specialCard = equip;
-			if (specialCard.GetComponent<cardData> ().cardType == "D") {
-				if (specialCard.GetComponent<cardData> ().amount == 0) {
-					specialCard.GetComponent<cardData> ().DeactivateCard ();
+			GameObject handCard = equip;
+			if (handCard.GetComponent<cardData> ().cardType == "D") {
+				if (handCard.GetComponent<cardData> ().amount == 0) {
+					handCard.GetComponent<cardData> ().DeactivateCard ();
 				} else {
-					specialCard.GetComponent<cardData> ().DeactivateCard ();
-					CreateFloaterAtCard (specialCard, "+<sprite=\"CardCrawlIcons\" index=1 tint=1>" + specialCard.GetComponent<cardData> ().amount);
+					handCard.GetComponent<cardData> ().DeactivateCard ();
+					CreateFloaterAtCard (handCard, "+<sprite=\"CardCrawlIcons\" index=1 tint=1>" + handCard.GetComponent<cardData> ().amount);
 					AudioController.Play ("equipCoin");
-					StartCoroutine(CreateCoinParticleAt(specialCard));
-					if (specialCard == leftHand) {
-						StartCoroutine (CreateMovingCoinFloater(specialCard.GetComponent<cardData> ().amount, "leftHand", null));
-					} else if (specialCard == rightHand) {
-						StartCoroutine (CreateMovingCoinFloater(specialCard.GetComponent<cardData> ().amount, "rightHand", null));
-					} else if (specialCard == equip) {
-						StartCoroutine (CreateMovingCoinFloater(specialCard.GetComponent<cardData> ().amount, "equip", null));
+					StartCoroutine(CreateCoinParticleAt(handCard));
+					if (handCard == leftHand) {
+						StartCoroutine (CreateMovingCoinFloater(handCard.GetComponent<cardData> ().amount, "leftHand", null));
+					} else if (handCard == rightHand) {
+						StartCoroutine (CreateMovingCoinFloater(handCard.GetComponent<cardData> ().amount, "rightHand", null));
+					} else if (handCard == equip) {
+						StartCoroutine (CreateMovingCoinFloater(handCard.GetComponent<cardData> ().amount, "equip", null));
 					}
-					specialCard.GetComponent<cardData> ().amount = 0;
-					specialCard.GetComponent<cardData> ().DisplayValues ();
+					handCard.GetComponent<cardData> ().amount = 0;
+					handCard.GetComponent<cardData> ().DisplayValues ();
 				}
 			}
 		}
