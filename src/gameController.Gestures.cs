@@ -18,7 +18,7 @@ public partial class gameController : MonoBehaviour {
         #region Tap Event
 
         /// <summary>
-        /// 卡牌长按提示
+        /// A long press on a special card shows its tooltip.
         /// </summary>
         /// <param name="gesture"></param>
         private void OnLongPress(LongPressGesture gesture)
