@@ -19,9 +19,9 @@ public class floatingCardController : MonoBehaviour
     {
 		if (cards.Count > 0)
 		{
-	        foreach (GameObject obj in cards)
+	        foreach (GameObject card in cards)
 	        {
-	            Destroy(obj);
+	            Destroy(card);
 	        }
 		}
 
@@ -47,19 +47,19 @@ public class floatingCardController : MonoBehaviour
             dif *= -1;
             for (int i = 0; i < dif; i++)
             {
-                GameObject obj = Instantiate((GameObject)Resources.Load("floatingCard"));
-                obj.transform.parent = gameObject.transform;
-                obj.transform.localScale = new Vector3(1, 1, 1);
-                obj.GetComponent<tk2dSprite>().SortingOrder = 57 - cards.Count;
-                obj.transform.localPosition = new Vector3(cards.Count * 8, 0, 0);
+                GameObject card = Instantiate((GameObject)Resources.Load("floatingCard"));
+                card.transform.parent = gameObject.transform;
+                card.transform.localScale = new Vector3(1, 1, 1);
+                card.GetComponent<tk2dSprite>().SortingOrder = 57 - cards.Count;
+                card.transform.localPosition = new Vector3(cards.Count * 8, 0, 0);
 
                 gameObject.transform.localPosition = new Vector3(cards.Count * -3.84f, -530, 0);
 
-                cards.Add(obj);
+                cards.Add(card);
 
                 if (!firstDeal)
                 {
-                    StartCoroutine(CoMoveCards(obj));
+                    StartCoroutine(CoMoveCards(card));
                 }
             }
 
@@ -98,14 +98,14 @@ public class floatingCardController : MonoBehaviour
 
         for (int i = 0; i < GC.deck.Count; i++)
         {
-            GameObject obj = Instantiate((GameObject)Resources.Load("floatingCard"));
-            obj.transform.parent = gameObject.transform;
-            obj.transform.localScale = new Vector3(1, 1, 1);
-            obj.GetComponent<tk2dSprite>().SortingOrder = order;
+            GameObject card = Instantiate((GameObject)Resources.Load("floatingCard"));
+            card.transform.parent = gameObject.transform;
+            card.transform.localScale = new Vector3(1, 1, 1);
+            card.GetComponent<tk2dSprite>().SortingOrder = order;
             order--;
             cardXPositions.Add(i * 8);
-            obj.transform.localPosition = new Vector3(0, 0, 0);
-            cards.Add(obj);
+            card.transform.localPosition = new Vector3(0, 0, 0);
+            cards.Add(card);
         }
 
         yield return new WaitForSeconds(1);
