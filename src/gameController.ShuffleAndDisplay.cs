@@ -127,7 +127,7 @@ public partial class gameController : MonoBehaviour {
 		string st = "";
 		List<string> unlockedCards = new List<string>();
 		List<string> unlockedCardsLocal = new List<string>();
-		if(ObscuredPrefs.GetString("gameMode") == "normal" || CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("gameMode") == "delve") {
+		if(ObscuredPrefs.GetString("gameMode") == "normal" || ObscuredPrefs.GetString("gameMode") == "delve") {
 			//load special cards
 			unlockedCards = ObscuredPrefs.GetString("specialCardUnlocked").Split(',').ToList<string>();
 			for(int i = 0; i < unlockedCards.Count; i++) {
@@ -149,9 +149,6 @@ public partial class gameController : MonoBehaviour {
 			}
 		}
 		specialCardsList.Sort();
-		foreach(int i in specialCardsList) 
-		{
-		}
 		
 
 		deck.Clear();
@@ -194,7 +191,7 @@ public partial class gameController : MonoBehaviour {
 	        "H/10",
         };
 
-		List<string> tempBaseDeck = new List<string>() {
+		List<string> monsters = new List<string>() {
 			"M/2",
 			"M/3", 
 			"M/4",
@@ -215,22 +212,22 @@ public partial class gameController : MonoBehaviour {
 			"M/8",
 			"M/9"
 		};
-		List<string> specialCards = new List<string>();
+		List<string> randomMonsters = new List<string>();
 
 		for(int i = 0; i < 5; i++) {
-			int index = Random.Range(0,tempBaseDeck.Count);
-			specialCards.Add(tempBaseDeck[index]);
-			tempBaseDeck.RemoveAt(index);
+			int index = Random.Range(0,monsters.Count);
+			randomMonsters.Add(monsters[index]);
+			monsters.RemoveAt(index);
 		}
 
-		tempBaseDeck = ShuffleList(tempBaseDeck);
-		specialCards = ShuffleList(specialCards);
+		monsters = ShuffleList(monsters);
+		randomMonsters = ShuffleList(randomMonsters);
 		specialCardsSelected = ShuffleList(specialCardsSelected);
 		deck = ShuffleList(deck);
 		// merge
-		deck = deck.Mix(tempBaseDeck).ToList<string>();
-		foreach(string i in specialCards) {
-			deck.Insert(Random.Range(0,deck.Count-5),i);
+		deck = deck.Mix(monsters).ToList<string>();
+		foreach(string monster in randomMonsters) {
+			deck.Insert(Random.Range(0,deck.Count-5),monster);
 		}
 		deck = deck.Mix(specialCardsSelected).ToList<string>();
 	}
@@ -390,29 +387,29 @@ public partial class gameController : MonoBehaviour {
 
 	}
 	public int GetNextHighestSortLayer(){
-		GameObject[] objList = GameObject.FindGameObjectsWithTag("card");
+		GameObject[] cards = GameObject.FindGameObjectsWithTag("card");
 		int max = 20;
-		foreach(GameObject obj in objList) {
-			if(obj.GetComponent<tk2dSprite>()) {
-				if(obj.GetComponent<tk2dSprite>().SortingOrder + 10 > max){
-					max = obj.GetComponent<tk2dSprite>().SortingOrder + 10;
+		foreach(GameObject card in cards) {
+			if(card.GetComponent<tk2dSprite>()) {
+				if(card.GetComponent<tk2dSprite>().SortingOrder + 10 > max){
+					max = card.GetComponent<tk2dSprite>().SortingOrder + 10;
 				}
 			}
 		}
 		return max;
 	}
 	private void ResetSortingLayers() {
-		GameObject[] objList = GameObject.FindGameObjectsWithTag("card");
+		GameObject[] cards = GameObject.FindGameObjectsWithTag("card");
 		int layerAmount = 10;
-		foreach(GameObject obj in objList) {
-			if(obj.GetComponent<tk2dSprite>()) {
-				obj.GetComponent<tk2dSprite>().SortingOrder = layerAmount;
+		foreach(GameObject card in cards) {
+			if(card.GetComponent<tk2dSprite>()) {
+				card.GetComponent<tk2dSprite>().SortingOrder = layerAmount;
 				layerAmount+=1;
 			}
 		}
-		foreach(GameObject obj in objList) {
-			if(obj.GetComponent<tk2dSprite>()) {
-				obj.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
+		foreach(GameObject card in cards) {
+			if(card.GetComponent<tk2dSprite>()) {
+				card.GetComponent<cardData>().MoveCardToLayer(GetNextHighestSortLayer());
 			}
 		}
 	}
@@ -456,7 +453,7 @@ public partial class gameController : MonoBehaviour {
 			highlightName = "shopHighlight";
 		}
 		
-		if(slot == UnityEngine.GameObject.Find("deckBg")) {
+		if(slot == GameObject.Find("deckBg")) {
 			highlightName = "banderoleHighlight";
 		}
 
@@ -569,16 +566,16 @@ public partial class gameController : MonoBehaviour {
 	}
 	private void RemoveAllCardHighlights(bool all) {
 		GameObject[] cardHighlightList = GameObject.FindGameObjectsWithTag("highlight");
-		foreach(GameObject card in cardHighlightList) {
-			StartCoroutine(CoRemoveCardHighlights(card));
+		foreach(GameObject highlight in cardHighlightList) {
+			StartCoroutine(CoRemoveCardHighlights(highlight));
 		}
 	}
 	private void RemoveAllCardHighlights() {
 		if(currentHighlightSlot) {
 			currentHighlightSlot = null;
 			GameObject[] cardHighlightList = GameObject.FindGameObjectsWithTag("highlight");
-			foreach(GameObject card in cardHighlightList) {
-				StartCoroutine(CoRemoveCardHighlights(card));
+			foreach(GameObject highlight in cardHighlightList) {
+				StartCoroutine(CoRemoveCardHighlights(highlight));
 			}
 		}
 	}
