@@ -109,22 +109,22 @@ public class DailyResults : MonoBehaviour {
 						rankList.Add("3," + (string)dict3["score"] + "," + (string)dict3["name"]);
 					}
 					
-					foreach(object objBelow in above){
-						Dictionary<string, object> dict4 = objBelow as Dictionary<string, object>;
+					foreach(object objAbove in above){
+						Dictionary<string, object> dict4 = objAbove as Dictionary<string, object>;
 						if((string)dict4["rank"] != "empty"){
 							rankList.Add((string)dict4["rank"] + "," +(string)dict4["score"] + "," + (string)dict4["name"]);
 						}
 					}
 					
-					foreach(object objAbove in player){
-						Dictionary<string, object> dict5 = objAbove as Dictionary<string, object>;
+					foreach(object objPlayer in player){
+						Dictionary<string, object> dict5 = objPlayer as Dictionary<string, object>;
 						if((string)dict5["rank"] != "empty"){
 							rankList.Add((string)dict5["rank"] + "," +(string)dict5["score"] + "," + (string)dict5["name"]);
 						}
 					}
 					
-					foreach(object objPlayer in below){
-						Dictionary<string, object> dict6 = objPlayer as Dictionary<string, object>;
+					foreach(object objBelow in below){
+						Dictionary<string, object> dict6 = objBelow as Dictionary<string, object>;
 						if((string)dict6["rank"] != "empty"){
 							rankList.Add((string)dict6["rank"] + "," +(string)dict6["score"] + "," + (string)dict6["name"]);
 						}
