@@ -223,7 +223,7 @@ public class dailyResultController : MonoBehaviour {
 			DateTime fixedDailyTime = new DateTime();
 			fixedDailyTime = Convert.ToDateTime(ObscuredPrefs.GetString("fixedDailyTime"));
 			string url = string.Empty;
-			url = string.Concat("http://studio.example/CardCrawl/Daily/insertDailyDeckHighscore.php?id=", ObscuredPrefs.GetString("ID"), "&username=", WWW.EscapeURL(ObscuredPrefs.GetString("username")), "&score=", finalScore, "&date=", fixedDailyTime.Year, "-", fixedDailyTime.Month, "-", fixedDailyTime.Day, "&result=", result);
+			url = "http://studio.example/CardCrawl/Daily/insertDailyDeckHighscore.php?id=" + ObscuredPrefs.GetString("ID") + "&username=" + WWW.EscapeURL(ObscuredPrefs.GetString("username")) + "&score=" + finalScore + "&date=" + fixedDailyTime.Year + "-" + fixedDailyTime.Month + "-" + fixedDailyTime.Day + "&result=" + result;
 			ObscuredPrefs.SetInt("dailyHighscore",finalScore);
 			ObscuredPrefs.Save();
 			
@@ -243,7 +243,7 @@ public class dailyResultController : MonoBehaviour {
 	IEnumerator CoLoadHighscore(){
 		DateTime fixedDailyTime = new DateTime();
 		fixedDailyTime = Convert.ToDateTime(ObscuredPrefs.GetString("fixedDailyTime"));
-		string url = string.Concat("http://studio.example/CardCrawl/Daily/getDailyDeckHighscore.php?year=",fixedDailyTime.Year,"&month=",fixedDailyTime.Month,"&day=",fixedDailyTime.Day);
+		string url = "http://studio.example/CardCrawl/Daily/getDailyDeckHighscore.php?year=" + fixedDailyTime.Year + "&month=" + fixedDailyTime.Month + "&day=" + fixedDailyTime.Day;
 		WWW www = new WWW(url);
 		yield return www;
 		bool highscoresEmpty = false;
@@ -306,7 +306,7 @@ public class dailyResultController : MonoBehaviour {
 			if(!highscoresEmpty){
 				if(result == "win"){
 
-					url = string.Concat("http://studio.example/CardCrawl/Daily/getDailyDeckUserScore.php?id=", ObscuredPrefs.GetString("ID"), "&year=", fixedDailyTime.Year, "&month=", fixedDailyTime.Month, "&day=", fixedDailyTime.Day);
+					url = "http://studio.example/CardCrawl/Daily/getDailyDeckUserScore.php?id=" + ObscuredPrefs.GetString("ID") + "&year=" + fixedDailyTime.Year + "&month=" + fixedDailyTime.Month + "&day=" + fixedDailyTime.Day;
 					//load user highscore
 					www = new WWW(url);
 					yield return www;

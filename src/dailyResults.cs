@@ -54,13 +54,13 @@ public class DailyResults : MonoBehaviour {
 		DateTime yesterday = Convert.ToDateTime(ObscuredPrefs.GetString("hasDisplayedDailyResultsForDate"));
 		
 		//Check if player qualified
-		string url = string.Concat("http://studio.example/CardCrawl/Daily/CheckIfPlayerWonAtDate.php?year=", yesterday.Year, "&month=", yesterday.Month, "&day=", yesterday.Day, "&ID=", ObscuredPrefs.GetString("ID"));
+		string url = "http://studio.example/CardCrawl/Daily/CheckIfPlayerWonAtDate.php?year=" + yesterday.Year + "&month=" + yesterday.Month + "&day=" + yesterday.Day + "&ID=" + ObscuredPrefs.GetString("ID");
 		WWW result = new WWW(url);
 		yield return result;
 		if(result.error == null && bool.Parse(result.text)){
 
 			//Get JSON of result list
-			url = string.Concat("http://studio.example/CardCrawl/Daily/GetStatsForDateAndPlayer.php?year=", yesterday.Year, "&month=", yesterday.Month, "&day=", yesterday.Day, "&ID=", ObscuredPrefs.GetString("ID"));
+			url = "http://studio.example/CardCrawl/Daily/GetStatsForDateAndPlayer.php?year=" + yesterday.Year + "&month=" + yesterday.Month + "&day=" + yesterday.Day + "&ID=" + ObscuredPrefs.GetString("ID");
 			WWW json = new WWW(url);
 			yield return json;
 
