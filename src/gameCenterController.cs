@@ -832,33 +832,33 @@ public class gameCenterController : MonoBehaviour {
 								bool validate = scoreString.Length >= 19;
 								
 								if(validate){
-									int one = int.Parse(scoreString[0].ToString());
-									int two = int.Parse(scoreString.Substring(1,3));
-									int four = int.Parse(scoreString.Substring(4,3));
-									int six = int.Parse(scoreString.Substring(7,3));
-									int seven = int.Parse(scoreString.Substring(10,3));
-									int eight = int.Parse(scoreString.Substring(13,3));
-									int nine = int.Parse(scoreString.Substring(16,3));
+									int outcome = int.Parse(scoreString[0].ToString());
+									int gold = int.Parse(scoreString.Substring(1,3));
+									int card1 = int.Parse(scoreString.Substring(4,3));
+									int card2 = int.Parse(scoreString.Substring(7,3));
+									int card3 = int.Parse(scoreString.Substring(10,3));
+									int card4 = int.Parse(scoreString.Substring(13,3));
+									int card5 = int.Parse(scoreString.Substring(16,3));
 									
-									if(one>2 || one < 1){
+									if(outcome>2 || outcome < 1){
 										validate = false;
 									}
-									if(two>999 || two < 0){
+									if(gold>999 || gold < 0){
 										validate = false;
 									}
-									if(four>39 || four < 0){
+									if(card1>39 || card1 < 0){
 										validate = false;
 									}
-									if(six>39 || six < 0){
+									if(card2>39 || card2 < 0){
 										validate = false;
 									}
-									if(seven>39 || seven < 0){
+									if(card3>39 || card3 < 0){
 										validate = false;
 									}
-									if(eight>39 || eight < 0){
+									if(card4>39 || card4 < 0){
 										validate = false;
 									}
-									if(nine>39 || nine < 0){
+									if(card5>39 || card5 < 0){
 										validate = false;
 									}
 								}
