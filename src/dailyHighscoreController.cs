@@ -55,13 +55,13 @@ public class dailyHighscoreController : MonoBehaviour {
 			yield return servertime;
 			print (servertime.text);
 			if (servertime.error == null) {
-				bool IsNumeric=true;
+				bool failed=true;
 				string SingleChar=servertime.text.Length > 0 ? servertime.text[0].ToString() : string.Empty;
 				if (SingleChar == "0" || SingleChar == "1" || SingleChar == "2" || SingleChar == "3" || SingleChar == "4" || SingleChar == "5" || SingleChar == "6" || SingleChar == "7" || SingleChar == "8" || SingleChar == "9") {
-					IsNumeric=false;
+					failed=false;
 				} 	
 
-				if (IsNumeric == false && servertime.error == null && servertime.text.Length != 0) {
+				if (failed == false && servertime.error == null && servertime.text.Length != 0) {
 					string str = Encoding.UTF8.GetString(servertime.bytes);
 					serverTime=DateTime.ParseExact(str, "ddMMyyyyHHmmss", null); 	
 					topText.GetComponent<TMP_Text>().text= ScriptLocalization.Get("result.topText");
