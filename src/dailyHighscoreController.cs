@@ -222,7 +222,7 @@ public class dailyHighscoreController : MonoBehaviour {
 
 			if (allUsersPlayingApp.Count > 0) {
 				errorText.GetComponent<TMP_Text>().text=string.Empty;
-				int itemPosY=84;
+				int itemPosX=84;
 				int itemOffset=0;
 				int i=1;
 				bool scoreisNotEmpty=false;
@@ -230,19 +230,19 @@ public class dailyHighscoreController : MonoBehaviour {
 				foreach (object obj in allUsersPlayingApp) {
 					var item = obj as Dictionary<string,object>;
 					if((string)item["result"]=="win"){
-						GameObject userScore=Instantiate(Resources.Load("dailyResultListItem")) as GameObject;
-						userScore.transform.parent=content.transform;
-						userScore.transform.localScale=new Vector3(1,1,1);
-						userScore.transform.localPosition=new Vector3(itemPosY,itemOffset,0);
-						userScore.transform.Find("userRank").GetComponent<TMP_Text>().text=i.ToString();
-						userScore.transform.Find("userScore").GetComponent<TMP_Text>().text=(string)item["score"];
-						userScore.transform.Find("userName").GetComponent<TMP_Text>().text=(string)item["username"];
-						lastItem=userScore.transform.Find("divider").gameObject;
+						GameObject highscoreRow=Instantiate(Resources.Load("dailyResultListItem")) as GameObject;
+						highscoreRow.transform.parent=content.transform;
+						highscoreRow.transform.localScale=new Vector3(1,1,1);
+						highscoreRow.transform.localPosition=new Vector3(itemPosX,itemOffset,0);
+						highscoreRow.transform.Find("userRank").GetComponent<TMP_Text>().text=i.ToString();
+						highscoreRow.transform.Find("userScore").GetComponent<TMP_Text>().text=(string)item["score"];
+						highscoreRow.transform.Find("userName").GetComponent<TMP_Text>().text=(string)item["username"];
+						lastItem=highscoreRow.transform.Find("divider").gameObject;
 						itemOffset-=130;
 						i++;
 						scoreisNotEmpty=true;
 						if(i%2==0){
-							userScore.transform.Find("rowBg").gameObject.SetActive(false);
+							highscoreRow.transform.Find("rowBg").gameObject.SetActive(false);
 						}
 					}
 				}
