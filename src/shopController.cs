@@ -212,18 +212,18 @@ public class shopController : MonoBehaviour
 	{
 		string[] specialCardUnlocks = ObscuredPrefs.GetString("specialCardUnlocked").Split(","[0]);
 
-		int zPos = -970;
+		int yPos = -970;
 		for(int i = 0; i < specialCards.Length; i++)
 		{
 			GameObject go = Instantiate(Resources.Load("collectionItem")) as GameObject;
 			go.transform.parent = GameObject.Find("listMover").transform;
-			go.transform.localPosition = new Vector3(0f, zPos, 0f);
+			go.transform.localPosition = new Vector3(0f, yPos, 0f);
 			go.transform.localScale = new Vector3(1f, 1f, 1f);
 			shopItems[i] = go;
 			go.GetComponent<collectionItemController>().cardType = specialCards[i];
 			go.GetComponent<collectionItemController>().cardId = i;
 			go.GetComponent<collectionItemController>().Setup();
-			zPos -= 640;
+			yPos -= 640;
 		}
 
 		activeItem = ObscuredPrefs.GetInt("activeItem");
