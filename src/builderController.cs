@@ -259,28 +259,28 @@ public class builderController : MonoBehaviour
 		switch (type)
 		{
 			case "monster":
-	        	scrollContent = monsterScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = monsterCard as GameObject;
+	        	scrollContent = monsterScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = monsterCard;
 	        	break;
 
 	        case "sword":
-	        	scrollContent = swordScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = swordCard as GameObject;
+	        	scrollContent = swordScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = swordCard;
 	        	break;
 
 	        case "shield":
-	        	scrollContent = shieldScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = shieldCard as GameObject;
+	        	scrollContent = shieldScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = shieldCard;
 	        	break;
 
 	        case "potion":
-	        	scrollContent = potionScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = potionCard as GameObject;
+	        	scrollContent = potionScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = potionCard;
 	        	break;
 
 	        case "coin":
-	        	scrollContent = coinScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = coinCard as GameObject;
+	        	scrollContent = coinScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = coinCard;
 	        	break;
 		}
 
@@ -419,27 +419,27 @@ public class builderController : MonoBehaviour
         switch (type)
 		{
 	        case "monster":
-	        	scrollUI = monsterScrollUI as GameObject;
+	        	scrollUI = monsterScrollUI;
 	        	tempList = monsterCardList;
 	        	break;
 
 	        case "sword":
-	        	scrollUI = swordScrollUI as GameObject;
+	        	scrollUI = swordScrollUI;
 	        	tempList = swordCardList;
 	        	break;
 
 	        case "shield":
-	        	scrollUI = shieldScrollUI as GameObject;
+	        	scrollUI = shieldScrollUI;
 	        	tempList = shieldCardList;
 	        	break;
 
 	        case "potion":
-	        	scrollUI = potionScrollUI as GameObject;
+	        	scrollUI = potionScrollUI;
 	        	tempList = potionCardList;
 	        	break;
 
 	        case "coin":
-	        	scrollUI = coinScrollUI as GameObject;
+	        	scrollUI = coinScrollUI;
 	        	tempList = coinCardList;
 	        	break;
 		}
@@ -702,7 +702,7 @@ public class builderController : MonoBehaviour
 					{
 						case 0:
 				        	objList = monsterCardList;
-				        	scrollObj = monsterScrollUI as GameObject;
+				        	scrollObj = monsterScrollUI;
 				        	type = "monster";
 				        	drafttype = "monsterCards";
 				        	typeCards = monsterCards;
@@ -710,7 +710,7 @@ public class builderController : MonoBehaviour
 
 				        case 1:
 				        	objList = swordCardList;
-				        	scrollObj = swordScrollUI as GameObject;
+				        	scrollObj = swordScrollUI;
 				        	type = "sword";
 				        	drafttype = "swordCards";
 				        	typeCards = swordCards;
@@ -718,7 +718,7 @@ public class builderController : MonoBehaviour
 
 				        case 2:
 				        	objList = shieldCardList;
-				        	scrollObj = shieldScrollUI as GameObject;
+				        	scrollObj = shieldScrollUI;
 				        	type = "shield";
 				        	drafttype = "shieldCards";
 				        	typeCards = shieldCards;
@@ -726,7 +726,7 @@ public class builderController : MonoBehaviour
 
 				        case 3:
 				        	objList = potionCardList;
-				        	scrollObj = potionScrollUI as GameObject;
+				        	scrollObj = potionScrollUI;
 				        	type = "potion";
 				        	drafttype = "potionCards";
 				        	typeCards = potionCards;
@@ -734,7 +734,7 @@ public class builderController : MonoBehaviour
 
 				        case 4:
 				        	objList = coinCardList;
-				        	scrollObj = coinScrollUI as GameObject;
+				        	scrollObj = coinScrollUI;
 				        	type = "coin";
 				        	drafttype = "coinCards";
 				        	typeCards = coinCards;
