@@ -1059,22 +1059,22 @@ public class builderController : MonoBehaviour
 		
 		if (InternetConnectivity)
 		{
-			string cardsJson = string.Empty;
+			string dungeonCards = string.Empty;
 
 			// Get all the cards amounts and values
-			cardsJson += GetCardsFromList(monsterCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(swordCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(shieldCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(potionCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(coinCardList);
+			dungeonCards += GetCardsFromList(monsterCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(swordCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(shieldCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(potionCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(coinCardList);
 
 			string infoString = dungeonName + "#"
 			+ creatorName + "#"
-			+ cardsJson + "#"
+			+ dungeonCards + "#"
 			+ health + "#"
 			+ totalCards;
 
