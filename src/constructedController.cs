@@ -5,6 +5,7 @@ using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Holoville.HOTween;
 using I2.Loc;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,50 +18,50 @@ public class constructedController : MonoBehaviour
 
     public GameObject content;
 
-    private UnityEngine.GameObject[] cardListCards;
+    private GameObject[] cardListCards;
 
-    public UnityEngine.GameObject cardSlot0;
+    public GameObject cardSlot0;
 
-    public UnityEngine.GameObject cardSlot1;
+    public GameObject cardSlot1;
 
-    public UnityEngine.GameObject cardSlot2;
+    public GameObject cardSlot2;
 
-    public UnityEngine.GameObject cardSlot3;
+    public GameObject cardSlot3;
 
-    public UnityEngine.GameObject cardSlot4;
+    public GameObject cardSlot4;
 
-    private UnityEngine.GameObject[] cardSlots;
+    private GameObject[] cardSlots;
 
     private bool cardShadowActive;
 
-    private UnityEngine.GameObject cardTapedOn;
-    public TMPro.TMP_Text cardText;
+    private GameObject cardTapedOn;
+    public TMP_Text cardText;
 
     private bool canResetCardText;
     private bool canShake = true;
 
     private bool canTap = true;
-    public TMPro.TMP_Text buttonText;
+    public TMP_Text buttonText;
 
-    public UnityEngine.Transform bg;
+    public Transform bg;
 
-    public UnityEngine.GameObject empty;
+    public GameObject empty;
 
-    public UnityEngine.Camera gameCamera;
+    public Camera gameCamera;
 
-    public UnityEngine.Transform layout;
+    public Transform layout;
 
-    private UnityEngine.GameObject[] listItems;
+    private GameObject[] listItems;
 
-    private UnityEngine.Vector3 offSet;
+    private Vector3 offSet;
     private float playCardOrgPosX;
     private float playCardOrgPosY;
-    public UnityEngine.GameObject playButton;
+    public GameObject playButton;
 
     private bool scrollStoped;
     private tk2dUIScrollableArea scroller;
     private string[] specialCards;
-    public TMPro.TMP_Text textInfo;
+    public TMP_Text textInfo;
 
 
     private void Awake()
@@ -142,7 +143,7 @@ public class constructedController : MonoBehaviour
 
         yield return new WaitForSeconds(0.8f);
         var androidUnlockMenu =
-            Instantiate(Resources.Load("androidUnlockMenu")) as UnityEngine.GameObject;
+            Instantiate(Resources.Load("androidUnlockMenu")) as GameObject;
         androidUnlockMenu.transform.parent = GameObject.Find("Scaler").transform;
         androidUnlockMenu.transform.localScale = new Vector3(1, 1, 1);
         androidUnlockMenu.transform.localPosition = new Vector3(0, 1900, 1);
@@ -271,7 +272,7 @@ public class constructedController : MonoBehaviour
             cardsSelected = ObscuredPrefs.GetString("specialCardsSelected").Split(',').ToList();
         }
 
-        cardListCards = new UnityEngine.GameObject[] {empty, empty, empty, empty, empty};
+        cardListCards = new GameObject[] {empty, empty, empty, empty, empty};
 
         if (cardsSelected.Count > 0)
         {
@@ -300,14 +301,14 @@ public class constructedController : MonoBehaviour
             if (cardsUnlockeds[i] != "0")
             {
                 var card =
-                    Instantiate(Resources.Load("constructedCard")) as UnityEngine.GameObject;
+                    Instantiate(Resources.Load("constructedCard")) as GameObject;
                 card.transform.parent = content.transform;
                 card.transform.localPosition = new Vector3(posX, posY, -1);
                 card.transform.localScale = new Vector3(1, 1, 1);
                 listItems[i] = card;
 
                 var cardBg =
-                    Instantiate(Resources.Load("constructedCardBg")) as UnityEngine.GameObject;
+                    Instantiate(Resources.Load("constructedCardBg")) as GameObject;
                 cardBg.transform.parent = content.transform;
                 cardBg.transform.localPosition = new Vector3(posX, posY, 0);
                 cardBg.transform.localScale = new Vector3(1, 1, 1);
@@ -466,7 +467,7 @@ public class constructedController : MonoBehaviour
     }
 
 
-    private IEnumerator MoveCardToOrgPosition(UnityEngine.GameObject card, float x, float y)
+    private IEnumerator MoveCardToOrgPosition(GameObject card, float x, float y)
     {
         cardTapedOn.transform.parent = GameObject.Find("Content").transform;
         canTap = false;
@@ -484,7 +485,7 @@ public class constructedController : MonoBehaviour
     }
 
 
-    private IEnumerator CoCheckCardList(UnityEngine.GameObject card)
+    private IEnumerator CoCheckCardList(GameObject card)
     {
         canTap = false;
 
@@ -541,7 +542,7 @@ public class constructedController : MonoBehaviour
 
                 StartCoroutine(Shake(8f, 0.2f));
 
-                var part = Instantiate(Resources.Load("specialParticle")) as UnityEngine.GameObject;
+                var part = Instantiate(Resources.Load("specialParticle")) as GameObject;
                 part.transform.parent = cardTapedOn.transform;
                 part.transform.localScale = new Vector3(1, 1, 1);
                 part.transform.localPosition = new Vector3(0, 0, 0);
@@ -599,7 +600,7 @@ public class constructedController : MonoBehaviour
 
     private IEnumerator CoParticle(GameObject card)
     {
-        var part = Instantiate(Resources.Load("specialParticle")) as UnityEngine.GameObject;
+        var part = Instantiate(Resources.Load("specialParticle")) as GameObject;
         part.transform.parent = GameObject.Find("Layout").transform;
         part.transform.localScale = new Vector3(1, 1, 1);
         part.transform.position = card.transform.position;
