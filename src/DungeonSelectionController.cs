@@ -101,7 +101,7 @@ public class DungeonSelectionController : MonoBehaviour
 		if (ObscuredPrefs.GetBool ("startTrader")) {
 			this.BrowseUI.SetActive (false);
 			yield return new WaitForSeconds (0.2f);
-			iTween.MoveTo (this.carpetOverlay, iTween.Hash (new object[]{ "y", 1042, "islocal", true, "time", 1f, "easetype", iTween.EaseType.easeInOutSine }));
+			iTween.MoveTo (this.carpetOverlay, iTween.Hash ("y", 1042, "islocal", true, "time", 1f, "easetype", iTween.EaseType.easeInOutSine));
 			yield return new WaitForSeconds (1.2f);
 			this.BrowseUI.SetActive (true);
 		} else {
@@ -112,13 +112,13 @@ public class DungeonSelectionController : MonoBehaviour
 
 	public IEnumerator CoRollOutCarpet ()
 	{
-		iTween.MoveTo (this.carpetOverlay, iTween.Hash (new object[]{ "y", 195, "islocal", true, "time", 1f, "easetype", iTween.EaseType.easeInQuart }));
+		iTween.MoveTo (this.carpetOverlay, iTween.Hash ("y", 195, "islocal", true, "time", 1f, "easetype", iTween.EaseType.easeInQuart));
 		this.carpetAnimation.Play ("rollOut");
 		yield return new WaitForSeconds (1f);
 		StartCoroutine (this.Shake (8f, 0.3f));
 		AudioController.Play ("menuAppear");
 		for (int i = 0; i < 2; i++) {
-			GameObject smokePuff = UnityEngine.Object.Instantiate (Resources.Load ("smokePuffFx")) as GameObject;
+			GameObject smokePuff = Instantiate (Resources.Load ("smokePuffFx")) as GameObject;
 			smokePuff.transform.parent = GameObject.Find ("UI").transform;
 			float posXModifier = -300f;
 			if (i == 1) {
@@ -134,7 +134,7 @@ public class DungeonSelectionController : MonoBehaviour
 
 	public IEnumerator CoRollInCarpet ()
 	{
-		iTween.MoveTo (this.carpetOverlay, iTween.Hash (new object[]{ "y", 1042, "islocal", true, "time", 0.5f, "easetype", iTween.EaseType.easeInOutQuad }));
+		iTween.MoveTo (this.carpetOverlay, iTween.Hash ("y", 1042, "islocal", true, "time", 0.5f, "easetype", iTween.EaseType.easeInOutQuad));
 		this.carpetOverlay.SetActive (true);
 		this.carpetAnimation.Play ("rollIn");
 		yield return new WaitForSeconds (0.5f);
@@ -178,7 +178,7 @@ public class DungeonSelectionController : MonoBehaviour
 
 		yield return new WaitForSeconds (0.8f);
 
-		GameObject androidUnlockMenu = UnityEngine.Object.Instantiate (Resources.Load ("androidUnlockMenu")) as GameObject;
+		GameObject androidUnlockMenu = Instantiate (Resources.Load ("androidUnlockMenu")) as GameObject;
 		androidUnlockMenu.transform.parent = GameObject.Find ("Scaler").transform;
 		androidUnlockMenu.transform.localScale = new Vector3 (1f, 1f, 1f);
 		androidUnlockMenu.transform.localPosition = new Vector3 (0f, 1900f, 1f);
@@ -336,7 +336,7 @@ public class DungeonSelectionController : MonoBehaviour
 							int rating = int.Parse ((string)normalCard ["rating"]);
 							int plays = int.Parse ((string)normalCard ["plays"]);
 
-							GameObject dungeonPrefab = UnityEngine.Object.Instantiate (Resources.Load ("selectionItem")) as GameObject;
+							GameObject dungeonPrefab = Instantiate (Resources.Load ("selectionItem")) as GameObject;
 							dungeonPrefab.transform.parent = this.searchBox.transform;
 							dungeonPrefab.transform.localPosition = new Vector3 (x, y, 0f);
 							selectionItemController selectioncontroller = dungeonPrefab.GetComponent<selectionItemController> ();
@@ -512,7 +512,7 @@ public class DungeonSelectionController : MonoBehaviour
 						int rating = int.Parse ((string)normalCard ["rating"]);
 						int plays = int.Parse ((string)normalCard ["plays"]);
 
-						GameObject dungeonPrefab = UnityEngine.Object.Instantiate (Resources.Load ("selectionItem")) as GameObject;
+						GameObject dungeonPrefab = Instantiate (Resources.Load ("selectionItem")) as GameObject;
 						dungeonPrefab.transform.parent = this.scrollUI.transform.Find ("Content").transform;
 						dungeonPrefab.transform.localPosition = new Vector3 (x, this.y, 0f);
 						selectionItemController selectioncontroller = dungeonPrefab.GetComponent<selectionItemController> ();
@@ -531,7 +531,7 @@ public class DungeonSelectionController : MonoBehaviour
 				}
 				if (this.lastDungeonIndex < this.amountOfDungeons) {
 					if (this.selectionLoad == null) {
-						this.selectionLoad = UnityEngine.Object.Instantiate (Resources.Load ("selectionLoad")) as GameObject;
+						this.selectionLoad = Instantiate (Resources.Load ("selectionLoad")) as GameObject;
 						this.selectionLoad.transform.parent = this.scrollUI.transform.Find ("Content").transform;
 						this.selectionLoad.transform.localPosition = new Vector3 (x, this.y, 0f);
 						this.selectionLoad.transform.Find ("loadButton").GetComponent<tk2dUIItem> ().sendMessageTarget = this.gameObject;
