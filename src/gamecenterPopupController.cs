@@ -14,10 +14,6 @@ public class gamecenterPopupController : MonoBehaviour
 	public int streak;
 	public bool isStreak;
 
-	public gamecenterPopupController()
-	{
-	}
-
 	public void Display()
 	{
 		if (isStreak)
@@ -50,34 +46,13 @@ public class gamecenterPopupController : MonoBehaviour
 
 	private IEnumerator CoShow()
 	{
-		iTween.MoveTo(gameObject, iTween.Hash(new object[]
-		{
-			"y",
-			-135,
-			"islocal",
-			true,
-			"easeType",
-			"easeOutBounce",
-			"time",
-			0.5f
-		}));
+		iTween.MoveTo(gameObject, iTween.Hash("y", -135, "islocal", true, "easeType", "easeOutBounce", "time", 0.5f));
 		AudioController.Play("menuAppear");
 		yield return new WaitForSeconds(0.5f);
 		AudioController.Play("highscore");
 		yield return new WaitForSeconds(3f);
-		iTween.MoveTo(gameObject, iTween.Hash(new object[]
-		{
-			"y",
-			124,
-			"islocal",
-			true,
-			"easeType",
-			iTween.EaseType.easeInBack,
-			"time",
-			0.3f
-		}));
+		iTween.MoveTo(gameObject, iTween.Hash("y", 124, "islocal", true, "easeType", iTween.EaseType.easeInBack, "time", 0.3f));
 		yield return new WaitForSeconds(0.4f);
-		UnityEngine.Object.Destroy(gameObject);
-		yield break;
+		Destroy(gameObject);
 	}
 }
