@@ -63,7 +63,7 @@ public class dailyDungeonController : MonoBehaviour
             yield return servertime;
      
             if (servertime.error == null){
-                string serverTimeString = System.Text.Encoding.UTF8.GetString(servertime.bytes);
+                string serverTimeString = Encoding.UTF8.GetString(servertime.bytes);
                 bool failed = true;
                 char firstSrtingChar = serverTimeString.Length > 0 ? serverTimeString[0] : ' ';
                 switch(firstSrtingChar.ToString()){
@@ -80,11 +80,11 @@ public class dailyDungeonController : MonoBehaviour
                 }
                 if(failed == false){
                     if (servertime.error == null && serverTimeString.Length > 0){
-                        fixedDailyTime = new System.DateTime();
-                        serverTime = new System.DateTime();
-                        serverTime = System.DateTime.ParseExact(serverTimeString, "ddMMyyyyHHmmss", null);
+                        fixedDailyTime = new DateTime();
+                        serverTime = new DateTime();
+                        serverTime = DateTime.ParseExact(serverTimeString, "ddMMyyyyHHmmss", null);
                         if(ObscuredPrefs.GetString("fixedDailyTime") != string.Empty){
-                            fixedDailyTime = System.Convert.ToDateTime(ObscuredPrefs.GetString("fixedDailyTime"));
+                            fixedDailyTime = Convert.ToDateTime(ObscuredPrefs.GetString("fixedDailyTime"));
                         }
                         
                         //has played bevore
@@ -144,7 +144,7 @@ public class dailyDungeonController : MonoBehaviour
                         Debug.Log("no server time");
                         StartCoroutine(HideOverlay());
                         
-						System.DateTime dt = new System.DateTime();
+						DateTime dt = new DateTime();
 						StartCoroutine(CoDisplayDailyErrorMenu("inetError", dt));
 						
                         ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
@@ -154,7 +154,7 @@ public class dailyDungeonController : MonoBehaviour
                 else{
                     Debug.Log("no server time");
                     StartCoroutine(HideOverlay());
-                    System.DateTime dt = new System.DateTime();
+                    DateTime dt = new DateTime();
                     StartCoroutine(CoDisplayDailyErrorMenu("inetError", dt)); 
                     ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
                     ObscuredPrefs.Save();
@@ -163,7 +163,7 @@ public class dailyDungeonController : MonoBehaviour
             else{
 				Debug.Log("no server time: "+servertime.error);
                 StartCoroutine(HideOverlay());
-				System.DateTime dt = new System.DateTime();
+				DateTime dt = new DateTime();
 				StartCoroutine(CoDisplayDailyErrorMenu("inetError", dt));		
                 ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
                 ObscuredPrefs.Save();
@@ -173,7 +173,7 @@ public class dailyDungeonController : MonoBehaviour
         else{
             Debug.Log("no internet");
             StartCoroutine(HideOverlay());
-			System.DateTime dt = new System.DateTime();
+			DateTime dt = new DateTime();
 		    StartCoroutine(CoDisplayDailyErrorMenu("inetError", dt)); 
             ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
             ObscuredPrefs.Save();
@@ -182,7 +182,7 @@ public class dailyDungeonController : MonoBehaviour
 
     private IEnumerator LoadDailySet(){
         // Get the deck for the stored date from the server
-        System.DateTime date = System.Convert.ToDateTime(ObscuredPrefs.GetString("fixedDailyTime"));
+        DateTime date = Convert.ToDateTime(ObscuredPrefs.GetString("fixedDailyTime"));
         string url = "http://game-server.example/CardCrawl/Daily/getNewDailyDeck.php?year="+date.Year+"&month="+date.Month+"&day="+date.Day;
         
         WWW deck = new WWW(url);
@@ -200,7 +200,7 @@ public class dailyDungeonController : MonoBehaviour
             found = ObscuredPrefs.GetBool("androidIsUnlocked");
             string tempString = deck.text;
             string tempDeckString = DecryptRJ256(sKy, sIV, tempString);
-            tempDeckString = System.Text.RegularExpressions.Regex.Replace(tempDeckString, @"\s+", ""); 
+            tempDeckString = Regex.Replace(tempDeckString, @"\s+", ""); 
             ObscuredPrefs.SetString("dailyDeck", tempDeckString);
             ObscuredPrefs.SetString("gameMode", "daily");
             ObscuredPrefs.SetBool("hasDoneDailyDeck",true);
@@ -209,7 +209,7 @@ public class dailyDungeonController : MonoBehaviour
         }
     }
 
-    private IEnumerator CoDisplayDailyErrorMenu(string errorType, System.DateTime time){
+    private IEnumerator CoDisplayDailyErrorMenu(string errorType, DateTime time){
         GameObject[] buttons = GameObject.FindGameObjectsWithTag("button");
         foreach (GameObject butt in buttons){
             butt.GetComponent<BoxCollider>().enabled = false;
@@ -229,8 +229,8 @@ public class dailyDungeonController : MonoBehaviour
 				break;
 			case "dailyError":
 				dailyErrorMenu.transform.Find("text").GetComponent<TMPro.TMP_Text>().text = I2.Loc.ScriptLocalization.Get("start.dailyerror");
-				System.TimeSpan dayleftTimeSpan = new System.TimeSpan();
-				System.DateTime endTime = new System.DateTime(time.Year, time.Month, time.Day,23,59,59);
+				TimeSpan dayleftTimeSpan = new TimeSpan();
+				DateTime endTime = new DateTime(time.Year, time.Month, time.Day,23,59,59);
 				dayleftTimeSpan = endTime - time;
 				dailyErrorMenu.transform.Find("timeText").gameObject.GetComponent<TMPro.TMP_Text>().text = dayleftTimeSpan.Hours+"h "+dayleftTimeSpan.Minutes+"m "+dayleftTimeSpan.Seconds+"s";
 				break;
