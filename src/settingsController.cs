@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using TMPro;
+using System.Text.RegularExpressions;
 
 public class settingsController : MonoBehaviour
 {
@@ -228,7 +229,7 @@ public class settingsController : MonoBehaviour
 			{
 				x = 300;
 			}
-			smokePuff.transform.localPosition = new Vector3(x + UnityEngine.Random.Range(-200, 200), -1136, 1);
+			smokePuff.transform.localPosition = new Vector3(x + Random.Range(-200, 200), -1136, 1);
 			smokePuff.transform.localScale = new Vector3(1, 1, 1);
 			smokePuff.GetComponent<SortingLayerExposed>().order = 95;
 			smokePuff.GetComponent<SortingLayerExposed>().UpdateOrder();
@@ -252,8 +253,8 @@ public class settingsController : MonoBehaviour
 		if (!string.IsNullOrEmpty(usernameInput))
 		{
 			print(usernameInput);
-			string username = System.Text.RegularExpressions.Regex.Replace(usernameInput, @"\s+", string.Empty);
-			username = System.Text.RegularExpressions.Regex.Replace(username, @"[^0-9a-zA-Z]+", string.Empty);
+			string username = Regex.Replace(usernameInput, @"\s+", string.Empty);
+			username = Regex.Replace(username, @"[^0-9a-zA-Z]+", string.Empty);
 			if (username == string.Empty)
 			{
 				username = oldUsername;
@@ -323,7 +324,7 @@ public class settingsController : MonoBehaviour
 			{
 				x = 300;
 			}
-			smokePuff.transform.localPosition = new Vector3(x + UnityEngine.Random.Range(-200, 200), -1800, 1);
+			smokePuff.transform.localPosition = new Vector3(x + Random.Range(-200, 200), -1800, 1);
 			smokePuff.transform.localScale = new Vector3(1, 1, 1);
 			smokePuff.GetComponent<SortingLayerExposed>().order = this.gameObject.GetComponent<tk2dSlicedSprite>().SortingOrder + 14;
 			smokePuff.GetComponent<SortingLayerExposed>().UpdateOrder();

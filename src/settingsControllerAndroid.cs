@@ -4,6 +4,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using TMPro;
 using Holoville.HOTween;
 using I2.Loc;
+using System.Text.RegularExpressions;
 
 public class settingsControllerAndroid : MonoBehaviour {
     public GameObject btnSound;
@@ -260,8 +261,8 @@ public class settingsControllerAndroid : MonoBehaviour {
         }
 
         if(!string.IsNullOrEmpty(usernameInput)) {
-            string username = System.Text.RegularExpressions.Regex.Replace(usernameInput, @"\s+", "");
-            username = System.Text.RegularExpressions.Regex.Replace(username, @"[^0-9a-zA-Z]+", string.Empty);
+            string username = Regex.Replace(usernameInput, @"\s+", "");
+            username = Regex.Replace(username, @"[^0-9a-zA-Z]+", string.Empty);
             if(username == string.Empty) {
                 username = oldUsername;
             }
