@@ -29,7 +29,7 @@ public class gnomAnimationController : MonoBehaviour
         gnom.gotoAndStop("gnom_dance");
         MovieClip mcScreen = gnom.getChildByName<MovieClip>("gnom_dance");
         mcScreen.gotoAndPlay(1);
-        yield return new WaitForSeconds(1.6f * (float)Random.Range(1, 4));
+        yield return new WaitForSeconds(1.6f * Random.Range(1, 4));
         gnom.gotoAndStop("gnom_idle");
         mcScreen = gnom.getChildByName<MovieClip>("gnom_idle");
         mcScreen.gotoAndPlay(1);

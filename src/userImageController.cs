@@ -8,7 +8,7 @@ public class userImageController : MonoBehaviour {
 	{
         image = player.SmallPhoto;
 
-		GameObject sprite = tk2dSlicedSprite.CreateFromTexture<tk2dSlicedSprite>( (Texture)image, tk2dSpriteCollectionSize.ForTk2dCamera(), new Rect(0,0, image.width, image.height), new Vector2(0, 0));
+		GameObject sprite = tk2dSlicedSprite.CreateFromTexture<tk2dSlicedSprite>( image, tk2dSpriteCollectionSize.ForTk2dCamera(), new Rect(0,0, image.width, image.height), new Vector2(0, 0));
 		sprite.transform.parent = this.gameObject.transform;
 		sprite.transform.localScale = new Vector3(1f,1f,1f);
 		sprite.transform.localPosition = new Vector3(0f,0f,0f);
