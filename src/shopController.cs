@@ -116,32 +116,32 @@ public class shopController : MonoBehaviour
 			
 		if (Screen.height >= 1280)
 		{
-			GameObject itemGo = Instantiate(Resources.Load("ShopBgTopRetina")) as GameObject;
-			itemGo.transform.parent = GameObject.Find("TOP").transform;
-			itemGo.transform.localScale = new Vector3(1f, 1f, 1f);
-			itemGo.transform.localPosition = new Vector3(0f, -1136f, 0);
+			GameObject bgTop = Instantiate(Resources.Load("ShopBgTopRetina")) as GameObject;
+			bgTop.transform.parent = GameObject.Find("TOP").transform;
+			bgTop.transform.localScale = new Vector3(1f, 1f, 1f);
+			bgTop.transform.localPosition = new Vector3(0f, -1136f, 0);
 
-			GameObject itemGo2 = Instantiate(Resources.Load("ShopBgBottomRetina")) as GameObject;
-			itemGo2.transform.parent = GameObject.Find("BOTTOM").transform;
-			itemGo2.transform.localScale = new Vector3(1f, 1f, 1f);
+			GameObject bgBottom = Instantiate(Resources.Load("ShopBgBottomRetina")) as GameObject;
+			bgBottom.transform.parent = GameObject.Find("BOTTOM").transform;
+			bgBottom.transform.localScale = new Vector3(1f, 1f, 1f);
 
 			if(UIUtility.GetIphoneType() == UIUtility.iPhoneType.iphonex)
 			{
 				offset += 80f;
 			}
-			itemGo2.transform.localPosition = new Vector3(0f, -2272f - offset, 0);
+			bgBottom.transform.localPosition = new Vector3(0f, -2272f - offset, 0);
 		}
 		else
 		{
-			GameObject itemGo = Instantiate(Resources.Load("ShopBgTop")) as GameObject;
-			itemGo.transform.parent = GameObject.Find("TOP").transform;
-			itemGo.transform.localScale = new Vector3(1f, 1f, 1f);
-			itemGo.transform.localPosition = new Vector3(0f, -1136f, 0);
+			GameObject bgTop = Instantiate(Resources.Load("ShopBgTop")) as GameObject;
+			bgTop.transform.parent = GameObject.Find("TOP").transform;
+			bgTop.transform.localScale = new Vector3(1f, 1f, 1f);
+			bgTop.transform.localPosition = new Vector3(0f, -1136f, 0);
 
-			GameObject itemGo2 = Instantiate(Resources.Load("ShopBgBottom")) as GameObject;
-			itemGo2.transform.parent = GameObject.Find("BOTTOM").transform;
-			itemGo2.transform.localScale = new Vector3(1f, 1f, 1f);
-			itemGo2.transform.localPosition = new Vector3(0f, -2272f, 0);
+			GameObject bgBottom = Instantiate(Resources.Load("ShopBgBottom")) as GameObject;
+			bgBottom.transform.parent = GameObject.Find("BOTTOM").transform;
+			bgBottom.transform.localScale = new Vector3(1f, 1f, 1f);
+			bgBottom.transform.localPosition = new Vector3(0f, -2272f, 0);
 		}
 
 		StartCoroutine(CoUnload());
