@@ -693,48 +693,48 @@ public class builderController : MonoBehaviour
 
 				for (int i = 0; i < 5; i++)
 				{
-					List<GameObject> objList = new List<GameObject>();
-					GameObject scrollObj = null;
+					List<GameObject> cardList = new List<GameObject>();
+					GameObject scrollUI = null;
 	        		string type = string.Empty;
 	        		string drafttype = string.Empty;
 	        		int typeCards = 0;
 					switch (i)
 					{
 						case 0:
-				        	objList = monsterCardList;
-				        	scrollObj = monsterScrollUI;
+				        	cardList = monsterCardList;
+				        	scrollUI = monsterScrollUI;
 				        	type = "monster";
 				        	drafttype = "monsterCards";
 				        	typeCards = monsterCards;
 				        	break;
 
 				        case 1:
-				        	objList = swordCardList;
-				        	scrollObj = swordScrollUI;
+				        	cardList = swordCardList;
+				        	scrollUI = swordScrollUI;
 				        	type = "sword";
 				        	drafttype = "swordCards";
 				        	typeCards = swordCards;
 				        	break;
 
 				        case 2:
-				        	objList = shieldCardList;
-				        	scrollObj = shieldScrollUI;
+				        	cardList = shieldCardList;
+				        	scrollUI = shieldScrollUI;
 				        	type = "shield";
 				        	drafttype = "shieldCards";
 				        	typeCards = shieldCards;
 				        	break;
 
 				        case 3:
-				        	objList = potionCardList;
-				        	scrollObj = potionScrollUI;
+				        	cardList = potionCardList;
+				        	scrollUI = potionScrollUI;
 				        	type = "potion";
 				        	drafttype = "potionCards";
 				        	typeCards = potionCards;
 				        	break;
 
 				        case 4:
-				        	objList = coinCardList;
-				        	scrollObj = coinScrollUI;
+				        	cardList = coinCardList;
+				        	scrollUI = coinScrollUI;
 				        	type = "coin";
 				        	drafttype = "coinCards";
 				        	typeCards = coinCards;
@@ -756,7 +756,7 @@ public class builderController : MonoBehaviour
 				        	{
 				        		// Create a card
 						        GameObject cardItem = Instantiate(Resources.Load("builderCardItem")) as GameObject;
-						        cardItem.transform.parent = scrollObj.transform.Find("Content").transform;
+						        cardItem.transform.parent = scrollUI.transform.Find("Content").transform;
 						        cardItem.transform.localPosition = new Vector3(1, 1, 10);
 
 						        // Create/Set card props
@@ -767,19 +767,19 @@ public class builderController : MonoBehaviour
 						        cardItemController.value = int.Parse(tempArray[1]);
 						        
 						        cardItemController.Setup();
-						        objList.Add(cardItem);
+						        cardList.Add(cardItem);
 				        	}
 
 				        	// Reposition Cards
 					        int cardX = 100;
-					        for (int j = 0; j < objList.Count; j++)
+					        for (int j = 0; j < cardList.Count; j++)
 					        {
-					        	objList[j].transform.localPosition = new Vector3(cardX, -137f, 0);
+					        	cardList[j].transform.localPosition = new Vector3(cardX, -137f, 0);
 					        	cardX += 180;
 					        }
 
 					        // Update scrollUI
-					        scrollObj.GetComponent<tk2dUIScrollableArea>().CalculateContentLength(20f);
+					        scrollUI.GetComponent<tk2dUIScrollableArea>().CalculateContentLength(20f);
 						}
 					}					
 				}
