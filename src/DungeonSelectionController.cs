@@ -324,17 +324,17 @@ public class DungeonSelectionController : MonoBehaviour
 				if (JSONdungeons.Count > 0) {
 					this.errorText.GetComponent<TMP_Text> ().text = string.Empty;
 					foreach (var dungeon in JSONdungeons) {
-						var card = dungeon as Dictionary<string, object>;
-						foreach (var minicard in card["dungeon"] as List<object>) {
-							var normalCard = minicard as Dictionary<string, object>;
-							string ID = (string)normalCard ["ID"];
-							string name = (string)normalCard ["name"];
-							string creator = (string)normalCard ["creator"];
-							string cards = (string)normalCard ["cards"];
-							int player = int.Parse ((string)normalCard ["player"]);
-							int totalcards = int.Parse ((string)normalCard ["totalcards"]);
-							int rating = int.Parse ((string)normalCard ["rating"]);
-							int plays = int.Parse ((string)normalCard ["plays"]);
+						var group = dungeon as Dictionary<string, object>;
+						foreach (var item in group["dungeon"] as List<object>) {
+							var row = item as Dictionary<string, object>;
+							string ID = (string)row ["ID"];
+							string name = (string)row ["name"];
+							string creator = (string)row ["creator"];
+							string cards = (string)row ["cards"];
+							int player = int.Parse ((string)row ["player"]);
+							int totalcards = int.Parse ((string)row ["totalcards"]);
+							int rating = int.Parse ((string)row ["rating"]);
+							int plays = int.Parse ((string)row ["plays"]);
 
 							GameObject dungeonPrefab = Instantiate (Resources.Load ("selectionItem")) as GameObject;
 							dungeonPrefab.transform.parent = this.searchBox.transform;
@@ -500,17 +500,17 @@ public class DungeonSelectionController : MonoBehaviour
 			if (JSONdungeons.Count > 0) {
 				this.errorText.GetComponent<TMP_Text> ().text = string.Empty;
 				foreach (var dungeon in JSONdungeons) {
-					var card = dungeon as Dictionary<string, object>;
-					foreach (var minicard in card["dungeon"] as List<object>) {
-						var normalCard = minicard as Dictionary<string, object>;
-						string ID = (string)normalCard ["ID"];
-						string name = (string)normalCard ["name"];
-						string creator = (string)normalCard ["creator"];
-						string cards = (string)normalCard ["cards"];
-						int player = int.Parse ((string)normalCard ["player"]);
-						int totalcards = int.Parse ((string)normalCard ["totalcards"]);
-						int rating = int.Parse ((string)normalCard ["rating"]);
-						int plays = int.Parse ((string)normalCard ["plays"]);
+					var group = dungeon as Dictionary<string, object>;
+					foreach (var item in group["dungeon"] as List<object>) {
+						var row = item as Dictionary<string, object>;
+						string ID = (string)row ["ID"];
+						string name = (string)row ["name"];
+						string creator = (string)row ["creator"];
+						string cards = (string)row ["cards"];
+						int player = int.Parse ((string)row ["player"]);
+						int totalcards = int.Parse ((string)row ["totalcards"]);
+						int rating = int.Parse ((string)row ["rating"]);
+						int plays = int.Parse ((string)row ["plays"]);
 
 						GameObject dungeonPrefab = Instantiate (Resources.Load ("selectionItem")) as GameObject;
 						dungeonPrefab.transform.parent = this.scrollUI.transform.Find ("Content").transform;
