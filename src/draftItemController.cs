@@ -21,18 +21,18 @@ public class draftItemController : MonoBehaviour
             string deckJson = ObscuredPrefs.GetString("draftJson" + draftID);
 
             var data = MiniJSON.Json.Deserialize(deckJson) as Dictionary<string, object>;
-            object cardRefList;
-            List<object> validDecks = new List<object>();
-            if (data.TryGetValue("draft", out cardRefList))
+            object draftsObject;
+            List<object> draftsList = new List<object>();
+            if (data.TryGetValue("draft", out draftsObject))
             {
-                validDecks = (List<object>)cardRefList;
+                draftsList = (List<object>)draftsObject;
             }
 
-            if (validDecks.Count > 0)
+            if (draftsList.Count > 0)
             {
-                foreach (Dictionary<string, object> format in validDecks)
+                foreach (Dictionary<string, object> draft in draftsList)
                 {
-                    cardCount = int.Parse((string)format["totalCards"]);
+                    cardCount = int.Parse((string)draft["totalCards"]);
                 }
 
             }
