@@ -259,28 +259,28 @@ public class builderController : MonoBehaviour
 		switch (type)
 		{
 			case "monster":
-	        	scrollContent = monsterScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = monsterCard as GameObject;
+	        	scrollContent = monsterScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = monsterCard;
 	        	break;
 
 	        case "sword":
-	        	scrollContent = swordScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = swordCard as GameObject;
+	        	scrollContent = swordScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = swordCard;
 	        	break;
 
 	        case "shield":
-	        	scrollContent = shieldScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = shieldCard as GameObject;
+	        	scrollContent = shieldScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = shieldCard;
 	        	break;
 
 	        case "potion":
-	        	scrollContent = potionScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = potionCard as GameObject;
+	        	scrollContent = potionScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = potionCard;
 	        	break;
 
 	        case "coin":
-	        	scrollContent = coinScrollUI.transform.Find("Content").gameObject as GameObject;
-	        	cardRef = coinCard as GameObject;
+	        	scrollContent = coinScrollUI.transform.Find("Content").gameObject;
+	        	cardRef = coinCard;
 	        	break;
 		}
 
@@ -419,27 +419,27 @@ public class builderController : MonoBehaviour
         switch (type)
 		{
 	        case "monster":
-	        	scrollUI = monsterScrollUI as GameObject;
+	        	scrollUI = monsterScrollUI;
 	        	tempList = monsterCardList;
 	        	break;
 
 	        case "sword":
-	        	scrollUI = swordScrollUI as GameObject;
+	        	scrollUI = swordScrollUI;
 	        	tempList = swordCardList;
 	        	break;
 
 	        case "shield":
-	        	scrollUI = shieldScrollUI as GameObject;
+	        	scrollUI = shieldScrollUI;
 	        	tempList = shieldCardList;
 	        	break;
 
 	        case "potion":
-	        	scrollUI = potionScrollUI as GameObject;
+	        	scrollUI = potionScrollUI;
 	        	tempList = potionCardList;
 	        	break;
 
 	        case "coin":
-	        	scrollUI = coinScrollUI as GameObject;
+	        	scrollUI = coinScrollUI;
 	        	tempList = coinCardList;
 	        	break;
 		}
@@ -693,48 +693,48 @@ public class builderController : MonoBehaviour
 
 				for (int i = 0; i < 5; i++)
 				{
-					List<GameObject> objList = new List<GameObject>();
-					GameObject scrollObj = null;
+					List<GameObject> cardList = new List<GameObject>();
+					GameObject scrollUI = null;
 	        		string type = string.Empty;
 	        		string drafttype = string.Empty;
 	        		int typeCards = 0;
 					switch (i)
 					{
 						case 0:
-				        	objList = monsterCardList;
-				        	scrollObj = monsterScrollUI as GameObject;
+				        	cardList = monsterCardList;
+				        	scrollUI = monsterScrollUI;
 				        	type = "monster";
 				        	drafttype = "monsterCards";
 				        	typeCards = monsterCards;
 				        	break;
 
 				        case 1:
-				        	objList = swordCardList;
-				        	scrollObj = swordScrollUI as GameObject;
+				        	cardList = swordCardList;
+				        	scrollUI = swordScrollUI;
 				        	type = "sword";
 				        	drafttype = "swordCards";
 				        	typeCards = swordCards;
 				        	break;
 
 				        case 2:
-				        	objList = shieldCardList;
-				        	scrollObj = shieldScrollUI as GameObject;
+				        	cardList = shieldCardList;
+				        	scrollUI = shieldScrollUI;
 				        	type = "shield";
 				        	drafttype = "shieldCards";
 				        	typeCards = shieldCards;
 				        	break;
 
 				        case 3:
-				        	objList = potionCardList;
-				        	scrollObj = potionScrollUI as GameObject;
+				        	cardList = potionCardList;
+				        	scrollUI = potionScrollUI;
 				        	type = "potion";
 				        	drafttype = "potionCards";
 				        	typeCards = potionCards;
 				        	break;
 
 				        case 4:
-				        	objList = coinCardList;
-				        	scrollObj = coinScrollUI as GameObject;
+				        	cardList = coinCardList;
+				        	scrollUI = coinScrollUI;
 				        	type = "coin";
 				        	drafttype = "coinCards";
 				        	typeCards = coinCards;
@@ -756,7 +756,7 @@ public class builderController : MonoBehaviour
 				        	{
 				        		// Create a card
 						        GameObject cardItem = Instantiate(Resources.Load("builderCardItem")) as GameObject;
-						        cardItem.transform.parent = scrollObj.transform.Find("Content").transform;
+						        cardItem.transform.parent = scrollUI.transform.Find("Content").transform;
 						        cardItem.transform.localPosition = new Vector3(1, 1, 10);
 
 						        // Create/Set card props
@@ -767,19 +767,19 @@ public class builderController : MonoBehaviour
 						        cardItemController.value = int.Parse(tempArray[1]);
 						        
 						        cardItemController.Setup();
-						        objList.Add(cardItem);
+						        cardList.Add(cardItem);
 				        	}
 
 				        	// Reposition Cards
 					        int cardX = 100;
-					        for (int j = 0; j < objList.Count; j++)
+					        for (int j = 0; j < cardList.Count; j++)
 					        {
-					        	objList[j].transform.localPosition = new Vector3(cardX, -137f, 0);
+					        	cardList[j].transform.localPosition = new Vector3(cardX, -137f, 0);
 					        	cardX += 180;
 					        }
 
 					        // Update scrollUI
-					        scrollObj.GetComponent<tk2dUIScrollableArea>().CalculateContentLength(20f);
+					        scrollUI.GetComponent<tk2dUIScrollableArea>().CalculateContentLength(20f);
 						}
 					}					
 				}
@@ -1059,22 +1059,22 @@ public class builderController : MonoBehaviour
 		
 		if (InternetConnectivity)
 		{
-			string cardsJson = string.Empty;
+			string dungeonCards = string.Empty;
 
 			// Get all the cards amounts and values
-			cardsJson += GetCardsFromList(monsterCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(swordCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(shieldCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(potionCardList);
-			cardsJson += "-";
-			cardsJson += GetCardsFromList(coinCardList);
+			dungeonCards += GetCardsFromList(monsterCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(swordCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(shieldCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(potionCardList);
+			dungeonCards += "-";
+			dungeonCards += GetCardsFromList(coinCardList);
 
 			string infoString = dungeonName + "#"
 			+ creatorName + "#"
-			+ cardsJson + "#"
+			+ dungeonCards + "#"
 			+ health + "#"
 			+ totalCards;
 

@@ -54,13 +54,13 @@ public class DailyResults : MonoBehaviour {
 		DateTime yesterday = Convert.ToDateTime(ObscuredPrefs.GetString("hasDisplayedDailyResultsForDate"));
 		
 		//Check if player qualified
-		string url = string.Concat("http://studio.example/CardCrawl/Daily/CheckIfPlayerWonAtDate.php?year=", yesterday.Year, "&month=", yesterday.Month, "&day=", yesterday.Day, "&ID=", ObscuredPrefs.GetString("ID"));
+		string url = "http://studio.example/CardCrawl/Daily/CheckIfPlayerWonAtDate.php?year=" + yesterday.Year + "&month=" + yesterday.Month + "&day=" + yesterday.Day + "&ID=" + ObscuredPrefs.GetString("ID");
 		WWW result = new WWW(url);
 		yield return result;
 		if(result.error == null && bool.Parse(result.text)){
 
 			//Get JSON of result list
-			url = string.Concat("http://studio.example/CardCrawl/Daily/GetStatsForDateAndPlayer.php?year=", yesterday.Year, "&month=", yesterday.Month, "&day=", yesterday.Day, "&ID=", ObscuredPrefs.GetString("ID"));
+			url = "http://studio.example/CardCrawl/Daily/GetStatsForDateAndPlayer.php?year=" + yesterday.Year + "&month=" + yesterday.Month + "&day=" + yesterday.Day + "&ID=" + ObscuredPrefs.GetString("ID");
 			WWW json = new WWW(url);
 			yield return json;
 
@@ -109,22 +109,22 @@ public class DailyResults : MonoBehaviour {
 						rankList.Add("3," + (string)dict3["score"] + "," + (string)dict3["name"]);
 					}
 					
-					foreach(object objBelow in above){
-						Dictionary<string, object> dict4 = objBelow as Dictionary<string, object>;
+					foreach(object objAbove in above){
+						Dictionary<string, object> dict4 = objAbove as Dictionary<string, object>;
 						if((string)dict4["rank"] != "empty"){
 							rankList.Add((string)dict4["rank"] + "," +(string)dict4["score"] + "," + (string)dict4["name"]);
 						}
 					}
 					
-					foreach(object objAbove in player){
-						Dictionary<string, object> dict5 = objAbove as Dictionary<string, object>;
+					foreach(object objPlayer in player){
+						Dictionary<string, object> dict5 = objPlayer as Dictionary<string, object>;
 						if((string)dict5["rank"] != "empty"){
 							rankList.Add((string)dict5["rank"] + "," +(string)dict5["score"] + "," + (string)dict5["name"]);
 						}
 					}
 					
-					foreach(object objPlayer in below){
-						Dictionary<string, object> dict6 = objPlayer as Dictionary<string, object>;
+					foreach(object objBelow in below){
+						Dictionary<string, object> dict6 = objBelow as Dictionary<string, object>;
 						if((string)dict6["rank"] != "empty"){
 							rankList.Add((string)dict6["rank"] + "," +(string)dict6["score"] + "," + (string)dict6["name"]);
 						}
