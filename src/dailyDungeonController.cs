@@ -91,17 +91,14 @@ public class dailyDungeonController : MonoBehaviour
                         if(ObscuredPrefs.GetString("fixedDailyTime") != string.Empty){  
                             //its a new day, load new deck
                             if(fixedDailyTime.Date != serverTime.Date){
+                                ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
+                                ObscuredPrefs.SetString("fixedDailyTime", serverTime.ToString() );    
+                                ObscuredPrefs.Save();
                                 //host has username?
                                 if(string.IsNullOrEmpty(ObscuredPrefs.GetString("username")) && string.IsNullOrEmpty(ObscuredPrefs.GetString("ID"))){
-                                    ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
-                                    ObscuredPrefs.SetString("fixedDailyTime", serverTime.ToString() );
-                                    ObscuredPrefs.Save();
                                     StartCoroutine(LoadUsernameMenu());
                                 }
                                 else{
-                                    ObscuredPrefs.SetBool("hasDoneDailyDeck",false);
-                                    ObscuredPrefs.SetString("fixedDailyTime", serverTime.ToString() );    
-                                    ObscuredPrefs.Save();
                                     StartCoroutine(LoadDailySet());
                                 }
                             }
